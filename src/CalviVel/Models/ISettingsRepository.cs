@@ -1,0 +1,11 @@
+using System.Linq;
+
+namespace CalviVel.Models
+{
+    public interface ISettingsRepository
+    {
+        IQueryable<TblSettings> Settings { get; }
+        bool SaveSetting(TblSettings setting);
+        TblSettings DeleteSetting(int settingID);
+    }
+}

@@ -1,0 +1,528 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Migrations;
+using CalviVel.Models;
+using System;
+
+namespace CalviVel.Migrations
+{
+    [DbContext(typeof(CalsaVioDbContext))]
+    [Migration("20180121143701_LogAndUpdateAccount21012018")]
+    public class LogAndUpdateAccount21012018 : Migration
+    {
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<string>(
+                name: "CancelReason",
+                table: "AccountGenerals",
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "GeneralReason",
+                table: "AccountGenerals",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "GeneralStatus",
+                table: "AccountGenerals",
+                nullable: false,
+                defaultValue: 0);
+
+            migrationBuilder.CreateTable(
+                name: "LogTransactions",
+                columns: table => new
+                {
+                    ID = table.Column<int>(nullable: false)
+                        .Annotation("SqlServer:ValueGenerationStrategy", SqlServerValueGenerationStrategy.IdentityColumn),
+                    CreatedTime = table.Column<DateTime>(nullable: false),
+                    GetResult = table.Column<string>(nullable: true),
+                    GoldAfterGet = table.Column<int>(nullable: false),
+                    GoldAfterPlay = table.Column<int>(nullable: false),
+                    GoldGet = table.Column<int>(nullable: false),
+                    GoldPlay = table.Column<int>(nullable: false),
+                    GotTime = table.Column<DateTime>(nullable: false),
+                    PlayType = table.Column<string>(nullable: true),
+                    PlayedTime = table.Column<DateTime>(nullable: false),
+                    Remark = table.Column<string>(nullable: true),
+                    ResultType = table.Column<string>(nullable: true),
+                    RollID = table.Column<int>(nullable: false),
+                    UserEmail = table.Column<string>(nullable: true),
+                    UserID = table.Column<string>(nullable: true),
+                    UserInGame = table.Column<string>(nullable: true),
+                    UserName = table.Column<string>(nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_LogTransactions", x => x.ID);
+                });
+        }
+
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropTable(
+                name: "LogTransactions");
+
+            migrationBuilder.DropColumn(
+                name: "CancelReason",
+                table: "AccountGenerals");
+
+            migrationBuilder.DropColumn(
+                name: "GeneralReason",
+                table: "AccountGenerals");
+
+            migrationBuilder.DropColumn(
+                name: "GeneralStatus",
+                table: "AccountGenerals");
+        }
+
+        protected override void BuildTargetModel(ModelBuilder modelBuilder)
+        {
+            modelBuilder
+                .HasAnnotation("ProductVersion", "1.1.5")
+                .HasAnnotation("SqlServer:ValueGenerationStrategy", SqlServerValueGenerationStrategy.IdentityColumn);
+
+            modelBuilder.Entity("CalviVel.Models.CartLine", b =>
+                {
+                    b.Property<int>("CartLineID")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int?>("ProductID");
+
+                    b.Property<int>("Quality");
+
+                    b.Property<int?>("TblOrdersOrderID");
+
+                    b.HasKey("CartLineID");
+
+                    b.HasIndex("ProductID");
+
+                    b.HasIndex("TblOrdersOrderID");
+
+                    b.ToTable("CartLine");
+                });
+
+            modelBuilder.Entity("CalviVel.Models.TblAccountGeneral", b =>
+                {
+                    b.Property<int>("GeneralID")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("CancelReason");
+
+                    b.Property<DateTime>("CreatedDate");
+
+                    b.Property<long>("GeneralGold");
+
+                    b.Property<string>("GeneralReason");
+
+                    b.Property<int>("GeneralStatus");
+
+                    b.Property<string>("GeneralType");
+
+                    b.Property<DateTime>("UpdatedDate");
+
+                    b.Property<string>("UserEmail");
+
+                    b.Property<string>("UserID");
+
+                    b.Property<string>("UserInGame");
+
+                    b.Property<string>("UserName");
+
+                    b.HasKey("GeneralID");
+
+                    b.ToTable("AccountGenerals");
+                });
+
+            modelBuilder.Entity("CalviVel.Models.TblAccountProfit", b =>
+                {
+                    b.Property<int>("ProfitID")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<DateTime>("CreatedDate");
+
+                    b.Property<long>("ProfitGold");
+
+                    b.Property<string>("ProfitType");
+
+                    b.Property<int>("RollID");
+
+                    b.Property<DateTime>("UpdatedDate");
+
+                    b.Property<string>("UserEmail");
+
+                    b.Property<string>("UserID");
+
+                    b.Property<string>("UserInGame");
+
+                    b.Property<string>("UserName");
+
+                    b.HasKey("ProfitID");
+
+                    b.ToTable("AccountProfits");
+                });
+
+            modelBuilder.Entity("CalviVel.Models.TblCompanyInfo", b =>
+                {
+                    b.Property<int>("ID")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Code");
+
+                    b.Property<string>("Contents");
+
+                    b.Property<string>("Remark");
+
+                    b.HasKey("ID");
+
+                    b.ToTable("ComInfos");
+                });
+
+            modelBuilder.Entity("CalviVel.Models.TblGameServer", b =>
+                {
+                    b.Property<int>("ID")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int>("Order");
+
+                    b.Property<string>("Remark");
+
+                    b.Property<string>("ServerImg");
+
+                    b.Property<string>("ServerName");
+
+                    b.HasKey("ID");
+
+                    b.ToTable("GameServers");
+                });
+
+            modelBuilder.Entity("CalviVel.Models.TblGoldTransaction", b =>
+                {
+                    b.Property<int>("TransactionID")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<DateTime>("ApprovedDate");
+
+                    b.Property<string>("ApprovedUser");
+
+                    b.Property<DateTime>("CreatedDate");
+
+                    b.Property<string>("CreatedUser");
+
+                    b.Property<bool>("IsWIN");
+
+                    b.Property<string>("Remark");
+
+                    b.Property<int>("RollID");
+
+                    b.Property<int>("TransactionGold");
+
+                    b.Property<string>("TransactionName");
+
+                    b.Property<int>("TransactionStatus");
+
+                    b.Property<string>("TransactionStatusName");
+
+                    b.Property<string>("TransactionType");
+
+                    b.Property<DateTime>("UpdatedDate");
+
+                    b.Property<string>("UpdatedUser");
+
+                    b.Property<string>("UserEmail");
+
+                    b.Property<string>("UserID");
+
+                    b.Property<string>("UserInGame");
+
+                    b.Property<string>("UserName");
+
+                    b.HasKey("TransactionID");
+
+                    b.ToTable("Transactions");
+                });
+
+            modelBuilder.Entity("CalviVel.Models.TblLogTransactions", b =>
+                {
+                    b.Property<int>("ID")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<DateTime>("CreatedTime");
+
+                    b.Property<string>("GetResult");
+
+                    b.Property<int>("GoldAfterGet");
+
+                    b.Property<int>("GoldAfterPlay");
+
+                    b.Property<int>("GoldGet");
+
+                    b.Property<int>("GoldPlay");
+
+                    b.Property<DateTime>("GotTime");
+
+                    b.Property<string>("PlayType");
+
+                    b.Property<DateTime>("PlayedTime");
+
+                    b.Property<string>("Remark");
+
+                    b.Property<string>("ResultType");
+
+                    b.Property<int>("RollID");
+
+                    b.Property<string>("UserEmail");
+
+                    b.Property<string>("UserID");
+
+                    b.Property<string>("UserInGame");
+
+                    b.Property<string>("UserName");
+
+                    b.HasKey("ID");
+
+                    b.ToTable("LogTransactions");
+                });
+
+            modelBuilder.Entity("CalviVel.Models.TblNews", b =>
+                {
+                    b.Property<int>("ID")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Address");
+
+                    b.Property<string>("AttacheFiles");
+
+                    b.Property<int>("CategoryID");
+
+                    b.Property<int>("CreatedByUser");
+
+                    b.Property<DateTime>("CreatedDate");
+
+                    b.Property<string>("ImageSrc");
+
+                    b.Property<bool>("IsHomePage");
+
+                    b.Property<string>("NewsContent");
+
+                    b.Property<string>("NewsContentEN");
+
+                    b.Property<string>("NewsContentJP");
+
+                    b.Property<string>("NewsLink");
+
+                    b.Property<string>("Remark");
+
+                    b.Property<string>("SEO");
+
+                    b.Property<int>("Status");
+
+                    b.Property<string>("Subject");
+
+                    b.Property<string>("SubjectEN");
+
+                    b.Property<string>("SubjectJP");
+
+                    b.Property<string>("Tags");
+
+                    b.Property<string>("Title");
+
+                    b.Property<string>("TitleEN");
+
+                    b.Property<string>("TitleJP");
+
+                    b.Property<int>("UpdatedByUser");
+
+                    b.Property<DateTime>("UpdatedDate");
+
+                    b.Property<int>("ViewsCount");
+
+                    b.Property<int>("VoteCount");
+
+                    b.HasKey("ID");
+
+                    b.ToTable("News");
+                });
+
+            modelBuilder.Entity("CalviVel.Models.TblNewsCategory", b =>
+                {
+                    b.Property<int>("ID")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("CategoryLink");
+
+                    b.Property<string>("CategoryName");
+
+                    b.Property<string>("CategoryNameEN");
+
+                    b.Property<string>("CategoryNameJP");
+
+                    b.Property<int>("CreatedByUser");
+
+                    b.Property<DateTime>("CreatedDate");
+
+                    b.Property<string>("ImageSrc");
+
+                    b.Property<int>("Order");
+
+                    b.Property<int>("ParentID");
+
+                    b.Property<string>("Remark");
+
+                    b.Property<int>("UpdatedByUser");
+
+                    b.Property<DateTime>("UpdatedDate");
+
+                    b.HasKey("ID");
+
+                    b.ToTable("NewsCates");
+                });
+
+            modelBuilder.Entity("CalviVel.Models.TblOrders", b =>
+                {
+                    b.Property<int>("OrderID")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("AccountName");
+
+                    b.Property<string>("City")
+                        .IsRequired();
+
+                    b.Property<string>("Country")
+                        .IsRequired();
+
+                    b.Property<DateTime>("CreatedDate");
+
+                    b.Property<string>("Email");
+
+                    b.Property<string>("Line1")
+                        .IsRequired();
+
+                    b.Property<string>("Line2");
+
+                    b.Property<string>("Line3");
+
+                    b.Property<string>("Name")
+                        .IsRequired();
+
+                    b.Property<DateTime>("PaymentDate");
+
+                    b.Property<string>("PaymentMethod")
+                        .IsRequired();
+
+                    b.Property<string>("PhoneNumber")
+                        .IsRequired();
+
+                    b.Property<bool>("Shipped");
+
+                    b.Property<double>("ShippingFee");
+
+                    b.Property<string>("State")
+                        .IsRequired();
+
+                    b.Property<double>("SubTotal");
+
+                    b.Property<double>("Tax");
+
+                    b.Property<double>("Total");
+
+                    b.Property<string>("Zip");
+
+                    b.HasKey("OrderID");
+
+                    b.ToTable("Orders");
+                });
+
+            modelBuilder.Entity("CalviVel.Models.TblProducts", b =>
+                {
+                    b.Property<int>("ProductID")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Category")
+                        .IsRequired();
+
+                    b.Property<string>("Description")
+                        .IsRequired();
+
+                    b.Property<string>("Name")
+                        .IsRequired();
+
+                    b.Property<string>("PresentImage");
+
+                    b.Property<decimal>("Price");
+
+                    b.HasKey("ProductID");
+
+                    b.ToTable("Products");
+                });
+
+            modelBuilder.Entity("CalviVel.Models.TblRoll", b =>
+                {
+                    b.Property<int>("RollID")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<DateTime>("CreatedDate");
+
+                    b.Property<string>("CreatedUser");
+
+                    b.Property<string>("CreatedUserName");
+
+                    b.Property<int>("Duration_Time");
+
+                    b.Property<DateTime>("Finished_Time");
+
+                    b.Property<int>("RollStatus");
+
+                    b.Property<DateTime>("Started_Time");
+
+                    b.Property<string>("TAI_XIU");
+
+                    b.Property<int>("Total_Nguoi_Dat_TAI");
+
+                    b.Property<int>("Total_Nguoi_Dat_XIU");
+
+                    b.Property<long>("Total_TAI");
+
+                    b.Property<long>("Total_XIU");
+
+                    b.Property<DateTime>("UpdatedDate");
+
+                    b.Property<string>("UpdatedUser");
+
+                    b.Property<string>("UpdatedUserName");
+
+                    b.HasKey("RollID");
+
+                    b.ToTable("Rolls");
+                });
+
+            modelBuilder.Entity("CalviVel.Models.TblSettings", b =>
+                {
+                    b.Property<int>("ID")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("SettingCode")
+                        .IsRequired();
+
+                    b.Property<string>("SettingContent");
+
+                    b.Property<string>("SettingRemark");
+
+                    b.HasKey("ID");
+
+                    b.ToTable("Settings");
+                });
+
+            modelBuilder.Entity("CalviVel.Models.CartLine", b =>
+                {
+                    b.HasOne("CalviVel.Models.TblProducts", "Product")
+                        .WithMany()
+                        .HasForeignKey("ProductID");
+
+                    b.HasOne("CalviVel.Models.TblOrders")
+                        .WithMany("Lines")
+                        .HasForeignKey("TblOrdersOrderID");
+                });
+        }
+    }
+}
