@@ -1,0 +1,55 @@
+using System.Linq;
+using Microsoft.EntityFrameworkCore;
+
+namespace CalviVel.Models
+{
+    public class EFAccountProfit : IAccountProfit
+    {
+        private CalsaVioDbContext context;
+        public EFAccountProfit(CalsaVioDbContext ctx)
+        {
+            context = ctx;
+        }
+
+        public IQueryable<TblAccountProfit> Profits => context.AccountProfits;
+
+        public TblAccountProfit DeleteProfit(int profitID)
+        {
+            TblAccountProfit dbEntry = context.AccountProfits.FirstOrDefault(p => p.ProfitID == profitID);
+            if (dbEntry != null)
+            {
+                context.AccountProfits.Remove(dbEntry);
+                context.SaveChanges();
+                return dbEntry;
+            }
+            return null;
+        }
+
+        public bool SaveProfit(TblAccountProfit accProfit)
+        {
+            if (accProfit.ProfitID == 0)
+            {
+                //Insert - Save
+                context.AccountProfits.Add(accProfit);
+                context.SaveChanges();
+                return true;
+            }
+            else
+            {
+                //Update
+                TblAccountProfit Find = context.AccountProfits.FirstOrDefault(p => p.ProfitID == accProfit.ProfitID);
+                if (Find != null)
+                {
+                    Find.ProfitGold = accProfit.ProfitGold;
+                    Find.ProfitType = accProfit.ProfitType;
+                    Find.RollID = accProfit.RollID;
+                    Find.UpdatedDate = accProfit.UpdatedDate;
+                    context.SaveChanges();
+                    return true;
+                }
+                else
+                    return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using System.Text.Encodings.Web;
+using System.Text.Unicode;
+using CalviVel.Models;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.WebEncoders;
+
+namespace CalviVel
+{
+    public class Startup
+    {
+        public Startup(IConfiguration configuration)
+        {
+            Configuration = configuration;
+        }
+
+        public IConfiguration Configuration { get; }
+
+        public void ConfigureServices(IServiceCollection services)
+        {
+            string connection = Configuration["Data:TorvaFenIdentity:ConnectionString"];
+            services.AddDbContext<CalsaVioDbContext>(options => options.UseNpgsql(connection));
+            services.AddDbContext<RenvoLioIdentityDbContext>(options => options.UseNpgsql(connection));
+            services.AddDbContext<ApplicationDbContext>(options => options.UseNpgsql(connection));
+
+            services.AddIdentity<AppUser, IdentityRole>(opts =>
+            {
+                opts.Password.RequiredLength = 6;
+                opts.Password.RequireNonAlphanumeric = false;
+                opts.Password.RequireLowercase = false;
+                opts.Password.RequireUppercase = false;
+                opts.Password.RequireDigit = false;
+            })
+                .AddEntityFrameworkStores<RenvoLioIdentityDbContext>()
+                .AddDefaultTokenProviders();
+            services.ConfigureApplicationCookie(opts =>
+            {
+                opts.LoginPath = "/Account/Login";
+                opts.AccessDeniedPath = "/Account/AccessDenied";
+            });
+
+            services.AddTransient<IAccountGeneral, EFAccountGeneral>();
+            services.AddTransient<IAccountProfit, EFAccountProfit>();
+            services.AddTransient<IAspNetRolesExtend, EFAspNetRolesExtend>();
+            services.AddTransient<IChatMessage, EFChatMessage>();
+            services.AddTransient<IClock, EFClock>();
+            services.AddTransient<ICompanyInfoRepository, EFCompanyInfoRepository>();
+            services.AddTransient<IEventLog, EFEventLog>();
+            services.AddTransient<IGameServerRepository, EFGameServerRepository>();
+            services.AddTransient<IGoldTransactionRepository, EFGoldTransactionRepository>();
+            services.AddTransient<IImExNotInReq, EFImExNotInReq>();
+            services.AddTransient<ILogTransactions, EFLogTransactions>();
+            services.AddTransient<INewsCategoryRepository, EFNewsCagoryRepository>();
+            services.AddTransient<INewsRepository, EFNewsRepository>();
+            services.AddTransient<IOrderRepository, EFOrderRepository>();
+            services.AddTransient<IProductsRepository, EFProductsRepository>();
+            services.AddTransient<IRollRepository, EFRollRepository>();
+            services.AddTransient<ISettingsRepository, EFSettingsRepository>();
+
+            services.Configure<WebEncoderOptions>(opts => opts.TextEncoderSettings = new TextEncoderSettings(UnicodeRanges.All));
+            services.AddMemoryCache();
+            services.AddSession();
+            services.AddMvc();
+        }
+
+        public void Configure(IApplicationBuilder app, IHostingEnvironment env)
+        {
+            if (env.EnvironmentName == "Development")
+            {
+                app.UseDeveloperExceptionPage();
+            }
+            app.UseStatusCodePagesWithReExecute("/StatusCode/{0}");
+            app.UseStaticFiles();
+            app.UseSession();
+            app.UseRouting();
+            app.UseAuthentication();
+            app.UseAuthorization();
+            app.UseEndpoints(routes =>
+            {
+                routes.MapControllerRoute(
+                    name: "default",
+                    pattern: "{controller=Home}/{action=Index}/{id?}");
+            });
+            SeedData.EnsurePopulated(app);
+        }
+    }
+}
