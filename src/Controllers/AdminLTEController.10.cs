@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Hosting;
 using CalviVel.Models;
-using CalviVel.Models.Repositories;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using System.Security.Claims;
@@ -20,7 +19,6 @@ using System.IO.Compression;
 using Newtonsoft.Json.Linq;
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
-using WellaLio.Models.Extensions;
 using Microsoft.EntityFrameworkCore;
 
 namespace CalviVel.Controllers

@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.SignalR;
-using CalviVel.Hubs;
 using CalviVel.Models;
 using CalviVel.Models.ViewModels;
 

@@ -496,45 +496,6 @@ namespace CalviVel.Controllers
             });
         }
 
-        [HttpPost]
-        [Authorize(Roles = "SuperAdmins, Admins")]
-        [AutoValidateAntiforgeryToken]
-        public async Task<IActionResult> EditRoleUsers(RoleModificationModel model)
-        {
-            IdentityResult result;
-
-            if (ModelState.IsValid)
-            {
-                foreach (string userId in model.IdsToAdd ?? new string[] { })
-                {
-                    result = await userManager.AddToRoleAsync(
-                            await userManager.FindByIdAsync(userId),
-                            model.RoleName);
-
-                    if (!result.Succeeded)
-                    {
-                        return View("Error", result.Errors);
-                    }
-                }
-
-                foreach (string userId in model.IdsToDelete ?? new string[] { })
-                {
-                    result = await userManager.RemoveFromRoleAsync(
-                            await userManager.FindByIdAsync(userId),
-                            model.RoleName);
-
-                    if (!result.Succeeded)
-                    {
-                        return View("Error", result.Errors);
-                    }
-                }
-
-                return RedirectToAction("RolesManager", "AdminLTE");
-            }
-
-            return View("Error", new string[] { "Role Not Found" });
-        }
-
         [HttpGet]
         [Authorize(Roles = "SuperAdmins")]
         [AutoValidateAntiforgeryToken]

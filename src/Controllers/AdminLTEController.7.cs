@@ -10,7 +10,6 @@ namespace CalviVel.Controllers
     using Microsoft.AspNetCore.Hosting;
     using Microsoft.AspNetCore.Http;
     using Microsoft.Extensions.Configuration;
-    using WebSocketManager;
     using Google.Apis.Analytics.v3;
     using Google.Apis.Auth.OAuth2;
     using System.Threading;
@@ -18,8 +17,6 @@ namespace CalviVel.Controllers
     using Microsoft.EntityFrameworkCore;
     using Newtonsoft.Json;
     using Microsoft.Extensions.Logging;
-    using Microsoft.AspNetCore.Http.Internal;
-    using CalviVel.Libary;
     using CalviVel.Models;
     using CalviVel.Models.ViewModels;
         

@@ -13,7 +13,6 @@ using CalviVel.Models.ViewModels;
 using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Caching.Memory;
-using CalviVel.Classes;
 using PaulMiami.AspNetCore.Mvc.Recaptcha;
 using Microsoft.AspNetCore.Authorization;
 
@@ -182,7 +181,7 @@ namespace CalviVel.Controllers
                 profile.Email = email;
                 profile.ChatTitleColor = titleColor;
 
-                TblGameServer hasServer = gameServerRepository.GameServers.FirstOrDefault(s => s.ServerID == gameServerID);
+                TblGameServer hasServer = gameServerRepository.GameServers.FirstOrDefault(s => s.ID == gameServerID);
                 
                 if (hasServer != null)
                 {
@@ -192,10 +191,10 @@ namespace CalviVel.Controllers
                 else
                 {
                     TblGameServer gameServer = new TblGameServer();
-                    gameServer.ServerID = gameServerID;
+                    gameServer.ID = gameServerID;
                     gameServer.ServerName = gameServerName;
                     gameServer.ServerType = "ORG";
-                    gameServerRepository.SaveGameServer(gameServer);
+                    gameServerRepository.SaveServer(gameServer);
                     profile.GameServerID = gameServerID;
                     profile.GameServerName = gameServerName;
                 }
@@ -286,13 +285,13 @@ namespace CalviVel.Controllers
         public async Task<IActionResult> UserMailBox_Inbox()
         {
             AppUser currUser = await CurrentUser;
-            IEnumerable<TblChatMessage> chatMessages = chatRepository.ChatMessages.Where(c => c.UserFrom_ID == currUser.Id || c.UserTo_ID == currUser.Id);
+            IEnumerable<TblChatMessage> chatMessages = chatRepository.Messages.Where(c => c.UserID == currUser.Id || c.PairedUserID == currUser.Id);
             
             foreach (TblChatMessage m in chatMessages)
             {
-                if (m.UserTo_ID.Equals(currUser.Id))
+                if (m.PairedUserID.Equals(currUser.Id))
                 {
-                    AppUser userFrom = await userManager.FindByIdAsync(m.UserFrom_ID);
+                    AppUser userFrom = await userManager.FindByIdAsync(m.UserID);
                     if (userFrom != null) {
                         m.MessageFromAns = userFrom.FullName;
                     } else
@@ -301,7 +300,7 @@ namespace CalviVel.Controllers
                     }
                 } else
                 {
-                    AppUser userTo = await userManager.FindByIdAsync(m.UserTo_ID);
+                    AppUser userTo = await userManager.FindByIdAsync(m.PairedUserID);
                     if (userTo != null)
                     {
                         m.MessageFromAns = userTo.FullName;

@@ -8,6 +8,7 @@ using CalviVel;
 using CalviVel.Models;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
 using Xunit;
@@ -37,8 +38,11 @@ namespace CalviVel.Tests
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
-            builder.UseSetting("Data:TorvaFenIdentity:ConnectionString", Connection);
-            builder.UseSetting("Data:AdminUser:Password", AdminPassword);
+            builder.ConfigureAppConfiguration(config => config.AddInMemoryCollection(new Dictionary<string, string>
+            {
+                ["Data:TorvaFenIdentity:ConnectionString"] = Connection,
+                ["Data:AdminUser:Password"] = AdminPassword
+            }));
         }
 
         private static SiteFactory shared;

@@ -11,7 +11,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.AspNetCore.Authorization;
-using CalviVel.Models.ApiParams;
 using CalviVel.Models.ViewModels;
 
 namespace CalviVel.Controllers

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using CalviVel.Models;
 using Microsoft.AspNetCore.Identity;
-using WebSocketManager;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.SignalR;
 using CalviVel.Models.ViewModels;

@@ -28,5 +28,18 @@ namespace CalviVel.Models
         public string Experience { get; set; }
         public string Notes { get; set; }
         public bool IsLocked { get; set; }
+        public string AffiliateID { get; set; }
+        public string AccessRuleID { get; set; }
+        public string ChatTitleColor { get; set; }
+        public string DefaultHall { get; set; }
+        public int UserRank { get; set; }
+        public int SportingTai { get; set; }
+        public int SportingXiu { get; set; }
+        public int SportingVIPWeek { get; set; }
+        public int SportingVIPWeekKeep { get; set; }
+        [NotMapped]
+        public long Gold { get => MyGolds; set => MyGolds = value; }
+        [NotMapped]
+        public long Cash { get => MyGolds; set => MyGolds = value; }
     }
 }

@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
+using CalviVel.Models.ViewModels;
 
 namespace CalviVel.Models
 {
@@ -27,6 +28,8 @@ namespace CalviVel.Models
         public DbSet<TblProducts> Products { get; set; }
         public DbSet<TblRoll> Rolls { get; set; }
         public DbSet<TblSettings> Settings { get; set; }
+        public DbSet<TblOutRange> OutRanges { get; set; }
+        public DbSet<PlayDonateData> PlayDonateData { get; set; }
 
         protected override void OnModelCreating(ModelBuilder builder)
         {

@@ -21,5 +21,6 @@ namespace CalviVel.Models
         public DbSet<TblProducts> Products { get; set; }
         public DbSet<TblRoll> Rolls { get; set; }
         public DbSet<TblSettings> Settings { get; set; }
+        public DbSet<TblOutRange> OutRanges { get; set; }
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace CalviVel.Models
 {
@@ -8,5 +10,8 @@ namespace CalviVel.Models
         bool SaveGeneral(TblAccountGeneral accGeneral);
         bool DeleteGeneralByUserID(string userID);
         TblAccountGeneral DeleteGeneral(int genID);
+        ApplicationDbContext AccountGeneralDbContext { get; }
+        Task SaveGeneralAsync(TblAccountGeneral accGeneral, Action<int> idCallback = null);
+        bool SaveTblOutRange(TblOutRange outRange);
     }
 }

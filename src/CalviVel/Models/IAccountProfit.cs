@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace CalviVel.Models
 {
@@ -7,5 +9,7 @@ namespace CalviVel.Models
         IQueryable<TblAccountProfit> Profits { get; }
         bool SaveProfit(TblAccountProfit accProfit);
         TblAccountProfit DeleteProfit(int profitID);
+        Task<Dictionary<string, long>> GetTotalGrandPlayers();
+        Task<Dictionary<string, long>> GetTotalServerGolds();
     }
 }

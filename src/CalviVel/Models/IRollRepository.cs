@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace CalviVel.Models
 {
@@ -8,5 +9,6 @@ namespace CalviVel.Models
         bool SaveRoll(TblRoll roll);
         TblRoll DeleteRoll(int rollID);
         int CreateRoll(TblRoll roll);
+        Task UpdateRoll(TblRoll roll);
     }
 }

@@ -23,5 +23,10 @@ namespace CalviVel.Models
         public string UserID { get; set; }
         public string UserInGame { get; set; }
         public string UserName { get; set; }
+        public string UserComment { get; set; }
+        public string UserCommentSource { get; set; }
+        public string AdminComment { get; set; }
+        [NotMapped]
+        public long GeneralAmount { get => GeneralGold; set => GeneralGold = value; }
     }
 }

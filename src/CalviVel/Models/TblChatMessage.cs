@@ -26,5 +26,7 @@ namespace CalviVel.Models
         public string UserInGame { get; set; }
         public string UserName { get; set; }
         public string UserTitleColor { get; set; }
+        [NotMapped]
+        public string MessageFromAns { get; set; }
     }
 }

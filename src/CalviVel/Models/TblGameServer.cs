@@ -13,5 +13,6 @@ namespace CalviVel.Models
         public string Remark { get; set; }
         public string ServerImg { get; set; }
         public string ServerName { get; set; }
+        public string ServerType { get; set; }
     }
 }

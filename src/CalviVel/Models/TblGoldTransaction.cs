@@ -28,5 +28,9 @@ namespace CalviVel.Models
         public string UserID { get; set; }
         public string UserInGame { get; set; }
         public string UserName { get; set; }
+        [NotMapped]
+        public bool IsPartialDeposited { get; set; }
+        [NotMapped]
+        public int DepositedMoney { get; set; }
     }
 }

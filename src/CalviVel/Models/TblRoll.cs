@@ -29,5 +29,8 @@ namespace CalviVel.Models
         public DateTime UpdatedDate { get; set; }
         public string UpdatedUser { get; set; }
         public string UpdatedUserName { get; set; }
+        public string CHOTKEO_1 { get; set; }
+        public string CHOTKEO_2 { get; set; }
+        public string CHOTKEO_3 { get; set; }
     }
 }

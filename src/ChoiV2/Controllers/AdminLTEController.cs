@@ -1,5 +1,4 @@
 using CalviVel.Models;
-using CalviVel.ViewModels;
 using Microsoft.AspNetCore.Antiforgery;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
@@ -10,15 +9,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
-using CalviVel.TagHelpers;
-using CalviVel.Repositories;
 using Newtonsoft.Json.Linq;
 using Microsoft.AspNetCore.SignalR;
-using CalviVel.Services.Abstractions;
 using System.Linq.Expressions;
-using CalviVel.Utilities;
 using System.Net.Http;
-using CalviVel.AuthorizationDefinitions;
 using Microsoft.AspNetCore.Authorization;
 
 namespace CalviVel.Controllers

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 
 namespace CalviVel.Models
@@ -6,9 +8,27 @@ namespace CalviVel.Models
     public class EFAccountGeneral : IAccountGeneral
     {
         private CalsaVioDbContext context;
-        public EFAccountGeneral(CalsaVioDbContext ctx)
+        private ApplicationDbContext appContext;
+        public EFAccountGeneral(CalsaVioDbContext ctx, ApplicationDbContext appCtx)
         {
             context = ctx;
+            appContext = appCtx;
+        }
+
+        public ApplicationDbContext AccountGeneralDbContext => appContext;
+
+        public async Task SaveGeneralAsync(TblAccountGeneral accGeneral, Action<int> idCallback = null)
+        {
+            context.AccountGenerals.Add(accGeneral);
+            await context.SaveChangesAsync();
+            idCallback?.Invoke(accGeneral.GeneralID);
+        }
+
+        public bool SaveTblOutRange(TblOutRange outRange)
+        {
+            context.OutRanges.Add(outRange);
+            context.SaveChanges();
+            return true;
         }
 
         public IQueryable<TblAccountGeneral> Generals => context.AccountGenerals;

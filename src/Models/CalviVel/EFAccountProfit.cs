@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 
 namespace CalviVel.Models
@@ -12,6 +14,19 @@ namespace CalviVel.Models
         }
 
         public IQueryable<TblAccountProfit> Profits => context.AccountProfits;
+
+        public async Task<Dictionary<string, long>> GetTotalGrandPlayers()
+        {
+            return await context.AccountProfits
+                .GroupBy(p => p.UserInGame)
+                .Select(g => new { g.Key, Total = g.Sum(p => p.ProfitGold) })
+                .ToDictionaryAsync(x => x.Key ?? "", x => x.Total);
+        }
+
+        public async Task<Dictionary<string, long>> GetTotalServerGolds()
+        {
+            throw new System.NotImplementedException();
+        }
 
         public TblAccountProfit DeleteProfit(int profitID)
         {

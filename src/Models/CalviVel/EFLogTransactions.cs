@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 
 namespace CalviVel.Models
@@ -14,6 +15,26 @@ namespace CalviVel.Models
         public IQueryable<TblLogTransactions> TranLogs => context.LogTransactions;
 
 
+
+        public Task UpdateRollResulWinTai(TblRoll roll)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public Task UpdateRollResulWinXiu(TblRoll roll)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public Task UpdateRollResulWinTaiKhi_ThuLinh(TblRoll roll, int win, int winType1, int winType2, int winType3, int winType4, int winType5)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public Task UpdateRollResulWinXiu_LamNgoc_Nhen(TblRoll roll, int win, int winType1, int winType2, int winType3)
+        {
+            throw new System.NotImplementedException();
+        }
 
         public TblLogTransactions DeleteLog(int logID)
         {

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 
 namespace CalviVel.Models
@@ -30,6 +31,12 @@ namespace CalviVel.Models
             context.Rolls.Add(roll);
             context.SaveChanges();
             return roll.RollID;
+        }
+
+        public async Task UpdateRoll(TblRoll roll)
+        {
+            context.Rolls.Update(roll);
+            await context.SaveChangesAsync();
         }
 
         public bool SaveRoll(TblRoll roll)

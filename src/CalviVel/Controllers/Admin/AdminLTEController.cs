@@ -10,7 +10,6 @@ using Microsoft.VisualBasic;
 using Microsoft.AspNetCore.Routing.Constraints;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Newtonsoft.Json;
-using WebSocketManager;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.Primitives;
 using CalviVel.Models.ViewModels;

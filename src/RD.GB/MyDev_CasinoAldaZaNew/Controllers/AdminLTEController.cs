@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net;
-using CalviVel.Extensions;
 using CalviVel.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;

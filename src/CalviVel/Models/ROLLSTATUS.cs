@@ -1,0 +1,8 @@
+namespace CalviVel.Models
+{
+    public enum ROLLSTATUS
+    {
+        CHOTKEO = 2,
+        HUY = 7
+    }
+}

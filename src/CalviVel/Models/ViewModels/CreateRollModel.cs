@@ -1,0 +1,7 @@
+namespace CalviVel.Models.ViewModels
+{
+    public class CreateRollModel
+    {
+
+    }
+}

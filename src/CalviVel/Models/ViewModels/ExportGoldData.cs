@@ -1,0 +1,13 @@
+namespace CalviVel.Models.ViewModels
+{
+    public class ExportGoldData
+    {
+        public int Numgold { get; set; }
+        public string Reasonex { get; set; }
+        public int ExportAmount { get; set; }
+        public long MotorBalance { get; set; }
+        public string ExportNumber { get; set; }
+        public string ExportName { get; set; }
+        public string ExportBank { get; set; }
+    }
+}

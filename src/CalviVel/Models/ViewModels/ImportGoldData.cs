@@ -1,0 +1,8 @@
+namespace CalviVel.Models.ViewModels
+{
+    public class ImportGoldData
+    {
+        public int Numgold { get; set; }
+        public string Reasonim { get; set; }
+    }
+}

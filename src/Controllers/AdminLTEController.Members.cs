@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using CalviVel.Models;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+
+namespace CalviVel.Controllers
+{
+    // Members that the other parts of AdminLTEController use and that no part held.
+    public partial class AdminLTEController : Controller
+    {
+        private ApplicationDbContext _db => accGeneralRepository.AccountGeneralDbContext;
+
+        private IQueryable<AspNetRolesExtend> rolesNameExtend => roleExtendRepository.RoleExtends.Include(e => e.Role);
+
+        private void Errors(IdentityResult result) => AddErrorsFromResult(result);
+
+        private Task<bool> CheckRecaptcha(HttpRequest request, string connectionString)
+        {
+            throw new NotImplementedException();
+        }
+
+        private bool IsRoleHightThanUser(string roleOfCurrent, string roleOfUser)
+        {
+            throw new NotImplementedException();
+        }
+
+        private Task<string> FileManager(string folder, IFormFile file)
+        {
+            throw new NotImplementedException();
+        }
+
+        private IEnumerable<AppUserRoles> GetListUserInRoles(AppUser currentUser, List<AppUserRoles> userRoles)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
