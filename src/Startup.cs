@@ -1,6 +1,7 @@
 using System.Text.Encodings.Web;
 using System.Text.Unicode;
 using CalviVel.Models;
+using CalviVel.Stubs;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Identity;
@@ -42,6 +43,7 @@ namespace CalviVel
                 opts.LoginPath = "/Account/Login";
                 opts.AccessDeniedPath = "/Account/AccessDenied";
             });
+            services.AddAuthentication().AddExternalSignInStandIn("Google", "Facebook", "Twitter", "Microsoft");
 
             services.AddTransient<IAccountGeneral, EFAccountGeneral>();
             services.AddTransient<IAccountProfit, EFAccountProfit>();
