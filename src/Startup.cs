@@ -3,6 +3,7 @@ using System.Text.Unicode;
 using CalviVel.Models;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -60,6 +61,8 @@ namespace CalviVel
             services.AddTransient<IProductsRepository, EFProductsRepository>();
             services.AddTransient<IRollRepository, EFRollRepository>();
             services.AddTransient<ISettingsRepository, EFSettingsRepository>();
+            services.AddScoped<TblCarts>(sp => TblCarts.GetCart(sp));
+            services.AddSingleton<IHttpContextAccessor, HttpContextAccessor>();
 
             services.Configure<WebEncoderOptions>(opts => opts.TextEncoderSettings = new TextEncoderSettings(UnicodeRanges.All));
             services.AddMemoryCache();
