@@ -24,9 +24,14 @@ namespace CalviVel.Controllers
             throw new NotImplementedException();
         }
 
+        // The role order that RolesManager lists, highest first.
         private bool IsRoleHightThanUser(string roleOfCurrent, string roleOfUser)
         {
-            throw new NotImplementedException();
+            List<string> order = new List<string> { "SuperAdmins", "Admins", "Moderators", "Roller",
+                "Vip5", "Vip4", "Vip3", "Vip2", "Vip1", "Vip0", "Promotion", "Test" };
+            int current = order.IndexOf(roleOfCurrent);
+            int user = order.IndexOf(roleOfUser);
+            return current >= 0 && (user < 0 || current < user);
         }
 
         private Task<string> FileManager(string folder, IFormFile file)
