@@ -39,9 +39,13 @@ namespace CalviVel.Controllers
             throw new NotImplementedException();
         }
 
+        // One row for each user whose every role ranks below one of the current user's roles.
         private IEnumerable<AppUserRoles> GetListUserInRoles(AppUser currentUser, List<AppUserRoles> userRoles)
         {
-            throw new NotImplementedException();
+            List<string> mine = userRoles.Where(r => r.UserId == currentUser.Id).Select(r => r.Role.Name).ToList();
+            return userRoles.GroupBy(r => r.UserId)
+                .Where(g => g.Key != currentUser.Id && g.All(r => mine.Any(m => IsRoleHightThanUser(m, r.Role.Name))))
+                .Select(g => g.First()).ToList();
         }
     }
 }

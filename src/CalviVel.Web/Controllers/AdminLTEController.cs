@@ -77,7 +77,7 @@ namespace CalviVel.Controllers
                 else if (IsValidAvatarFile(file))
                 {
                     string oldAvatar = _AppUser.Avatar;
-                    string folder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot\\User\\profile\\" + _AppUser.Id + "\\");
+                    string folder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot/User/profile/" + _AppUser.Id + "/");
                     if (!Directory.Exists(folder))
                     {
                         try
@@ -91,11 +91,11 @@ namespace CalviVel.Controllers
                     }
                     if (Directory.Exists(folder))
                     {
-                        string filePath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot\\User\\profile\\" + _AppUser.Id + "\\", DateTime.Now.ToString("yyyyMMddHHmmss_") + Path.GetFileName(file.FileName));
+                        string filePath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot/User/profile/" + _AppUser.Id + "/", DateTime.Now.ToString("yyyyMMddHHmmss_") + Path.GetFileName(file.FileName));
                         using (var stream = new FileStream(filePath, FileMode.Create))
                         {
                             await file.CopyToAsync(stream);
-                            _AppUser.Avatar = filePath.Substring(filePath.IndexOf("\\User\\profile"));
+                            _AppUser.Avatar = filePath.Substring(filePath.IndexOf("/User/profile"));
                             if (oldAvatar != null && !oldAvatar.Equals("") && !oldAvatar.Equals(noAvatar))
                             {
                                 string oldPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot" + oldAvatar);

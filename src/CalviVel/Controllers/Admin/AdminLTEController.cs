@@ -80,7 +80,7 @@ namespace CalviVel.Controllers
             long Total_Export = exports.Sum(p => p.GeneralGold);
             long Total_Have = 0;
 
-            foreach(var user in userManager.Users)
+            foreach(var user in userManager.Users.ToList())
             {
                 var _userRoles = await userManager.GetRolesAsync(user);
                 var userRoles = new List<String>(_userRoles);
@@ -107,7 +107,7 @@ namespace CalviVel.Controllers
         #region CenterManagement
         public async Task<IActionResult> CenterManagement()
         {
-            var gameServers = gameServerRepository.GameServers;
+            var gameServers = gameServerRepository.GameServers.ToList();
             var Generals_NAP = accGeneralRepository.Generals.Where(g => g.GeneralType.Equals("NAP_GOLD") && g.GeneralStatus == 2);
             var Generals_RUT = accGeneralRepository.Generals.Where(g => g.GeneralType.Equals("RUT_GOLD") && g.GeneralStatus == 2);
 
@@ -140,7 +140,7 @@ namespace CalviVel.Controllers
                 //Find Have
                 List<String> userRoles;
                 IList<String> _userRoles;
-                foreach (var user in userManager.Users)
+                foreach (var user in userManager.Users.ToList())
                 {
                     if (user.GameServerID != gs.ID) continue;
                     _userRoles = await userManager.GetRolesAsync(user);
