@@ -15,7 +15,7 @@ namespace CalviVel.Controllers
       try
       {
       List<AppUser> closs = new List<AppUser>();
-      foreach (var user in userManager.Users)
+      foreach (var user in userManager.Users.ToList())
       {
         List<String> troLe = userManager.GetRolesAsync(user).Result.ToList();
         if (troLe.Count > 0 && !user.UserName.Equals("boss"))

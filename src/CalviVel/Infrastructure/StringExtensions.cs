@@ -2,9 +2,10 @@ namespace CalviVel.Infrastructure
 {
     public static class StringExtensions
     {
-        public static string Filtering(this string value, char keep)
+        // The text without the character given (null stays null).
+        public static string Filtering(this string value, char removed)
         {
-            throw new System.NotImplementedException();
+            return value?.Replace(removed.ToString(), string.Empty);
         }
     }
 }

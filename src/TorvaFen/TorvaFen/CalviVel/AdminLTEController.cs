@@ -385,7 +385,7 @@ namespace CalviVel.Controllers {
             model.Collections = new System.Collections.Generic.List<RoleUsersCollection>();
 
             // Lay tat ca cac role tru Admins, Moderators, SuperAdmins
-            var allRoles = roleExtendRepository.RoleExtends.OrderBy(r => r.Orders);
+            var allRoles = roleExtendRepository.RoleExtends.OrderBy(r => r.Orders).ToList();
             RoleUsersCollection col;
             System.Collections.Generic.List<AppUser> tempUsers;
             foreach(AspNetRolesExtend rExt in allRoles)
@@ -426,7 +426,7 @@ namespace CalviVel.Controllers {
             AppUser cUser = CurrentUserOnly();
 
             IQueryable<AspNetRolesExtend> allRoles = roleExtendRepository.RoleExtends.OrderBy(r => r.Orders);
-            foreach(AspNetRolesExtend rExt in allRoles)
+            foreach(AspNetRolesExtend rExt in allRoles.ToList())
             {
                 if(!rExt.RoleName.Equals("SuperAdmins") && !rExt.RoleName.Equals("Admins") && !rExt.RoleName.Equals("Moderators"))
                 {
@@ -459,7 +459,7 @@ namespace CalviVel.Controllers {
             model.Collections = new System.Collections.Generic.List<RoleUsersCollection>();
 
             // Lay tat ca cac role tru Admins, Moderators, SuperAdmins
-            var allRoles = roleExtendRepository.RoleExtends.OrderBy(r => r.Orders);
+            var allRoles = roleExtendRepository.RoleExtends.OrderBy(r => r.Orders).ToList();
             RoleUsersCollection col;
             System.Collections.Generic.List<AppUser> tempUsers;
             foreach(AspNetRolesExtend rExt in allRoles)
@@ -506,7 +506,7 @@ namespace CalviVel.Controllers {
 
         private async Task<bool> ReCalculateVIP()
         {
-            var allRoles = roleExtendRepository.RoleExtends.OrderBy(r => r.Orders);
+            var allRoles = roleExtendRepository.RoleExtends.OrderBy(r => r.Orders).ToList();
 
             foreach(AspNetRolesExtend rExt in allRoles)
             {
@@ -527,7 +527,7 @@ namespace CalviVel.Controllers {
 
         private async Task<bool> ReCalculateVIP_Ver2()
         {
-            var allRoles = roleExtendRepository.RoleExtends.OrderBy(r => r.Orders);
+            var allRoles = roleExtendRepository.RoleExtends.OrderBy(r => r.Orders).ToList();
 
             int tmpPointTaiVIP = 0;
             int tmpPointXiuVIP = 0;
