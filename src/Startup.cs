@@ -1,11 +1,13 @@
 using System.Text.Encodings.Web;
 using System.Text.Unicode;
+using CalviVel.Infrastructure;
 using CalviVel.Models;
 using CalviVel.Stubs;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -70,6 +72,7 @@ namespace CalviVel
             services.AddMemoryCache();
             services.AddSession();
             services.AddMvc();
+            services.Configure<MvcOptions>(opts => opts.InputFormatters.Add(new FormBodyInputFormatter()));
         }
 
         public void Configure(IApplicationBuilder app, IHostingEnvironment env)

@@ -44,6 +44,7 @@ namespace CalviVel.Controllers
                 return RedirectToAction(nameof(RollingControl));
             }
             AppUser currentAdmin = CurrentUserOnly();
+            roll.Finished_Time = DateTime.Now;
             List<TblGoldTransaction> pList = tranRepository.Transactions.Where(t => t.RollID == roll.RollID).ToList();
             IEnumerable<TblGoldTransaction> taiList = pList.Where(t =>
                 t.CreatedDate >= roll.Started_Time && t.CreatedDate <= roll.Finished_Time &&
@@ -186,6 +187,7 @@ namespace CalviVel.Controllers
                 return NotFound();
             }
             AppUser currentAdmin = CurrentUserOnly();
+            roll.Finished_Time = DateTime.Now;
             List<TblGoldTransaction> pList = tranRepository.Transactions.Where(t => t.RollID == roll.RollID).ToList();
             IEnumerable<TblGoldTransaction> taiList = pList.Where(t =>
                 t.CreatedDate >= roll.Started_Time && t.CreatedDate <= roll.Finished_Time &&

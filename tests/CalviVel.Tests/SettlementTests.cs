@@ -1,0 +1,224 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
+using System.Threading.Tasks;
+using CalviVel.Models;
+using Xunit;
+
+namespace CalviVel.Tests
+{
+    // Closing the betting of a roll (chốt kèo) and settling it for Tài or Xỉu, as boss from RollingControl.
+    // The bets are written straight into the database: placing them is another screen's job.
+    public class SettlementTests
+    {
+        private SiteFactory site = SiteFactory.Shared;
+        private const string Control = "/AdminLTE/RollingControl";
+
+        private async Task<string> Player()
+        {
+            string name = await site.NewBrowser().Register();
+            site.Change(db => db.Users.First(u => u.UserName == name).MyGolds = 1000);
+            return name;
+        }
+
+        private int NewRoll(int status = 1)
+        {
+            var roll = new TblRoll { RollStatus = status, TAI_XIU = "", Started_Time = DateTime.Now.AddMinutes(-1),
+                CreatedDate = DateTime.Now, ChotKeoDate = DateTime.Now, UpdatedDate = DateTime.Now };
+            roll.Finished_Time = status == 1 ? roll.Started_Time : DateTime.Now;
+            site.Change(db => db.Rolls.Add(roll));
+            return roll.RollID;
+        }
+
+        private void Bet(string user, int roll, string type, int gold, int secondsAgo)
+        {
+            site.Change(db =>
+            {
+                AppUser u = db.Users.First(x => x.UserName == user);
+                db.TblGoldTransactions.Add(new TblGoldTransaction { UserID = u.Id, UserName = u.UserName, UserInGame = u.InGame,
+                    RollID = roll, TransactionType = type, TransactionName = type, TransactionGold = gold, TransactionStatus = 1,
+                    CreatedDate = DateTime.Now.AddSeconds(-secondsAgo), ApprovedDate = DateTime.Now, UpdatedDate = DateTime.Now });
+            });
+        }
+
+        // A roll whose betting is closed: a bets Tài 100, b bets Xỉu 100.
+        private int ClosedRoll(string a, string b)
+        {
+            int roll = NewRoll(2);
+            Bet(a, roll, "DAT_TAI", 100, 30);
+            Bet(b, roll, "DAT_XIU", 100, 20);
+            return roll;
+        }
+
+        private TblRoll Roll(int id) => site.Db(db => db.Rolls.First(r => r.RollID == id));
+        private AppUser User(string name) => site.Db(db => db.Users.First(u => u.UserName == name));
+        private int[] Bets(int roll, string type) => site.Db(db => db.TblGoldTransactions.Where(t => t.RollID == roll && t.TransactionType == type)
+            .OrderBy(t => t.CreatedDate).Select(t => t.TransactionGold).ToArray());
+        private string Logs(int roll) => site.Db(db => string.Join(",", db.LogTransactions.Where(l => l.RollID == roll)
+            .OrderBy(l => l.ID).Select(l => l.UserName + ":" + l.ResultType + ":" + l.GoldGet)));
+        private long Profit(int roll) => site.Db(db => db.AccountProfits.Where(p => p.RollID == roll).Sum(p => p.ProfitGold));
+
+        private static async Task<JsonElement> Json(HttpResponseMessage res) =>
+            JsonDocument.Parse(await res.Content.ReadAsStringAsync()).RootElement;
+
+        private void SetClockReplay(bool on) => site.Change(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC").HAVE_REPLAY = on);
+        private void SetReplaySetting(string v) => site.Change(db => db.Settings.First(s => s.SettingCode == "REPLAY").SettingContent = v);
+        // Leaves no roll of these tests taking bets or closed, so no other test takes it for the current roll.
+        private void Retire(params int[] ids) => site.Change(db =>
+        {
+            foreach (TblRoll r in db.Rolls.Where(r => ids.Contains(r.RollID) && (r.RollStatus == 1 || r.RollStatus == 2))) r.RollStatus = 7;
+        });
+
+        [Fact]
+        public async Task ChotKeoClosesBettingAndRefundsTheLargerSide()
+        {
+            string a = await Player(), b = await Player();
+            int roll = NewRoll();
+            Bet(a, roll, "DAT_TAI", 100, 50);
+            Bet(b, roll, "DAT_TAI", 200, 40);
+            Bet(b, roll, "DAT_XIU", 150, 30);
+            Browser admin = await Browser.Admin();
+            Assert.Contains("/AdminLTE/ChotKeo", await admin.Get(Control));
+            JsonElement res = await Json(await admin.Post(Control, "/AdminLTE/ChotKeo", ("Rollid", roll.ToString())));
+            Assert.Equal("OK", res.GetProperty("error").GetString());
+            Assert.Equal(b, res.GetProperty("ckok")[0].GetProperty("usernameclient").GetString());
+            TblRoll closed = Roll(roll);
+            Assert.Equal((2, 150L, 150L, 2, 1), (closed.RollStatus, closed.Total_TAI, closed.Total_XIU, closed.Total_Nguoi_Dat_TAI, closed.Total_Nguoi_Dat_XIU));
+            Assert.Equal(new[] { 100, 50 }, Bets(roll, "DAT_TAI"));
+            Assert.Equal(1150, User(b).MyGolds);
+            Assert.Equal(b + ":Trả lại:150", Logs(roll));
+            Retire(roll);
+        }
+
+        [Fact]
+        public async Task RefundGoesToTheLastBetsInTimeOrder()
+        {
+            string a = await Player(), b = await Player();
+            int roll = NewRoll();
+            Bet(a, roll, "DAT_XIU", 100, 50);
+            Bet(b, roll, "DAT_XIU", 100, 40);
+            Bet(a, roll, "DAT_XIU", 100, 30);
+            Bet(b, roll, "DAT_TAI", 150, 20);
+            Browser admin = await Browser.Admin();
+            string page = await admin.PostText(Control, "/AdminLTE/CloseRoll", ("id", roll.ToString()));
+            Assert.Contains("Đã chốt kèo thành công.", page);
+            Assert.Equal(new[] { 100, 50, 0 }, Bets(roll, "DAT_XIU"));
+            Assert.Equal((1100L, 1050L), (User(a).MyGolds, User(b).MyGolds));
+            Assert.Equal(2, Roll(roll).RollStatus);
+            Retire(roll);
+        }
+
+        [Fact]
+        public async Task FinishKhiPaysTaiWinnersByPercentReturn()
+        {
+            string a = await Player(), b = await Player();
+            int roll = ClosedRoll(a, b);
+            Browser admin = await Browser.Admin();
+            var json = new StringContent("{\"Rollid\":" + roll + "}", Encoding.UTF8, "application/json");
+            JsonElement res = await Json(await admin.Client.PostAsync("/AdminLTE/FinishKhi", json));
+            Assert.Equal("OK", res.GetProperty("ecode").GetString());
+            Assert.Equal(1195, User(a).MyGolds);
+            Assert.Equal((1000L, 100L), (User(b).MyGolds, User(b).GoldLost));
+            Assert.Equal(a + ":Thắng:195," + b + ":Thua:0", Logs(roll));
+            Assert.Equal(5, Profit(roll));
+            Assert.Equal("TAI", Roll(roll).TAI_XIU);
+            Assert.False(site.Db(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC").IS_RUNNING));
+        }
+
+        [Fact]
+        public async Task FinishLamNgocPaysXiuWinners()
+        {
+            string a = await Player(), b = await Player();
+            int roll = ClosedRoll(a, b);
+            Browser admin = await Browser.Admin();
+            JsonElement res = await Json(await admin.Post(Control, "/AdminLTE/FinishLamNgoc", ("Rollid", roll.ToString())));
+            Assert.Equal("OK", res.GetProperty("key").GetString());
+            Assert.Equal((1000L, 100L), (User(a).MyGolds, User(a).GoldLost));
+            Assert.Equal(1195, User(b).MyGolds);
+            Assert.Equal(b + ":Thắng:195," + a + ":Thua:0", Logs(roll));
+            Assert.Equal(5, Profit(roll));
+            TblRoll done = Roll(roll);
+            Assert.Equal((3, "XIU", @"\User\linhvat\linhvat_no1.png"), (done.RollStatus, done.TAI_XIU, done.RS_IMG));
+        }
+
+        [Fact]
+        public async Task RollNotInTheRightStatusIsRefused()
+        {
+            string a = await Player(), b = await Player();
+            int open = NewRoll();
+            Bet(a, open, "DAT_TAI", 100, 30);
+            Bet(b, open, "DAT_XIU", 100, 20);
+            int closed = NewRoll(2);
+            Browser admin = await Browser.Admin();
+            try
+            {
+                JsonElement khi = await Json(await admin.Post(Control, "/AdminLTE/FinishKhi", ("Rollid", open.ToString())));
+                Assert.Equal("Không có vòng roll nào đã chốt kèo.", khi.GetProperty("message").GetString());
+                Assert.Contains("Đang rolling nên không thực hiện được.", await admin.PostText(Control, "/AdminLTE/ChangeStatus", ("id", open.ToString())));
+                JsonElement ck = await Json(await admin.Post(Control, "/AdminLTE/ChotKeo", ("Rollid", closed.ToString())));
+                Assert.Equal("NG", ck.GetProperty("error").GetString());
+                Assert.Contains("Vòng roll này đã được chốt kèo.", await admin.PostText(Control, "/AdminLTE/CloseRoll", ("id", closed.ToString())));
+                JsonElement none = await Json(await admin.Post(Control, "/AdminLTE/OpenRoll", ("Rollid", "0")));
+                Assert.Equal("Vòng roll không tồn tại.", none.GetProperty("message").GetString());
+                Assert.Equal((1, 2), (Roll(open).RollStatus, Roll(closed).RollStatus));
+                Assert.Equal((1000L, 1000L), (User(a).MyGolds, User(b).MyGolds));
+                Assert.Equal("", Logs(open));
+            }
+            finally { Retire(open, closed); }
+        }
+
+        [Fact]
+        public async Task ReplayOpensANewRoll()
+        {
+            string a = await Player(), b = await Player();
+            int byClock = ClosedRoll(a, b), bySetting = ClosedRoll(a, b);
+            Browser admin = await Browser.Admin();
+            int newByClock = 0, newBySetting = 0;
+            SetClockReplay(true);
+            try
+            {
+                JsonElement res = await Json(await admin.Post(Control, "/AdminLTE/OpenRoll", ("Rollid", byClock.ToString())));
+                Assert.Equal("yes", res.GetProperty("havereplay").GetString());
+                newByClock = res.GetProperty("newroll").GetInt32();
+                Assert.True(newByClock > byClock);
+                Assert.Equal((1, 3), (Roll(newByClock).RollStatus, Roll(byClock).RollStatus));
+                TblClock clock = site.Db(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC"));
+                Assert.Equal((newByClock, true), (clock.CURRENT_ROLL_ID, clock.IS_RUNNING));
+            }
+            finally { SetClockReplay(false); Retire(newByClock); }
+            SetReplaySetting("yes");
+            try
+            {
+                await admin.Post(Control, "/AdminLTE/FinishDalneVioData", ("id", bySetting.ToString()));
+                newBySetting = site.Db(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC").CURRENT_ROLL_ID);
+                Assert.True(newBySetting > bySetting);
+                Assert.Equal(1, Roll(newBySetting).RollStatus);
+                Assert.Equal((3, "XIU"), (Roll(bySetting).RollStatus, Roll(bySetting).TAI_XIU));
+            }
+            finally { SetReplaySetting("no"); Retire(newBySetting); }
+        }
+
+        [Fact]
+        public async Task CreateAccountMakesTheAccountInTheChosenOrDefaultRole()
+        {
+            Browser admin = await Browser.Admin();
+            string vip2 = site.Db(db => db.Roles.First(r => r.Name == "Vip2").Id);
+            int server = site.Db(db => db.GameServers.First().ID);
+            string chosen = SiteFactory.Unique("acc"), plain = SiteFactory.Unique("acc");
+            HttpResponseMessage res = await admin.Post("/AdminLTE/CreateAccount", "/AdminLTE/CreateAccount", ("Name", chosen),
+                ("Email", chosen + "@x.vn"), ("Password", "secret1"), ("InGame", chosen + "ig"), ("GameServerID", server.ToString()), ("RoleID", vip2));
+            Assert.EndsWith("/AdminLTE/UserManager", res.RequestMessage.RequestUri.AbsolutePath);
+            await admin.Post("/AdminLTE/CreateAccount", "/AdminLTE/CreateAccount", ("Name", plain),
+                ("Email", plain + "@x.vn"), ("Password", "secret1"), ("InGame", plain + "ig"), ("GameServerID", server.ToString()), ("RoleID", ""));
+            string Role(string name) => site.Db(db => db.UserRoles.Where(r => r.User.UserName == name).Select(r => r.Role.Name).Single());
+            Assert.Equal(("Vip2", "Vip0"), (Role(chosen), Role(plain)));
+            AppUser made = User(chosen);
+            Assert.Equal(("[Tên hiển thị]", chosen + "ig", 0L), (made.FullName, made.InGame, made.MyGolds));
+            string again = await admin.PostText("/AdminLTE/CreateAccount", "/AdminLTE/CreateAccount", ("Name", chosen),
+                ("Email", chosen + "@x.vn"), ("Password", "secret1"), ("GameServerID", server.ToString()));
+            Assert.Contains("is already taken", again);
+        }
+    }
+}
