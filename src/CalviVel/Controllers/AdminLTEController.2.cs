@@ -72,6 +72,10 @@ namespace CalviVel.Controllers
 
             accProfitRepository.SaveProfit(profit);
 
+            pdonatedata.TransDateTime = DateTime.Now;
+            _db.PlayDonateData.Add(pdonatedata);
+            await _db.SaveChangesAsync();
+
             general = null;
             return Json(new
             {

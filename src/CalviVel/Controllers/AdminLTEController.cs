@@ -18,6 +18,7 @@ using CalviVel.Models;
 using CalviVel.Models.ViewModels;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Analytics.v3;
 using Google.Apis.Services;
@@ -33,7 +34,7 @@ namespace CalviVel.Controllers
         {
             List<AppUserRoles> dataTemp = new List<AppUserRoles>();
             List<string> tempRName = null;
-            foreach (AppUser user in userManager.Users)
+            foreach (AppUser user in userManager.Users.ToList())
             {
                 tempRName = userManager.GetRolesAsync(user).Result.ToList();
                 if (tempRName.Count > 0 && !user.UserName.Equals("boss"))
@@ -118,7 +119,7 @@ namespace CalviVel.Controllers
         {
             List<AppUserRoles> dataTemp = new List<AppUserRoles>();
             List<string> tempRName = null;
-            foreach (AppUser user in userManager.Users)
+            foreach (AppUser user in userManager.Users.ToList())
             {
                 tempRName = userManager.GetRolesAsync(user).Result.ToList();
                 if (tempRName.Count > 0 && !user.UserName.Equals("boss"))
@@ -181,9 +182,9 @@ namespace CalviVel.Controllers
 
         [HttpGet]
         [AutoValidateAntiforgeryToken]
-        public IActionResult GetPublicIP()
+        public IActionResult GetPublicIP([FromServices] IConfiguration config)
         {
-            string externalip = new WebClient().DownloadString("http://checkip.dyndns.org/");
+            string externalip = new WebClient().DownloadString(config["Data:CheckIP:Url"]);
             externalip = (new Regex(@"\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}"))
             .Matches(externalip)[0].ToString();
 
@@ -299,6 +300,7 @@ namespace CalviVel.Controllers
                         string strRoleName = ToUser.UserRank <= 10 ? "DÂN ĐEN" : roleExToUser.RoleNameFake;
                         FromUser.Gold -= pdonatedata.Numgold;
                         FromUser.GoldLost += pdonatedata.Numgold;
+                        ToUser.Gold += pdonatedata.Numgold;
 
                         #region Insert into Table TblAccountGeneral
                         TblAccountGeneral general = new TblAccountGeneral();

@@ -24,6 +24,6 @@ namespace CalviVel.Models
         public int RatioTai { get; set; }
         public int RatioXiu { get; set; }
         public string RoleNameFake { get; set; }
-        public int RoleRank { get; set; }
+        public int RoleRank { get; set; } = -1;
     }
 }

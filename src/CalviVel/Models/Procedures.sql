@@ -15,7 +15,7 @@ BEGIN
             "LimitForReset", "LimitMembers", "Orders", "TotalUsers", "IsUsed", "Remark",
             "RatioTai", "RatioXiu", "RoleNameFake", "RoleRank")
         SELECT r."Id", r."Name", '', '', percentreturn, limitforreset, limitmembers, orders,
-            (SELECT count(*) FROM "AspNetUserRoles" ur WHERE ur."RoleId" = r."Id"), isused, remark, 0, 0, r."Name", 0
+            (SELECT count(*) FROM "AspNetUserRoles" ur WHERE ur."RoleId" = r."Id"), isused, remark, 0, 0, r."Name", -1
         FROM "AspNetRoles" r WHERE r."Id" = roleid;
     END IF;
 END $$;

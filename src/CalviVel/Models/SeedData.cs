@@ -14,6 +14,9 @@ namespace CalviVel.Models
     {
         public static readonly string[] Roles = { "SuperAdmins", "Admins", "Moderators", "Roller",
             "Vip5", "Vip4", "Vip3", "Vip2", "Vip1", "Vip0", "Promotion", "Test", "Developers", "CSKH" };
+        // RoleRank of each role's extension (UserDonate matches it with AppUser.UserRank): staff above 15,
+        // Vip0 (DEFAULT_GROUP) 0, the rank every registered player has.
+        public static readonly int[] Ranks = { 19, 18, 17, 16, 15, 14, 13, 12, 11, 0, 1, 2, 3, 4 };
 
         public static void EnsurePopulated(IApplicationBuilder app)
         {
@@ -79,7 +82,9 @@ namespace CalviVel.Models
                             Orders = i + 1,
                             TotalUsers = 0,
                             IsUsed = true,
-                            Remark = ""
+                            Remark = "",
+                            RoleNameFake = role.Name,
+                            RoleRank = Ranks[i]
                         });
                     }
                 }
@@ -103,7 +108,8 @@ namespace CalviVel.Models
                         GameServerName = db.GameServers.First().ServerName,
                         InGame = adminName,
                         TitleColor = "#000000",
-                        EXP_Title = ""
+                        EXP_Title = "",
+                        UserRank = Ranks[0]
                     };
                     IdentityResult result = userManager.CreateAsync(admin, config["Data:AdminUser:Password"]).Result;
                     if (result.Succeeded)

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace CalviVel.Models.ViewModels
 {
     public class ChatData
@@ -8,6 +10,7 @@ namespace CalviVel.Models.ViewModels
         public string Chatusername { get; set; }
         public string Chatavatar { get; set; }
         public string Chattitlecolor { get; set; }
+        [DisplayFormat(ConvertEmptyStringToNull = false)]
         public string Rname { get; set; }
         public string Ravatar { get; set; }
         public string RavatarSmall { get; set; }

@@ -1,8 +1,11 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace CalviVel.Models.ViewModels
 {
     public class ExportGoldData
     {
         public int Numgold { get; set; }
+        [DisplayFormat(ConvertEmptyStringToNull = false)]
         public string Reasonex { get; set; }
         public int ExportAmount { get; set; }
         public long MotorBalance { get; set; }

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using CalviVel.Models;
 
 namespace CalviVel.Models.ViewModels
@@ -7,6 +8,7 @@ namespace CalviVel.Models.ViewModels
         public AppUser C_USER { get; set; }
         public TblSettings ExportGuide { get; set; }
         public int UserExportGold_NumberOfGold { get; set; }
+        [DisplayFormat(ConvertEmptyStringToNull = false)]
         public string UserExportGold_ReasonForExport { get; set; }
         public int ExportGold { get; set; }
         public string ExportBank { get; set; }

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using CalviVel.Models;
 
 namespace CalviVel.Models.ViewModels
@@ -7,6 +8,7 @@ namespace CalviVel.Models.ViewModels
         public AppUser C_USER { get; set; }
         public TblSettings ImportGuide { get; set; }
         public int UserImportGold_NumberOfGold { get; set; }
+        [DisplayFormat(ConvertEmptyStringToNull = false)]
         public string UserImportGold_ReasonForImport { get; set; }
     }
 }

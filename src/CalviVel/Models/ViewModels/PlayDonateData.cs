@@ -11,7 +11,9 @@ namespace CalviVel.Models.ViewModels
         public int InputGoldForDonate { get; set; }
         public string ReasonForDonate { get; set; }
         public int Numgold { get; set; }
+        [DisplayFormat(ConvertEmptyStringToNull = false)]
         public string Touser { get; set; }
+        [DisplayFormat(ConvertEmptyStringToNull = false)]
         public string Reasonim { get; set; }
     }
 }

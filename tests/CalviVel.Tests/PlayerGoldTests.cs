@@ -1,0 +1,266 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using System.Threading.Tasks;
+using CalviVel.Models;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace CalviVel.Tests
+{
+    // Betting, import / export requests, donations, chat, ranks, public IP and ResetVip, as a player does them.
+    public class PlayerGoldTests
+    {
+        private SiteFactory site = SiteFactory.Shared;
+        private const string Form = "/AdminLTE/UserImportGold";
+
+        private static JsonElement Json(string text) => JsonDocument.Parse(text).RootElement;
+        private static string Str(JsonElement e, string name) => e.GetProperty(name).ToString();
+
+        // A registered player with gold, signed in; answers (browser, user name, user id).
+        private async Task<(Browser, string, string)> Player(long gold)
+        {
+            Browser b = site.NewBrowser();
+            string name = await b.Register();
+            site.Change(db => db.Users.First(u => u.UserName == name).MyGolds = gold);
+            return (b, name, site.Db(db => db.Users.First(u => u.UserName == name).Id));
+        }
+
+        private long Gold(string name) => site.Db(db => db.Users.First(u => u.UserName == name).MyGolds);
+
+        // A roll taking bets with the clock CLC pointing at it (roll creation is the admin's job elsewhere);
+        // cancelled afterwards and the clock restored.
+        private async Task WithOpenRoll(Func<int, Task> body)
+        {
+            TblRoll roll = new TblRoll { RollStatus = 1, CreatedDate = DateTime.Now, Started_Time = DateTime.Now, UpdatedDate = DateTime.Now, Duration_Time = 5 };
+            site.Change(db => db.Rolls.Add(roll));
+            int oldRoll = site.Db(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC").CURRENT_ROLL_ID);
+            site.Change(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC").CURRENT_ROLL_ID = roll.RollID);
+            try { await body(roll.RollID); }
+            finally
+            {
+                site.Change(db => db.Rolls.First(r => r.RollID == roll.RollID).RollStatus = 7);
+                site.Change(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC").CURRENT_ROLL_ID = oldRoll);
+            }
+        }
+
+        [Fact]
+        public async Task BetsOnBothSidesAreTransactionsOfTheCurrentRoll()
+        {
+            (Browser b, string name, string id) = await Player(1000);
+            await WithOpenRoll(async roll =>
+            {
+                Assert.Equal("OK", Str(Json(await b.PostText(Form, "/AdminLTE/PlayTaiStore", ("UserID", id), ("TaiTransactionGold", "100"))), "type"));
+                Assert.Equal("OK", Str(Json(await b.PostText(Form, "/AdminLTE/PlayXiuStore", ("UserID", id), ("XiuTransactionGold", "50"))), "type"));
+                Assert.Equal("OK", Str(Json(await b.PostText(Form, "/AdminLTE/LuckyTai", ("UserID", id), ("TaiTransactionGold", "20"))), "message"));
+                JsonElement xiu = Json(await b.PostText(Form, "/AdminLTE/LuckyXiu", ("UserID", id), ("XiuTransactionGold", "30")));
+                Assert.Equal("800", Str(xiu, "myBalance"));
+                var bets = site.Db(db => db.TblGoldTransactions.Where(t => t.UserName == name && t.RollID == roll)
+                    .OrderBy(t => t.TransactionID).Select(t => t.TransactionType + t.TransactionGold).ToList());
+                Assert.Equal(new[] { "DAT_TAI100", "DAT_XIU50", "DAT_TAI20", "DAT_XIU30" }, bets);
+            });
+            Assert.Equal(800, Gold(name));
+        }
+
+        [Fact]
+        public async Task BetsAreRefusedWithoutRollZeroAmountOrAnotherPlayersId()
+        {
+            (Browser b, string name, string id) = await Player(1000);
+            List<int> open = site.Db(db => db.Rolls.Where(r => r.RollStatus == 1).Select(r => r.RollID).ToList());
+            site.Change(db => db.Rolls.Where(r => open.Contains(r.RollID)).ToList().ForEach(r => r.RollStatus = 2));
+            try
+            {
+                Assert.Equal("Hiện tại không nhận kèo.", Str(Json(await b.PostText(Form, "/AdminLTE/PlayTaiStore", ("UserID", id), ("TaiTransactionGold", "10"))), "message"));
+                Assert.Equal("Hiện tại không nhận kèo.", Str(Json(await b.PostText(Form, "/AdminLTE/LuckyXiu", ("UserID", id), ("XiuTransactionGold", "10"))), "text"));
+            }
+            finally { site.Change(db => db.Rolls.Where(r => open.Contains(r.RollID)).ToList().ForEach(r => r.RollStatus = 1)); }
+            string other = site.Db(db => db.Users.First(u => u.UserName == "boss").Id);
+            await WithOpenRoll(async roll =>
+            {
+                Assert.Equal("Bạn chưa đặt cược.", Str(Json(await b.PostText(Form, "/AdminLTE/PlayXiuStore", ("UserID", id), ("XiuTransactionGold", "0"))), "message"));
+                Assert.Equal("Bạn là hàng fake. Vui lòng chơi lại.", Str(Json(await b.PostText(Form, "/AdminLTE/LuckyTai", ("UserID", other), ("TaiTransactionGold", "10"))), "text"));
+            });
+            Assert.Equal(1000, Gold(name));
+            Assert.False(site.Db(db => db.TblGoldTransactions.Any(t => t.UserName == name)));
+        }
+
+        [Fact]
+        public async Task BetNeverTakesMoreGoldThanThePlayerHas()
+        {
+            (Browser b, string name, string id) = await Player(100);
+            await WithOpenRoll(async roll =>
+            {
+                Assert.Equal("Hiện tại số dư của bạn không đủ.", Str(Json(await b.PostText(Form, "/AdminLTE/PlayTaiStore", ("UserID", id), ("TaiTransactionGold", "101"))), "message"));
+                Assert.Equal("Hiện tại số dư của bạn không đủ.", Str(Json(await b.PostText(Form, "/AdminLTE/LuckyXiu", ("UserID", id), ("XiuTransactionGold", "150"))), "text"));
+                Assert.Equal("OK", Str(Json(await b.PostText(Form, "/AdminLTE/PlayXiuStore", ("UserID", id), ("XiuTransactionGold", "100"))), "type"));
+                Assert.Equal("Hiện tại số dư của bạn không còn.", Str(Json(await b.PostText(Form, "/AdminLTE/LuckyTai", ("UserID", id), ("TaiTransactionGold", "1"))), "text"));
+            });
+            Assert.Equal(0, Gold(name));
+            Assert.Equal(100, site.Db(db => db.TblGoldTransactions.Where(t => t.UserName == name).Sum(t => t.TransactionGold)));
+        }
+
+        [Fact]
+        public async Task ImportRequestIsPending()
+        {
+            (Browser b, string name, string id) = await Player(0);
+            Assert.Contains("Nạp Gold", await b.Get(Form));
+            string page = await b.PostText(Form, Form, ("UserImportGold_NumberOfGold", "500"), ("UserImportGold_ReasonForImport", "chuyển khoản"));
+            Assert.Contains("Đã gửi yêu cầu Nạp 500 Gold", page);
+            Assert.Equal("OK", Str(Json(await b.PostText(Form, "/AdminLTE/UserImportGoldJson", ("Numgold", "200"), ("Reasonim", "momo"))), "message"));
+            var rows = site.Db(db => db.TblAccountGenerals.Where(g => g.UserName == name && g.GeneralType == "NAP_GOLD" && g.GeneralStatus == 1)
+                .OrderBy(g => g.GeneralID).Select(g => g.GeneralGold).ToList());
+            Assert.Equal(new long[] { 500, 200 }, rows);
+            Assert.Equal(0, Gold(name));
+        }
+
+        [Fact]
+        public async Task ImportRequestWithoutReasonOrGoldIsRefused()
+        {
+            (Browser b, string name, string id) = await Player(0);
+            Assert.Contains("Thông tin Nạp Gold chưa đầy đủ.", await b.PostText(Form, Form, ("UserImportGold_NumberOfGold", "500"), ("UserImportGold_ReasonForImport", "")));
+            Assert.Equal("NG", Str(Json(await b.PostText(Form, "/AdminLTE/UserImportGoldJson", ("Numgold", "0"), ("Reasonim", "momo"))), "message"));
+            Assert.False(site.Db(db => db.TblAccountGenerals.Any(g => g.UserName == name)));
+        }
+
+        [Fact]
+        public async Task ExportRequestTakesTheGoldOnce()
+        {
+            (Browser b, string name, string id) = await Player(300);
+            await b.Post(Form, "/AdminLTE/UserAddGoldStore", ("UserExportGold_NumberOfGold", "100"), ("UserExportGold_ReasonForExport", "về MB"));
+            Assert.Equal(200, Gold(name));
+            JsonElement json = Json(await b.PostText(Form, "/AdminLTE/ExportGoldStoreJson", ("Numgold", "50"), ("Reasonex", "momo")));
+            Assert.Equal("150", Str(json, "mygolds"));
+            Assert.Equal("Số dư không đủ để rút 151 Gold.", Str(Json(await b.PostText(Form, "/AdminLTE/ExportGoldStoreJson", ("Numgold", "151"), ("Reasonex", "momo"))), "message"));
+            await b.Post(Form, "/AdminLTE/UserAddGoldStore", ("UserExportGold_NumberOfGold", "151"), ("UserExportGold_ReasonForExport", "về MB"));
+            Assert.Equal(150, Gold(name));
+            var rows = site.Db(db => db.TblAccountGenerals.Where(g => g.UserName == name && g.GeneralType == "RUT_GOLD" && g.GeneralStatus == 1)
+                .OrderBy(g => g.GeneralID).Select(g => g.GeneralGold).ToList());
+            Assert.Equal(new long[] { 100, 50 }, rows);
+        }
+
+        [Fact]
+        public async Task DonateIsStoredAndListedByDate()
+        {
+            (Browser b, string name, string id) = await Player(100);
+            string reason = SiteFactory.Unique("ủng hộ ");
+            Assert.Equal("NG", Str(Json(await b.PostText(Form, "/AdminLTE/PlayDonateStore", ("InputGoldForDonate", "49"), ("ReasonForDonate", reason))), "type"));
+            Assert.Equal("OK", Str(Json(await b.PostText(Form, "/AdminLTE/PlayDonateStore", ("InputGoldForDonate", "60"), ("ReasonForDonate", reason))), "type"));
+            Assert.Equal(40, Gold(name));
+            Assert.Equal(60, site.Db(db => db.TblAccountGenerals.Single(g => g.UserName == name && g.GeneralType == "DONATE").GeneralGold));
+            Assert.Equal(60, site.Db(db => db.AccountProfits.Single(p => p.UserName == name && p.ProfitType == "DONATE").ProfitGold));
+            string day = DateTime.Now.ToString("yyyy-MM-dd"), next = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd");
+            JsonElement history = Json(await (await Browser.Admin()).Get("/AdminLTE/HistoryDonateTcoin?createDatebyDate=" + day + "&toCreateDateDate=" + next));
+            Assert.Contains(history.GetProperty("listTransaction").EnumerateArray(),
+                d => Str(d, "reasonForDonate") == reason && Str(d, "inputGoldForDonate") == "60");
+        }
+
+        [Fact]
+        public async Task UserDonateMovesGoldToAnotherPlayer()
+        {
+            (Browser b, string name, string id) = await Player(100);
+            (Browser other, string toName, string toId) = await Player(0);
+            JsonElement json = Json(await b.PostText(Form, "/AdminLTE/UserDonate", ("Touser", toName + "ig"), ("Numgold", "30"), ("Reasonim", "quà")));
+            Assert.Equal("OK", Str(json, "message"));
+            Assert.Equal(70, Gold(name));
+            Assert.Equal(30, Gold(toName));
+            Assert.Equal(30, site.Db(db => db.Users.First(u => u.UserName == name).GoldLost));
+            Assert.Contains("Ghi chú: quà", site.Db(db => db.TblAccountGenerals.Single(g => g.UserName == name && g.GeneralType == "DONATE_TO_USER").GeneralReason));
+            Assert.Contains(name + "ig", site.Db(db => db.TblAccountGenerals.Single(g => g.UserName == toName && g.GeneralType == "USER_DONATE").GeneralReason));
+        }
+
+        [Fact]
+        public async Task DonationToOneselfOrUnknownNameIsRefused()
+        {
+            (Browser b, string name, string id) = await Player(100);
+            JsonElement self = Json(await b.PostText(Form, "/AdminLTE/UserDonate", ("Touser", name + "ig"), ("Numgold", "10"), ("Reasonim", "")));
+            Assert.Equal("NG", Str(self, "message"));
+            JsonElement unknown = Json(await b.PostText(Form, "/AdminLTE/UserDonate", ("Touser", "x" + name), ("Numgold", "10"), ("Reasonim", "")));
+            Assert.Equal("Không có nhân vật nào tên: x" + name, Str(unknown, "errmsg"));
+            Assert.Equal(100, Gold(name));
+            Assert.False(site.Db(db => db.TblAccountGenerals.Any(g => g.UserName == name)));
+        }
+
+        [Fact]
+        public async Task ChatMessageIsStoredAndShown()
+        {
+            (Browser b, string name, string id) = await Player(0);
+            string text = SiteFactory.Unique("xin chao ");
+            JsonElement json = Json(await b.PostText(Form, "/AdminLTE/SendMessage", ("Chatuserid", id), ("Chatingame", name + "ig"),
+                ("Chatusername", name), ("Rname", "Vip0"), ("Message", text)));
+            Assert.Equal("OK", Str(json, "message"));
+            Assert.Equal("Vip0", site.Db(db => db.ChatMessages.Single(m => m.Message == text).RoleNameFake));
+            Assert.Contains(text, Str(Json(await b.Get("/AdminLTE/GetPreviousMessage")), "koQ_Rolled"));
+        }
+
+        [Fact]
+        public async Task RanksListPlayersByRoleAndGoldLost()
+        {
+            (Browser b, string name, string id) = await Player(0);
+            Browser vip1 = site.NewBrowser();
+            string vipName = await vip1.Register();
+            site.Change(db =>
+            {
+                db.Users.First(u => u.UserName == name).GoldLost = 900000000000;
+                db.Users.First(u => u.UserName == vipName).GoldLost = 777;
+                AppUserRoles row = db.UserRoles.First(r => r.User.UserName == vipName);
+                db.UserRoles.Remove(row);
+                db.UserRoles.Add(new AppUserRoles { UserId = row.UserId, RoleId = db.Roles.First(r => r.Name == "Vip1").Id });
+            });
+            Assert.Contains(name + "ig", Str(Json(await b.Get("/AdminLTE/GetRanks")), "topvip1"));
+            Assert.Contains(vipName + "ig: 777$", Str(Json(await b.Get("/AdminLTE/GetRanks2")), "admin"));
+        }
+
+        [Fact]
+        public async Task PublicIpComesFromTheCheckipServer()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            HttpListener checkip = new HttpListener();
+            checkip.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            checkip.Start();
+            Task answer = Task.Run(async () =>
+            {
+                HttpListenerContext ctx = await checkip.GetContextAsync();
+                byte[] body = Encoding.UTF8.GetBytes("<body>Current IP Address: " + ctx.Request.RemoteEndPoint.Address + "</body>");
+                ctx.Response.OutputStream.Write(body, 0, body.Length);
+                ctx.Response.Close();
+            });
+            IConfiguration config = site.Services.GetRequiredService<IConfiguration>();
+            string old = config["Data:CheckIP:Url"];
+            config["Data:CheckIP:Url"] = "http://127.0.0.1:" + port + "/";
+            try
+            {
+                (Browser b, string name, string id) = await Player(0);
+                Assert.Equal("127.0.0.1", Str(Json(await b.Get("/AdminLTE/GetPublicIP")), "publicip"));
+            }
+            finally
+            {
+                config["Data:CheckIP:Url"] = old;
+                checkip.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task ResetVipTakesPlayersOutOfVipRoles()
+        {
+            (Browser p, string name, string id) = await Player(0);
+            site.Change(db => { AppUser u = db.Users.First(x => x.UserName == name); u.SportingTai = 3; u.SportingVIPWeek = 2; });
+            Browser admin = new Browser(site.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false }));
+            await admin.Login("boss", SiteFactory.AdminPassword);
+            HttpResponseMessage res = await admin.Client.GetAsync("/AdminLTE/ResetVip");
+            Assert.Equal("/AdminLTE/ResetVipAccounts", res.Headers.Location.OriginalString);
+            Assert.False(site.Db(db => db.UserRoles.Any(r => r.User.UserName == name)));
+            Assert.Equal(0, site.Db(db => db.Users.First(x => x.UserName == name).SportingTai + db.Users.First(x => x.UserName == name).SportingVIPWeek));
+            Assert.Equal("SuperAdmins", site.Db(db => db.UserRoles.Where(r => r.User.UserName == "boss").Select(r => r.Role.Name).Single()));
+        }
+    }
+}
