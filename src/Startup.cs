@@ -74,6 +74,10 @@ namespace CalviVel
 
         public void Configure(IApplicationBuilder app, IHostingEnvironment env)
         {
+            AppSettings.SQLAdoNetConnectionString = Configuration["Data:TorvaFenIdentity:ConnectionString"];
+            AppSettings.WebApiRootFolder = env.WebRootPath;
+            AppSettings.WebApiBannerFolder = "/User/banner/";
+            AppSettings.WebApiRoleImgFolder = "/User/roles/";
             if (env.EnvironmentName == "Development")
             {
                 app.UseDeveloperExceptionPage();

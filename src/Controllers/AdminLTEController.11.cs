@@ -77,8 +77,8 @@ namespace CalviVel.Controllers
                         string avatarDelete = rExtend.RoleImg;
 
                         // Check folder, create if don't exist
-                        string dicAvatarPath = Path.Combine(Directory.GetCurrentDirectory(),
-                            @"wwwroot\User\roles\" + roleId + @"\");
+                        string dicAvatarPath = Path.Combine(_hostingEnvironment.WebRootPath,
+                            "User", "roles", roleId);
                         if (!Directory.Exists(dicAvatarPath))
                         {
                             try
@@ -95,8 +95,8 @@ namespace CalviVel.Controllers
                         if (Directory.Exists(dicAvatarPath))
                         {
                             // Upload file and get path & name
-                            string uploadFPath = Path.Combine(Directory.GetCurrentDirectory(),
-                                @"wwwroot\User\roles\" + roleId + @"\",
+                            string uploadFPath = Path.Combine(_hostingEnvironment.WebRootPath,
+                                "User", "roles", roleId,
                                 DateTime.Now.ToString("yyyyMMddHHmmss_") + Path.GetFileName(file.FileName));
                             using (var fileStream = new FileStream(uploadFPath, FileMode.Create))
                             {
@@ -104,15 +104,15 @@ namespace CalviVel.Controllers
                             }
                             // Save avatar path
                             rExtend.RoleImg = uploadFPath.Substring(
-                                uploadFPath.IndexOf(@"\User\roles"));
+                                _hostingEnvironment.WebRootPath.Length);
 
                             // Clean old file
                             if (avatarDelete != null && !avatarDelete.Equals("")
                                 && !avatarDelete.Equals(avatarDefault))
                             {
                                 string dicAvatarDeletePath = Path.Combine(
-                                    Directory.GetCurrentDirectory(),
-                                    "wwwroot" + avatarDelete);
+                                    _hostingEnvironment.WebRootPath,
+                                    avatarDelete.Replace('\\', '/').TrimStart('/'));
                                 try
                                 {
                                     System.IO.File.Delete(dicAvatarDeletePath);

@@ -452,7 +452,7 @@ namespace CalviVel.Controllers
 
             if (role != null)
             {
-                foreach (AppUser user in userManager.Users)
+                foreach (AppUser user in userManager.Users.ToList())
                 {
                     //Access Rule of Edit-User, CurrentUser(Logging)
                     List<string> roleOfCurrent = userManager.GetRolesAsync(CurrentUserOnly()).Result.ToList();
@@ -502,7 +502,7 @@ namespace CalviVel.Controllers
         public async Task<IActionResult> RoleExtend(string id)
         {
             IdentityRole role = await roleManager.FindByIdAsync(id);
-            var rolex = await GetRoleExtendByUser(id);
+            var rolex = rolesNameExtend.Where(e => e.RoleId == id).ToList();
             if (rolex.Count() == 0)
             {
                 return View(new AspNetRolesExtend());

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using CalviVel.Models;
@@ -7,6 +8,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using PaulMiami.AspNetCore.Mvc.Recaptcha;
 
 namespace CalviVel.Controllers
 {
@@ -19,9 +21,11 @@ namespace CalviVel.Controllers
 
         private void Errors(IdentityResult result) => AddErrorsFromResult(result);
 
+        // The "I'm not a robot" box of the form posts g-recaptcha-response; the reCAPTCHA stand-in checks it.
         private Task<bool> CheckRecaptcha(HttpRequest request, string connectionString)
         {
-            throw new NotImplementedException();
+            return new RecaptchaValidationService().ValidateResponseAsync(request.Form["g-recaptcha-response"],
+                request.HttpContext.Connection.RemoteIpAddress?.ToString());
         }
 
         // The role order that RolesManager lists, highest first.
@@ -34,9 +38,16 @@ namespace CalviVel.Controllers
             return current >= 0 && (user < 0 || current < user);
         }
 
-        private Task<string> FileManager(string folder, IFormFile file)
+        // Stores the file in folder (under AppSettings.WebApiRootFolder); answers its URL.
+        private async Task<string> FileManager(string folder, IFormFile file)
         {
-            throw new NotImplementedException();
+            Directory.CreateDirectory(folder);
+            string name = DateTime.Now.ToString("yyyyMMddHHmmss_") + Path.GetFileName(file.FileName);
+            using (Stream stream = new FileStream(Path.Combine(folder, name), FileMode.Create))
+            {
+                await file.CopyToAsync(stream);
+            }
+            return folder.Substring(AppSettings.WebApiRootFolder.Length) + name;
         }
 
         private IEnumerable<AppUserRoles> GetListUserInRoles(AppUser currentUser, List<AppUserRoles> userRoles)

@@ -159,7 +159,7 @@ namespace CalviVel.Controllers
                 if (file != null && this.IsValidAvatarFile(file))
                 {
                     string filename = String.Format(@"{0}-avatar-{1:MM-dd-yyyy-HH-mm-ss}" + Path.GetExtension(file.FileName), profile.UserName, DateTime.Now);
-                    String uploadedFileName = Path.Combine(Directory.GetCurrentDirectory(), @"wwwroot\images\", filename);
+                    String uploadedFileName = Path.Combine(_hostingEnvironment.WebRootPath, "images", filename);
                     using (Stream fileStream = new FileStream(uploadedFileName, FileMode.Create))
                     {
                         await file.CopyToAsync(fileStream);
@@ -167,13 +167,13 @@ namespace CalviVel.Controllers
 
                     if (profile.Avatar != null && !profile.Avatar.Equals("DEFAULT_USER.png"))
                     {
-                        String deletedFileName = Path.Combine(Directory.GetCurrentDirectory(), @"wwwroot\images\", profile.Avatar);
+                        String deletedFileName = Path.Combine(_hostingEnvironment.WebRootPath, "images", Path.GetFileName(profile.Avatar));
                         if (System.IO.File.Exists(deletedFileName))
                         {
                             System.IO.File.Delete(deletedFileName);
                         }
                     }
-                    profile.Avatar = filename;
+                    profile.Avatar = "/images/" + filename;
                 }
 
                 profile.FullName = fullName;
@@ -191,11 +191,10 @@ namespace CalviVel.Controllers
                 else
                 {
                     TblGameServer gameServer = new TblGameServer();
-                    gameServer.ID = gameServerID;
                     gameServer.ServerName = gameServerName;
                     gameServer.ServerType = "ORG";
                     gameServerRepository.SaveServer(gameServer);
-                    profile.GameServerID = gameServerID;
+                    profile.GameServerID = gameServer.ID;
                     profile.GameServerName = gameServerName;
                 }
                 IdentityResult result = await userManager.UpdateAsync(profile);
@@ -285,7 +284,7 @@ namespace CalviVel.Controllers
         public async Task<IActionResult> UserMailBox_Inbox()
         {
             AppUser currUser = await CurrentUser;
-            IEnumerable<TblChatMessage> chatMessages = chatRepository.Messages.Where(c => c.UserID == currUser.Id || c.PairedUserID == currUser.Id);
+            IEnumerable<TblChatMessage> chatMessages = chatRepository.Messages.Where(c => (c.UserID == currUser.Id || c.PairedUserID == currUser.Id) && c.PairedUserID != null && c.PairedUserID != "");
             
             foreach (TblChatMessage m in chatMessages)
             {

@@ -4,7 +4,7 @@
 -- Insert or update the extension of role roleid with the values passed.
 CREATE OR REPLACE PROCEDURE AspNetRoles_Extend_Set(roleid text, percentreturn double precision,
     limitforreset integer, limitmembers integer, orders integer, isused boolean, remark text,
-    currentutc timestamp, updatedby text)
+    currentutc timestamptz, updatedby text)
 LANGUAGE plpgsql AS $$
 BEGIN
     UPDATE "AspNetRolesExtend" SET "PercentReturn" = percentreturn, "LimitForReset" = limitforreset,

@@ -8,9 +8,11 @@ namespace CalviVel.Models
     public class EFAccountProfit : IAccountProfit
     {
         private CalsaVioDbContext context;
-        public EFAccountProfit(CalsaVioDbContext ctx)
+        private ApplicationDbContext appContext;
+        public EFAccountProfit(CalsaVioDbContext ctx, ApplicationDbContext appCtx)
         {
             context = ctx;
+            appContext = appCtx;
         }
 
         public IQueryable<TblAccountProfit> Profits => context.AccountProfits;
@@ -23,9 +25,12 @@ namespace CalviVel.Models
                 .ToDictionaryAsync(x => x.Key ?? "", x => x.Total);
         }
 
+        // The gold the users of each game server hold.
         public async Task<Dictionary<string, long>> GetTotalServerGolds()
         {
-            throw new System.NotImplementedException();
+            return await appContext.GameServers
+                .Select(s => new { s.ServerName, Total = appContext.Users.Where(u => u.GameServerID == s.ID).Sum(u => u.MyGolds) })
+                .ToDictionaryAsync(x => x.ServerName ?? "", x => x.Total);
         }
 
         public TblAccountProfit DeleteProfit(int profitID)

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
@@ -12,28 +14,107 @@ namespace CalviVel.Models
             context = ctx;
         }
 
+        private ApplicationDbContext appContext;
+        public EFLogTransactions(CalsaVioDbContext ctx, ApplicationDbContext appCtx) : this(ctx)
+        {
+            appContext = appCtx;
+        }
+
         public IQueryable<TblLogTransactions> TranLogs => context.LogTransactions;
 
 
 
         public Task UpdateRollResulWinTai(TblRoll roll)
         {
-            throw new System.NotImplementedException();
+            return SettleRoll(roll, "TAI", roll.RS_IMG);
         }
 
         public Task UpdateRollResulWinXiu(TblRoll roll)
         {
-            throw new System.NotImplementedException();
+            return SettleRoll(roll, "XIU", roll.RS_IMG);
         }
 
+        // win names the mascot: 2 Thú Linh (linhvat_gau), else Khỉ (linhvat_khi).
         public Task UpdateRollResulWinTaiKhi_ThuLinh(TblRoll roll, int win, int winType1, int winType2, int winType3, int winType4, int winType5)
         {
-            throw new System.NotImplementedException();
+            return SettleRoll(roll, "TAI", win == 2 ? @"\User\linhvat\linhvat_gau1.png" : @"\User\linhvat\linhvat_khi1.png");
         }
 
+        // win names the mascot: 2 Nhện (linhvat_nhen), else Lâm Ngọc (linhvat_no).
         public Task UpdateRollResulWinXiu_LamNgoc_Nhen(TblRoll roll, int win, int winType1, int winType2, int winType3)
         {
-            throw new System.NotImplementedException();
+            return SettleRoll(roll, "XIU", win == 2 ? @"\User\linhvat\linhvat_nhen1.png" : @"\User\linhvat\linhvat_no1.png");
+        }
+
+        // Settles a roll whose betting is closed as the Finish* actions do: a winner with a role extension gets
+        // bet * (2 - PercentReturn / 100) and the rest is profit; a loser's GoldLost grows; every bet is logged.
+        private async Task SettleRoll(TblRoll roll, string taiXiu, string rsImg)
+        {
+            if (roll.RollStatus != 2)
+            {
+                return;
+            }
+            string winType = taiXiu == "TAI" ? "DAT_TAI" : "DAT_XIU";
+            string side = taiXiu == "TAI" ? "[TÀI]" : "[XỈU]";
+            List<TblGoldTransaction> bets = await context.Transactions.Where(t => t.RollID == roll.RollID
+                    && t.CreatedDate >= roll.Started_Time && t.CreatedDate <= roll.Finished_Time && !t.IsFinished
+                    && (t.TransactionType == "DAT_TAI" || t.TransactionType == "DAT_XIU"))
+                .OrderBy(t => t.CreatedDate).ToListAsync();
+            foreach (TblGoldTransaction t in bets)
+            {
+                AppUser user = await appContext.Users.FirstAsync(u => u.Id == t.UserID);
+                TblLogTransactions log = new TblLogTransactions
+                {
+                    UserID = user.Id, UserName = user.UserName, UserInGame = user.InGame, UserEmail = user.Email,
+                    PlayType = t.TransactionType == "DAT_TAI" ? "Tài" : "Xỉu",
+                    GoldPlay = t.TransactionGold, GoldAfterPlay = user.MyGolds,
+                    RollID = roll.RollID, RollStartedTime = roll.Started_Time, RollFinishedTime = roll.Finished_Time,
+                    CreatedTime = DateTime.Now, PlayedTime = t.CreatedDate, GotTime = DateTime.Now
+                };
+                if (t.TransactionType == winType)
+                {
+                    AspNetRolesExtend extend = await (from ur in appContext.UserRoles
+                                                      join e in appContext.CasinoRoleExtends on ur.RoleId equals e.RoleId
+                                                      where ur.UserId == t.UserID
+                                                      select e).FirstOrDefaultAsync();
+                    if (extend == null)
+                    {
+                        continue;
+                    }
+                    int goldGet = (int)Math.Truncate(t.TransactionGold * (2 - extend.PercentReturn / 100));
+                    user.MyGolds += goldGet;
+                    log.ResultType = "Thắng";
+                    log.GoldGet = goldGet;
+                    log.Remark = string.Format("{0} - Đã thắng và nhận về {1} Gold từ Roll {2}", side, goldGet, roll.RollID);
+                    context.AccountProfits.Add(new TblAccountProfit
+                    {
+                        ProfitGold = 2 * t.TransactionGold - goldGet, ProfitType = t.TransactionType,
+                        UserID = t.UserID, UserName = t.UserName, UserInGame = t.UserInGame, UserEmail = t.UserEmail,
+                        RollID = t.RollID, CreatedDate = DateTime.Now, UpdatedDate = DateTime.Now
+                    });
+                }
+                else
+                {
+                    user.GoldLost += t.TransactionGold;
+                    log.ResultType = "Thua";
+                    log.Remark = string.Format("{0} - Đã thua {1} Gold từ Roll {2}", side, t.TransactionGold, roll.RollID);
+                }
+                user.ConcurrencyStamp = Guid.NewGuid().ToString();
+                await appContext.SaveChangesAsync();
+                log.GoldAfterGet = user.MyGolds;
+                context.LogTransactions.Add(log);
+                t.IsWIN = t.TransactionType == winType;
+                t.IsFinished = true;
+                t.UpdatedDate = DateTime.Now;
+                t.UpdatedUser = roll.UpdatedUser;
+            }
+
+            roll.TAI_XIU = taiXiu;
+            roll.RollStatus = 3;
+            roll.RS_IMG = rsImg;
+            roll.UpdatedDate = DateTime.Now;
+            context.Rolls.Update(roll);
+            await context.SaveChangesAsync();
         }
 
         public TblLogTransactions DeleteLog(int logID)
