@@ -26,6 +26,8 @@ namespace CalviVel.Tests
 
         public SiteFactory()
         {
+            // As Program does, before Npgsql is first used.
+            AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
             using (var conn = new NpgsqlConnection(Connection))
             {
                 conn.Open();
