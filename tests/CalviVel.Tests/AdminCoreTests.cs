@@ -256,8 +256,8 @@ namespace CalviVel.Tests
             site.Change(db =>
             {
                 db.Users.First(u => u.Id == otherId).FullName = "Bạn " + other;
-                db.ChatMessages.Add(new TblChatMessage { ChatCate = "PRIVATE", Message = "gửi " + me, UserID = otherId, PairedUserID = meId, SendDate = DateTime.Now });
-                db.ChatMessages.Add(new TblChatMessage { ChatCate = "GENERAL", Message = "chung " + me, UserID = meId, PairedUserID = "", SendDate = DateTime.Now });
+                db.ChatMessages.Add(new TblChatMessage { ChatCate = "PRIVATE", Message = "gửi " + me, UserID = otherId, PairedUserID = meId, RoleName = "Vip0", SendDate = DateTime.Now });
+                db.ChatMessages.Add(new TblChatMessage { ChatCate = "GENERAL", Message = "chung " + me, UserID = meId, PairedUserID = "", RoleName = "Vip0", SendDate = DateTime.Now });
             });
             string inbox = await b.Get("/AdminLTE/UserMailBox_Inbox");
             Assert.Contains("<td>Bạn " + other + "</td><td>gửi " + me + "</td>", inbox);
