@@ -71,7 +71,7 @@ namespace CalviVel
             services.Configure<WebEncoderOptions>(opts => opts.TextEncoderSettings = new TextEncoderSettings(UnicodeRanges.All));
             services.AddMemoryCache();
             services.AddSession();
-            services.AddMvc();
+            services.AddMvc().AddJsonOptions(opts => opts.JsonSerializerOptions.Encoder = JavaScriptEncoder.Create(UnicodeRanges.All));
             services.Configure<MvcOptions>(opts => opts.InputFormatters.Add(new FormBodyInputFormatter()));
         }
 
