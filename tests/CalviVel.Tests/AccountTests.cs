@@ -88,6 +88,8 @@ namespace CalviVel.Tests
             HttpResponseMessage missing = await b.Client.GetAsync("/nowhere");
             Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
             Assert.Contains("Lỗi 404", await missing.Content.ReadAsStringAsync());
+            HttpResponseMessage posted = await b.Client.PostAsync("/nowhere", new StringContent(""));
+            Assert.Equal((HttpStatusCode.NotFound, true), (posted.StatusCode, (await posted.Content.ReadAsStringAsync()).Contains("Lỗi 404")));
             Assert.Contains("Bạn không có quyền", await b.Get("/Account/AccessDenied"));
             Assert.Contains("Gửi mã", await b.Get("/Account/SendCode"));
             Assert.Contains("CalviVel", await b.Get("/"));

@@ -215,6 +215,7 @@ namespace CalviVel.Tests
             });
             Assert.Contains(name + "ig", Str(Json(await b.Get("/AdminLTE/GetRanks")), "topvip1"));
             Assert.Contains(vipName + "ig: 777$", Str(Json(await b.Get("/AdminLTE/GetRanks2")), "admin"));
+            Assert.True((await b.Client.GetAsync("/User/rank/rank_Vip1.png")).IsSuccessStatusCode);
         }
 
         [Fact]

@@ -12,7 +12,7 @@ namespace CalviVel.Controllers
             _logger = logger;
         }
 
-        [HttpGet("/StatusCode/{statusCode}")]
+        [Route("/StatusCode/{statusCode}")]
         public IActionResult Index(int statusCode)
         {
             var re = HttpContext.Features.Get<IStatusCodeReExecuteFeature>();
