@@ -137,7 +137,7 @@ namespace CalviVel.Tests
             Assert.Equal("Trả lại", site.Db(db => db.LogTransactions.Single(l => l.RollID == roll).ResultType));
             Browser pb = site.NewBrowser();
             await pb.Login(b, "secret1");
-            Assert.Contains("Tr\\u1EA3 l\\u1EA1i 150 Gold", await pb.Get("/AdminLTE/GetNotifyCK"));
+            Assert.Contains("Trả lại 150 Gold", await pb.Get("/AdminLTE/GetNotifyCK"));
 
             string again = await admin.PostText("/AdminLTE/RollingControl", "/AdminLTE/RollChotKeo", ("id", roll.ToString()));
             Assert.Contains("Không thể chốt kèo", again);

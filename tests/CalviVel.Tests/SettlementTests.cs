@@ -110,6 +110,28 @@ namespace CalviVel.Tests
             Retire(roll);
         }
 
+        // The round from the screens: boss's gold through ImportGoldByAdmin, equal bets from the dashboard, ChotKeo, ChangeStatus.
+        [Fact]
+        public async Task RoundFromTheScreensWithEqualSides()
+        {
+            Retire(site.Db(db => db.Rolls.Select(r => r.RollID).ToArray()));
+            Browser admin = await Browser.Admin(), pa = site.NewBrowser(), pb = site.NewBrowser();
+            await admin.Post(Control, "/AdminLTE/CreateRoll");
+            int roll = site.Db(db => db.Rolls.Max(r => r.RollID));
+            string a = await pa.Register(), b = await pb.Register();
+            foreach (string n in new[] { a, b })
+                await admin.Post("/AdminLTE/ImportGoldManagement", "/AdminLTE/ImportGoldByAdmin", ("AdminImport_Username", n), ("AdminImport_NumberOfGold", "500"));
+            await pa.Post("/AdminLTE/Index", "/AdminLTE/PlayTaiStore", ("UserID", User(a).Id), ("TaiTransactionGold", "100"));
+            await pb.Post("/AdminLTE/Index", "/AdminLTE/PlayXiuStore", ("UserID", User(b).Id), ("XiuTransactionGold", "100"));
+            JsonElement ck = await Json(await admin.Post(Control, "/AdminLTE/ChotKeo", ("Rollid", roll.ToString())));
+            Assert.Equal((100, 100), (ck.GetProperty("goldTotalTai").GetInt64(), ck.GetProperty("goldTotalXiu").GetInt64()));
+            Assert.Equal((100L, 100L), (Roll(roll).Total_TAI, Roll(roll).Total_XIU));
+            Assert.Contains("Đã kết thúc vòng roll.", await admin.PostText(Control, "/AdminLTE/ChangeStatus", ("id", roll.ToString())));
+            Assert.Equal((595L, 400L, 100L), (User(a).MyGolds, User(b).MyGolds, User(b).GoldLost));
+            Assert.Equal(a + ":Thắng:195," + b + ":Thua:0", Logs(roll));
+            Assert.Equal((3, "TAI", 5L), (Roll(roll).RollStatus, Roll(roll).TAI_XIU, Profit(roll)));
+        }
+
         [Fact]
         public async Task FinishKhiPaysTaiWinnersByPercentReturn()
         {

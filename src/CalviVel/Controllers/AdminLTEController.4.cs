@@ -42,6 +42,8 @@ namespace CalviVel.Controllers
 
             List<CkReturnData> ret_di = new List<CkReturnData>();
 
+            roll.Total_TAI = GoldTotalTai; // equal sides keep their totals (the branches below set them when one side is larger)
+            roll.Total_XIU = GoldTotalXiu;
             if (GoldTotalTai > GoldTotalXiu)
             {
                 roll.Total_TAI = GoldTotalXiu;
