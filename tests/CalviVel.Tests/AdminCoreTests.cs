@@ -137,7 +137,7 @@ namespace CalviVel.Tests
             Assert.Equal("Trả lại", site.Db(db => db.LogTransactions.Single(l => l.RollID == roll).ResultType));
             Browser pb = site.NewBrowser();
             await pb.Login(b, "secret1");
-            Assert.Contains("Tr\\u1EA3 l\\u1EA1i 150 Gold", await pb.Get("/AdminLTE/GetNotifyCK"));
+            Assert.Contains("Trả lại 150 Gold", await pb.Get("/AdminLTE/GetNotifyCK"));
 
             string again = await admin.PostText("/AdminLTE/RollingControl", "/AdminLTE/RollChotKeo", ("id", roll.ToString()));
             Assert.Contains("Không thể chốt kèo", again);
@@ -335,6 +335,11 @@ namespace CalviVel.Tests
             AspNetRolesExtend e1 = site.Db(db => db.CasinoRoleExtends.Single(e => e.RoleId == roleId));
             Assert.Equal((4.5, "mới"), (e1.PercentReturn, e1.Remark));
             Assert.Contains("value=\"4.5\"", await admin.Get("/AdminLTE/RoleExtend/" + roleId));
+            // With an image, AspNetRoles_Info_Extend_UpdateImage stores the URL it is served at.
+            await PostFile(admin, "/AdminLTE/RoleExtend/" + roleId, "/AdminLTE/RoleExtend", "x.png", ext);
+            string img = site.Db(db => db.CasinoRoleExtends.Single(e => e.RoleId == roleId).RoleImg);
+            Assert.Equal(Png, await admin.Client.GetByteArrayAsync(img));
+            foreach (string f in new[] { img, img.Replace("/User/banner/", "/User/roles/") }) File.Delete(AppSettings.WebApiRootFolder + f);
 
             // EditRole stores the uploaded image under wwwroot/User/roles/<roleId>.
             string folder = Path.Combine(AppSettings.WebApiRootFolder, "User", "roles", roleId);

@@ -2,8 +2,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using CalviVel.Models;
-using Microsoft.AspNetCore.Identity;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace CalviVel.Tests
@@ -12,16 +10,14 @@ namespace CalviVel.Tests
     {
         private SiteFactory site = SiteFactory.Shared;
 
-        // A registered player put in the Admins role, signed in again so the cookie carries it.
+        // A registered player that boss puts in the Admins role (EditRoleUsers), signed in again so the cookie carries it.
         private async Task<Browser> ShopAdmin()
         {
             Browser b = site.NewBrowser();
             string name = await b.Register();
-            using (IServiceScope scope = site.Services.CreateScope())
-            {
-                UserManager<AppUser> users = scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>();
-                await users.AddToRoleAsync(await users.FindByNameAsync(name), "Admins");
-            }
+            string roleId = site.Db(db => db.Roles.First(r => r.Name == "Admins").Id), userId = site.Db(db => db.Users.First(u => u.UserName == name).Id);
+            await (await Browser.Admin()).Post("/AdminLTE/EditRoleUsers/" + roleId, "/AdminLTE/EditRoleUsers",
+                ("RoleName", "Admins"), ("RoleId", roleId), ("IdsToAdd", userId));
             await b.Login(name, "secret1");
             return b;
         }
