@@ -39,6 +39,8 @@ namespace CalviVel.Tests
         // cancelled afterwards and the clock restored.
         private async Task WithOpenRoll(Func<int, Task> body)
         {
+            // Other tests' rolls still taking bets are cancelled: the betting actions take "the" open roll.
+            site.Change(db => { foreach (TblRoll r in db.Rolls.Where(r => r.RollStatus == 1)) r.RollStatus = 7; });
             TblRoll roll = new TblRoll { RollStatus = 1, CreatedDate = DateTime.Now, Started_Time = DateTime.Now, UpdatedDate = DateTime.Now, Duration_Time = 5 };
             site.Change(db => db.Rolls.Add(roll));
             int oldRoll = site.Db(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC").CURRENT_ROLL_ID);
