@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using CalviVel.Models;
 using CalviVel.Models.ViewModels;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
@@ -172,6 +173,8 @@ namespace CalviVel.Controllers
 
         // POST update role users
         [HttpPost]
+        [Authorize(Roles = "SuperAdmins, Admins")]
+        [AutoValidateAntiforgeryToken]
         public async Task<IActionResult> EditRoleUsers(RoleModificationModel model)
         {
             if (ModelState.IsValid)

@@ -284,11 +284,11 @@ namespace CalviVel.Controllers
         public async Task<IActionResult> UserMailBox_Inbox()
         {
             AppUser currUser = await CurrentUser;
-            IEnumerable<TblChatMessage> chatMessages = chatRepository.Messages.Where(c => (c.UserID == currUser.Id || c.PairedUserID == currUser.Id) && c.PairedUserID != null && c.PairedUserID != "");
+            IEnumerable<TblChatMessage> chatMessages = chatRepository.Messages.Where(c => c.UserID == currUser.Id || c.PairedUserID == currUser.Id).ToList();
             
             foreach (TblChatMessage m in chatMessages)
             {
-                if (m.PairedUserID.Equals(currUser.Id))
+                if (currUser.Id.Equals(m.PairedUserID))
                 {
                     AppUser userFrom = await userManager.FindByIdAsync(m.UserID);
                     if (userFrom != null) {
@@ -299,7 +299,7 @@ namespace CalviVel.Controllers
                     }
                 } else
                 {
-                    AppUser userTo = await userManager.FindByIdAsync(m.PairedUserID);
+                    AppUser userTo = await userManager.FindByIdAsync(m.PairedUserID ?? "");
                     if (userTo != null)
                     {
                         m.MessageFromAns = userTo.FullName;

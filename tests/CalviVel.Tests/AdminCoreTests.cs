@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -84,7 +85,7 @@ namespace CalviVel.Tests
             Assert.Contains("Đang nhận", index);
             Assert.Contains("\"rollStatus\":1", await player.Get("/AdminLTE/GetRealTimeNotify"));
             Assert.Contains("Roll " + roll, await player.Get("/AdminLTE/GetStatistic"));
-            Assert.Contains("totalTranList", await player.Get("/AdminLTE/GetDisplayRollingTrans"));
+            Assert.Contains("\"totalTranList\":\"1\"", await player.Get("/AdminLTE/GetDisplayRollingTrans"));
             Assert.Contains(name + "ig", await player.Get("/AdminLTE/GetFirstRollingDetail"));
             Assert.Contains("Chốt kèo roll " + roll, await admin.Get("/AdminLTE/RollingControl"));
             Assert.Contains("Roll hiện tại: <b id=\"current-roll\">" + roll, await admin.Get("/AdminLTE/RollingDetail"));
@@ -261,7 +262,7 @@ namespace CalviVel.Tests
             });
             string inbox = await b.Get("/AdminLTE/UserMailBox_Inbox");
             Assert.Contains("<td>Bạn " + other + "</td><td>gửi " + me + "</td>", inbox);
-            Assert.DoesNotContain("chung " + me, inbox);
+            Assert.Contains("<td>Người Lạ</td><td>chung " + me + "</td>", inbox);
             Assert.Contains("name=\"Message\"", await b.Get("/AdminLTE/ChatClient"));
         }
 
@@ -325,6 +326,9 @@ namespace CalviVel.Tests
             string playerId = User(player).Id;
             Assert.Contains(player, await admin.Get("/AdminLTE/EditRoleUsers/" + roleId));
             await admin.Post("/AdminLTE/EditRoleUsers/" + roleId, "/AdminLTE/EditRoleUsers", ("RoleName", role), ("RoleId", roleId), ("IdsToAdd", playerId));
+            Assert.True(site.Db(db => db.UserRoles.Any(r => r.UserId == playerId && r.RoleId == roleId)));
+            await site.NewBrowser().Client.PostAsync("/AdminLTE/EditRoleUsers", new FormUrlEncodedContent(new[] { KeyValuePair.Create("RoleName", role),
+                KeyValuePair.Create("RoleId", roleId), KeyValuePair.Create("IdsToDelete", playerId) }));
             Assert.True(site.Db(db => db.UserRoles.Any(r => r.UserId == playerId && r.RoleId == roleId)));
 
             // RoleExtend through the stored procedures: inserts the extension, then updates it.

@@ -41,6 +41,7 @@ namespace CalviVel.Tests
             HttpResponseMessage second = await SignIn(again, "Google", email, "/");
             Assert.Contains(email, await second.Content.ReadAsStringAsync());
             Assert.True(site.Db(db => db.Users.Single(u => u.UserName == email).LastAccessTime) > made.LastAccessTime);
+            Assert.Contains("Bạn không có quyền truy cập trang này", await (await SignIn(site.NewBrowser(), "Facebook", email, "/")).Content.ReadAsStringAsync());
             Assert.Equal(1, site.Db(db => db.Users.Count(u => u.Email == email)));
         }
 

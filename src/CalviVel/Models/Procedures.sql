@@ -37,3 +37,18 @@ BEGIN
     DELETE FROM "AspNetUserRoles" ur USING "AspNetRolesExtend" e
     WHERE e."RoleId" = ur."RoleId" AND e."RoleName" NOT IN ('SuperAdmins', 'Admins', 'Moderators');
 END $$;
+
+-- Setting CURRENT_ROLL holds the number of bets (DAT_TAI, DAT_XIU) on the roll that is taking bets (RollStatus 1).
+CREATE OR REPLACE FUNCTION CurrentRoll_Count() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE "Settings" SET "SettingContent" = (SELECT count(*) FROM "Transactions" t
+        WHERE t."TransactionType" IN ('DAT_TAI', 'DAT_XIU')
+        AND t."RollID" = (SELECT "RollID" FROM "Rolls" WHERE "RollStatus" = 1 ORDER BY "RollID" LIMIT 1))::text
+    WHERE "SettingCode" = 'CURRENT_ROLL';
+    RETURN NULL;
+END $$;
+CREATE OR REPLACE TRIGGER CurrentRoll_Transactions AFTER INSERT OR UPDATE OR DELETE ON "Transactions"
+    FOR EACH STATEMENT EXECUTE FUNCTION CurrentRoll_Count();
+CREATE OR REPLACE TRIGGER CurrentRoll_Rolls AFTER INSERT OR UPDATE OR DELETE ON "Rolls"
+    FOR EACH STATEMENT EXECUTE FUNCTION CurrentRoll_Count();
