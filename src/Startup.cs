@@ -1,13 +1,11 @@
 using System.Text.Encodings.Web;
 using System.Text.Unicode;
-using CalviVel.Infrastructure;
 using CalviVel.Models;
 using CalviVel.Stubs;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
-using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -72,7 +70,6 @@ namespace CalviVel
             services.AddMemoryCache();
             services.AddSession();
             services.AddMvc().AddJsonOptions(opts => opts.JsonSerializerOptions.Encoder = JavaScriptEncoder.Create(UnicodeRanges.All));
-            services.Configure<MvcOptions>(opts => opts.InputFormatters.Add(new FormBodyInputFormatter()));
         }
 
         public void Configure(IApplicationBuilder app, IHostingEnvironment env)

@@ -10,9 +10,6 @@ namespace CalviVel.Tests
     {
         private SiteFactory site = SiteFactory.Shared;
 
-        private void SetSetting(string code, string content) =>
-            site.Change(db => db.Settings.First(s => s.SettingCode == code).SettingContent = content);
-
         [Fact]
         public async Task RegisterPutsPlayerInDefaultGroupAndSignsIn()
         {
@@ -36,14 +33,14 @@ namespace CalviVel.Tests
             string forbidden = await other.PostText("/Account/Register", "/Account/Register", ("UserName", "y" + name),
                 ("Password", "secret1"), ("NameInGame", "Boss"), ("GameServerID", server.ToString()));
             Assert.Contains("không được phép đặt", forbidden);
-            SetSetting("ALLOW_REGISTER", "deny");
+            site.SetSetting("ALLOW_REGISTER", "deny");
             try
             {
                 string closed = await other.PostText("/Account/Register", "/Account/Register", ("UserName", "z" + name),
                     ("Password", "secret1"), ("NameInGame", "z" + name), ("GameServerID", server.ToString()));
                 Assert.Contains("Chức năng đăng ký đã bị khóa", closed);
             }
-            finally { SetSetting("ALLOW_REGISTER", "allow"); }
+            finally { site.SetSetting("ALLOW_REGISTER", "allow"); }
             Assert.False(site.Db(db => db.Users.Any(u => u.UserName == "z" + name || u.UserName == "x" + name)));
         }
 
@@ -68,14 +65,14 @@ namespace CalviVel.Tests
             Browser b = site.NewBrowser();
             string name = await b.Register();
             await b.Get("/Account/Logout");
-            SetSetting("TEST_MODE", "allow");
+            site.SetSetting("TEST_MODE", "allow");
             try
             {
                 string page = await (await b.Login(name, "secret1")).Content.ReadAsStringAsync();
                 Assert.Contains("chế độ Test", page);
                 Assert.Contains("boss", await (await Browser.Admin()).Get("/"));
             }
-            finally { SetSetting("TEST_MODE", "no"); }
+            finally { site.SetSetting("TEST_MODE", "no"); }
             site.Change(db => db.Users.First(u => u.UserName == name).IsLocked = true);
             string locked = await (await b.Login(name, "secret1")).Content.ReadAsStringAsync();
             Assert.Contains("Tài khoản đã bị khóa", locked);

@@ -24,29 +24,6 @@ namespace CalviVel.Tests
             return site.Db(db => db.Rolls.Max(r => r.RollID));
         }
 
-        // A registered player holding 1000 gold.
-        private async Task<string> Player()
-        {
-            string name = await site.NewBrowser().Register();
-            site.Change(db => db.Users.First(u => u.UserName == name).MyGolds = 1000);
-            return name;
-        }
-
-        private void Bet(string name, string type, int gold, int roll) => site.Change(db =>
-        {
-            AppUser u = db.Users.First(x => x.UserName == name);
-            db.TblGoldTransactions.Add(new TblGoldTransaction { UserID = u.Id, UserName = u.UserName, UserInGame = u.InGame,
-                UserEmail = u.Email, RollID = roll, TransactionType = type, TransactionName = type, TransactionGold = gold,
-                TransactionStatus = 1, CreatedDate = DateTime.Now, ApprovedDate = DateTime.Now, UpdatedDate = DateTime.Now });
-        });
-
-        private AppUser User(string name) => site.Db(db => db.Users.First(u => u.UserName == name));
-        private TblRoll Roll(int id) => site.Db(db => db.Rolls.First(r => r.RollID == id));
-
-        // Other tests' rolls that take bets or wait for a result are cancelled: the feeds read "the" current roll.
-        private void CancelOpenRolls() =>
-            site.Change(db => { foreach (TblRoll r in db.Rolls.Where(r => r.RollStatus == 1 || r.RollStatus == 2)) r.RollStatus = 7; });
-
         private async Task<HttpResponseMessage> PostFile(Browser b, string formUrl, string postUrl, string fileName, params (string, string)[] fields)
         {
             var content = new MultipartFormDataContent();
@@ -74,12 +51,12 @@ namespace CalviVel.Tests
         [Fact]
         public async Task DashboardAndLiveFeedsShowTheRollingBets()
         {
-            CancelOpenRolls();
+            site.CancelOpenRolls();
             Browser admin = await Browser.Admin();
             int roll = await NewRoll(admin);
             Browser player = site.NewBrowser();
             string name = await player.Register();
-            Bet(name, "DAT_TAI", 120, roll);
+            site.Bet(name, roll, "DAT_TAI", 120);
             string index = await player.Get("/AdminLTE/Index");
             Assert.Contains("<td id=\"total-tai\">120</td>", index);
             Assert.Contains("Đang nhận", index);
@@ -89,7 +66,7 @@ namespace CalviVel.Tests
             Assert.Contains(name + "ig", await player.Get("/AdminLTE/GetFirstRollingDetail"));
             Assert.Contains("Chốt kèo roll " + roll, await admin.Get("/AdminLTE/RollingControl"));
             Assert.Contains("Roll hiện tại: <b id=\"current-roll\">" + roll, await admin.Get("/AdminLTE/RollingDetail"));
-            CancelOpenRolls();
+            site.CancelOpenRolls();
         }
 
         [Fact]
@@ -118,20 +95,20 @@ namespace CalviVel.Tests
         [Fact]
         public async Task ChotKeoRefundsOnlyTheLargerSidesExcess()
         {
-            CancelOpenRolls();
+            site.CancelOpenRolls();
             Browser admin = await Browser.Admin();
             int roll = await NewRoll(admin);
-            string a = await Player(), b = await Player(), c = await Player();
-            Bet(a, "DAT_TAI", 100, roll);
-            Bet(b, "DAT_TAI", 200, roll);
-            Bet(c, "DAT_XIU", 150, roll);
+            string a = await site.NewBrowser().Player(), b = await site.NewBrowser().Player(), c = await site.NewBrowser().Player();
+            site.Bet(a, roll, "DAT_TAI", 100);
+            site.Bet(b, roll, "DAT_TAI", 200);
+            site.Bet(c, roll, "DAT_XIU", 150);
             string page = await admin.PostText("/AdminLTE/RollingControl", "/AdminLTE/RollChotKeo", ("id", roll.ToString()));
             Assert.Contains($"Vòng quay {roll} đã hoàn thành", page);
-            Assert.Equal(1000, User(a).MyGolds);
-            Assert.Equal(1150, User(b).MyGolds);
-            Assert.Equal(1000, User(c).MyGolds);
+            Assert.Equal(1000, site.User(a).MyGolds);
+            Assert.Equal(1150, site.User(b).MyGolds);
+            Assert.Equal(1000, site.User(c).MyGolds);
             Assert.Equal(50, site.Db(db => db.TblGoldTransactions.First(t => t.RollID == roll && t.UserName == b).TransactionGold));
-            TblRoll closed = Roll(roll);
+            TblRoll closed = site.Roll(roll);
             Assert.Equal(2, closed.RollStatus);
             Assert.Equal(150, closed.Total_TAI);
             Assert.Equal(150, closed.Total_XIU);
@@ -142,11 +119,11 @@ namespace CalviVel.Tests
 
             string again = await admin.PostText("/AdminLTE/RollingControl", "/AdminLTE/RollChotKeo", ("id", roll.ToString()));
             Assert.Contains("Không thể chốt kèo", again);
-            Assert.Equal(1150, User(b).MyGolds);
+            Assert.Equal(1150, site.User(b).MyGolds);
             Assert.Contains("\"status\":\"ok\"", await admin.PostText("/AdminLTE/RollingControl", "/AdminLTE/RollChotKeoJson",
                 ("value_1", roll.ToString()), ("value_2", "k1"), ("value_3", "k2"), ("value_4", "k3")));
-            Assert.Equal("k1k2k3", string.Concat(Roll(roll).CHOTKEO_1, Roll(roll).CHOTKEO_2, Roll(roll).CHOTKEO_3));
-            CancelOpenRolls();
+            Assert.Equal("k1k2k3", string.Concat(site.Roll(roll).CHOTKEO_1, site.Roll(roll).CHOTKEO_2, site.Roll(roll).CHOTKEO_3));
+            site.CancelOpenRolls();
         }
 
         [Fact]
@@ -154,17 +131,17 @@ namespace CalviVel.Tests
         {
             Browser admin = await Browser.Admin();
             int roll = await NewRoll(admin);
-            string a = await Player(), c = await Player();
-            Bet(a, "DAT_TAI", 100, roll);
-            Bet(c, "DAT_XIU", 100, roll);
+            string a = await site.NewBrowser().Player(), c = await site.NewBrowser().Player();
+            site.Bet(a, roll, "DAT_TAI", 100);
+            site.Bet(c, roll, "DAT_XIU", 100);
             await admin.Post("/AdminLTE/RollingControl", "/AdminLTE/RollChotKeo", ("id", roll.ToString()));
             await admin.Post("/AdminLTE/RollingControl", "/AdminLTE/RollWinTai_Khi", ("roll_id_wt_khi", roll.ToString()), ("win_wt_khi", "1"));
             // Vip0's extension keeps 5%: 100 * (2 - 5 / 100) = 195.
-            Assert.Equal(1195, User(a).MyGolds);
-            Assert.Equal(1000, User(c).MyGolds);
-            Assert.Equal(100, User(c).GoldLost);
+            Assert.Equal(1195, site.User(a).MyGolds);
+            Assert.Equal(1000, site.User(c).MyGolds);
+            Assert.Equal(100, site.User(c).GoldLost);
             Assert.Equal(5, site.Db(db => db.AccountProfits.Single(p => p.RollID == roll).ProfitGold));
-            TblRoll done = Roll(roll);
+            TblRoll done = site.Roll(roll);
             Assert.Equal(("TAI", 3), (done.TAI_XIU, done.RollStatus));
             Assert.Equal(@"\User\linhvat\linhvat_khi1.png", done.RS_IMG);
             Assert.True(site.Db(db => db.TblGoldTransactions.Where(t => t.RollID == roll).All(t => t.IsFinished)));
@@ -178,18 +155,18 @@ namespace CalviVel.Tests
         {
             Browser admin = await Browser.Admin();
             int roll = await NewRoll(admin);
-            string paid = await Player(), unpaid = await Player();
+            string paid = await site.NewBrowser().Player(), unpaid = await site.NewBrowser().Player();
             site.Change(db => db.UserRoles.RemoveRange(db.UserRoles.Where(r => r.User.UserName == unpaid)));
-            Bet(paid, "DAT_XIU", 200, roll);
-            Bet(unpaid, "DAT_XIU", 200, roll);
-            Bet(paid, "DAT_TAI", 400, roll);
+            site.Bet(paid, roll, "DAT_XIU", 200);
+            site.Bet(unpaid, roll, "DAT_XIU", 200);
+            site.Bet(paid, roll, "DAT_TAI", 400);
             await admin.Post("/AdminLTE/RollingControl", "/AdminLTE/RollChotKeo", ("id", roll.ToString()));
             await admin.Post("/AdminLTE/RollingControl", "/AdminLTE/RollWinXiu_Nhen", ("roll_id_xiu_nhen", roll.ToString()), ("win_xiu_nhen", "2"));
-            Assert.Equal(1000 + 390, User(paid).MyGolds);
-            Assert.Equal(400, User(paid).GoldLost);
-            Assert.Equal(1000, User(unpaid).MyGolds);
+            Assert.Equal(1000 + 390, site.User(paid).MyGolds);
+            Assert.Equal(400, site.User(paid).GoldLost);
+            Assert.Equal(1000, site.User(unpaid).MyGolds);
             Assert.False(site.Db(db => db.TblGoldTransactions.First(t => t.RollID == roll && t.UserName == unpaid).IsFinished));
-            Assert.Equal(("XIU", @"\User\linhvat\linhvat_nhen1.png"), (Roll(roll).TAI_XIU, Roll(roll).RS_IMG));
+            Assert.Equal(("XIU", @"\User\linhvat\linhvat_nhen1.png"), (site.Roll(roll).TAI_XIU, site.Roll(roll).RS_IMG));
         }
 
         [Fact]
@@ -219,7 +196,7 @@ namespace CalviVel.Tests
                 HttpResponseMessage res = await PostFile(b, "/AdminLTE/UserProfile", "/AdminLTE/UserProfile", "me.png", ("id", "x"),
                     ("userName", name), ("avatar", "x"), ("fullName", "Trần Văn B"), ("email", name + "@x.vn"), ("dateOfBirth", "1990-05-06"),
                     ("gameServerID", "0"), ("gameServerName", server), ("inGame", name + "ig2"), ("titleColor", "#ff0000"));
-                AppUser u = User(name);
+                AppUser u = site.User(name);
                 avatar = u.Avatar;
                 Assert.Equal(("Trần Văn B", name + "ig2", new DateTime(1990, 5, 6)), (u.FullName, u.InGame, u.DateOfBirth));
                 Assert.Equal(site.Db(db => db.GameServers.Single(s => s.ServerName == server).ID), u.GameServerID);
@@ -253,7 +230,7 @@ namespace CalviVel.Tests
         {
             Browser b = site.NewBrowser();
             string me = await b.Register(), other = await site.NewBrowser().Register();
-            string meId = User(me).Id, otherId = User(other).Id;
+            string meId = site.User(me).Id, otherId = site.User(other).Id;
             site.Change(db =>
             {
                 db.Users.First(u => u.Id == otherId).FullName = "Bạn " + other;
@@ -270,8 +247,8 @@ namespace CalviVel.Tests
         public async Task ReportsShowPlayersServersAndFirstBalance()
         {
             Browser admin = await Browser.Admin();
-            string a = await Player();
-            site.Change(db => db.AccountProfits.Add(new TblAccountProfit { UserID = User(a).Id, UserName = a, UserInGame = a + "ig",
+            string a = await site.NewBrowser().Player();
+            site.Change(db => db.AccountProfits.Add(new TblAccountProfit { UserID = site.User(a).Id, UserName = a, UserInGame = a + "ig",
                 ProfitGold = 7, ProfitType = "DAT_TAI", CreatedDate = DateTime.Now, UpdatedDate = DateTime.Now }));
             Assert.Contains($"<td>{a}ig</td><td>-7</td>", await admin.Get("/AdminLTE/SumAccountGeneral"));
             TblGameServer first = site.Db(db => db.GameServers.OrderBy(s => s.ID).First());
@@ -301,10 +278,10 @@ namespace CalviVel.Tests
             await admin.Post("/AdminLTE/CreateUser", "/AdminLTE/CreateUser", ("Name", name), ("Email", name + "@x.vn"),
                 ("Password", "secret1"), ("InGame", name + "ig"), ("FullName", "Mới"), ("GameServerID", "1"));
             Assert.Contains("<td>" + name + "</td>", await admin.Get("/AdminLTE/UserManager"));
-            string id = User(name).Id;
+            string id = site.User(name).Id;
             await admin.Post("/AdminLTE/EditUser/" + id, "/AdminLTE/EditUser", ("id", id), ("email", "e" + name + "@x.vn"),
                 ("password", "secret9"), ("inGame", name + "ig2"), ("fullName", "Đã sửa"), ("gameServerID", "1"));
-            Assert.Equal(("Đã sửa", name + "ig2"), (User(name).FullName, User(name).InGame));
+            Assert.Equal(("Đã sửa", name + "ig2"), (site.User(name).FullName, site.User(name).InGame));
             Assert.EndsWith("/AdminLTE/Index", (await site.NewBrowser().Login(name, "secret9")).RequestMessage.RequestUri.AbsolutePath);
             Assert.Contains("User Not Found", await admin.PostText("/AdminLTE/UserManager", "/AdminLTE/EditUser", ("id", "nope"), ("password", "x")));
             await admin.Post("/AdminLTE/UserManager", "/AdminLTE/DeleteUser", ("id", id));
@@ -323,7 +300,7 @@ namespace CalviVel.Tests
             Assert.Contains("id=\"role-Vip0\"", await admin.Get("/AdminLTE/RolesManager"));
 
             string player = await site.NewBrowser().Register();
-            string playerId = User(player).Id;
+            string playerId = site.User(player).Id;
             Assert.Contains(player, await admin.Get("/AdminLTE/EditRoleUsers/" + roleId));
             await admin.Post("/AdminLTE/EditRoleUsers/" + roleId, "/AdminLTE/EditRoleUsers", ("RoleName", role), ("RoleId", roleId), ("IdsToAdd", playerId));
             Assert.True(site.Db(db => db.UserRoles.Any(r => r.UserId == playerId && r.RoleId == roleId)));

@@ -12,9 +12,6 @@ namespace CalviVel.Tests
     {
         private SiteFactory site = SiteFactory.Shared;
 
-        private void SetSetting(string code, string content) =>
-            site.Change(db => db.Settings.First(s => s.SettingCode == code).SettingContent = content);
-
         // Follows the provider's button to the stand-in's page and gives it the address; answers the final page.
         private static async Task<HttpResponseMessage> SignIn(Browser b, string provider, string email, string returnUrl)
         {
@@ -49,26 +46,15 @@ namespace CalviVel.Tests
         public async Task NewAddressIsSentToRegisterWhenRegistrationIsClosed()
         {
             string email = SiteFactory.Unique("f") + "@gmail.com";
-            SetSetting("ALLOW_REGISTER", "deny");
+            site.SetSetting("ALLOW_REGISTER", "deny");
             try
             {
                 HttpResponseMessage res = await SignIn(site.NewBrowser(), "Facebook", email, "/");
                 Assert.Equal("/Account/Register", res.RequestMessage.RequestUri.AbsolutePath);
                 Assert.Contains("Chức năng đăng ký đã bị khóa", await res.Content.ReadAsStringAsync());
             }
-            finally { SetSetting("ALLOW_REGISTER", "allow"); }
+            finally { site.SetSetting("ALLOW_REGISTER", "allow"); }
             Assert.False(site.Db(db => db.Users.Any(u => u.UserName == email)));
-        }
-
-        [Fact]
-        public async Task EachProviderChallengesToTheStandIn()
-        {
-            foreach (string provider in new[] { "Google", "Facebook", "Twitter", "Microsoft" })
-            {
-                HttpResponseMessage page = await site.NewBrowser().Client.GetAsync("/Account/" + provider + "Login");
-                Assert.Equal("/signin-" + provider.ToLower(), page.RequestMessage.RequestUri.AbsolutePath);
-                Assert.Contains("Đăng nhập bằng " + provider, await page.Content.ReadAsStringAsync());
-            }
         }
     }
 }

@@ -15,8 +15,6 @@ namespace CalviVel.Tests
     {
         private SiteFactory site = SiteFactory.Shared;
 
-        private long Gold(string name) => site.Db(db => db.Users.First(u => u.UserName == name).MyGolds);
-
         private void SetGold(string name, long gold) => site.Change(db => db.Users.First(u => u.UserName == name).MyGolds = gold);
 
         // A player's pending request, made as the player's actions make it (export and donate take the gold first).
@@ -54,7 +52,7 @@ namespace CalviVel.Tests
             Assert.Contains("Đã nạp 700 Gold", await AdminPost(admin, "ImportGoldByAdmin", ("AdminImport_Username", name), ("AdminImport_NumberOfGold", "700")));
             Assert.Contains("Tài khoản người chơi không chính xác", await AdminPost(admin, "ImportGoldByAdmin", ("AdminImport_Username", name + "x"), ("AdminImport_NumberOfGold", "5")));
             Assert.Contains("phải lớn hơn 0", await AdminPost(admin, "ImportGoldByAdmin", ("AdminImport_Username", name), ("AdminImport_NumberOfGold", "0")));
-            Assert.Equal(700, Gold(name));
+            Assert.Equal(700, site.Gold(name));
             Assert.True(site.Db(db => db.TblAccountGenerals.Any(g => g.UserName == name && g.GeneralType == "NAP_GOLD" && g.GeneralStatus == 2 && g.UpdatedUserName == "boss")));
         }
 
@@ -68,7 +66,7 @@ namespace CalviVel.Tests
             Assert.Contains("Đã rút 200 Gold", await AdminPost(admin, "ExportGoldByAdmin", ("AdminExport_Username", name),
                 ("AdminExport_NumberOfGold", "200"), ("AdminExport_ReasonForExport", "trừ")));
             Assert.Contains("hiện chỉ còn 300 Gold", await AdminPost(admin, "ExportGoldByAdmin", ("AdminExport_Username", name), ("AdminExport_NumberOfGold", "301")));
-            Assert.Equal(300, Gold(name));
+            Assert.Equal(300, site.Gold(name));
             Assert.Equal("NAP_GOLD_KL:500,RUT_GOLD_KL:200", site.Db(db => string.Join(",", db.ImExNotInReqs.Where(a => a.ActionUserName == name)
                 .OrderBy(a => a.ID).Select(a => a.ActionType + ":" + a.ActionGolds))));
         }
@@ -82,7 +80,7 @@ namespace CalviVel.Tests
             Assert.Contains("/AdminLTE/ApproveImportGold/" + id, await admin.Get("/AdminLTE/ImportGoldManagement"));
             Assert.Contains("Đã duyệt yêu cầu và cộng 400 Gold", await admin.Get("/AdminLTE/ApproveImportGold/" + id));
             Assert.Contains("Yêu cầu đã được duyệt hoặc bị hủy", await admin.Get("/AdminLTE/ApproveImportGold/" + id));
-            Assert.Equal(400, Gold(name));
+            Assert.Equal(400, site.Gold(name));
         }
 
         [Fact]
@@ -95,7 +93,7 @@ namespace CalviVel.Tests
             Assert.Contains("/AdminLTE/DenyExportGold/" + id, await admin.Get("/AdminLTE/ExportGoldManagement"));
             Assert.Contains("cộng lại 300 Gold", await admin.Get("/AdminLTE/DenyExportGold/" + id));
             Assert.Contains("Yêu cầu đã được duyệt hoặc bị hủy", await admin.Get("/AdminLTE/DenyExportGold/" + id));
-            Assert.Equal(1000, Gold(name));
+            Assert.Equal(1000, site.Gold(name));
         }
 
         [Fact]
@@ -109,7 +107,7 @@ namespace CalviVel.Tests
             Assert.Contains("cộng lại 120 Gold", await admin.Get("/AdminLTE/CancelDonate/" + id));
             Assert.Contains("Yêu cầu đã được duyệt hoặc bị hủy", await admin.Get("/AdminLTE/CancelDonate/" + id));
             Assert.Contains("Yêu cầu không tồn tại", await admin.Get("/AdminLTE/CancelDonate/0"));
-            Assert.Equal(500, Gold(name));
+            Assert.Equal(500, site.Gold(name));
         }
 
         [Fact]

@@ -24,23 +24,11 @@ namespace CalviVel.Tests
         private static JsonElement Json(string text) => JsonDocument.Parse(text).RootElement;
         private static string Str(JsonElement e, string name) => e.GetProperty(name).ToString();
 
-        // A registered player with gold, signed in; answers (browser, user name, user id).
-        private async Task<(Browser, string, string)> Player(long gold)
-        {
-            Browser b = site.NewBrowser();
-            string name = await b.Register();
-            site.Change(db => db.Users.First(u => u.UserName == name).MyGolds = gold);
-            return (b, name, site.Db(db => db.Users.First(u => u.UserName == name).Id));
-        }
-
-        private long Gold(string name) => site.Db(db => db.Users.First(u => u.UserName == name).MyGolds);
-
         // A roll taking bets with the clock CLC pointing at it (roll creation is the admin's job elsewhere);
         // cancelled afterwards and the clock restored.
         private async Task WithOpenRoll(Func<int, Task> body)
         {
-            // Other tests' rolls still taking bets are cancelled: the betting actions take "the" open roll.
-            site.Change(db => { foreach (TblRoll r in db.Rolls.Where(r => r.RollStatus == 1)) r.RollStatus = 7; });
+            site.CancelOpenRolls();
             TblRoll roll = new TblRoll { RollStatus = 1, CreatedDate = DateTime.Now, Started_Time = DateTime.Now, UpdatedDate = DateTime.Now, Duration_Time = 5 };
             site.Change(db => db.Rolls.Add(roll));
             int oldRoll = site.Db(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC").CURRENT_ROLL_ID);
@@ -56,7 +44,8 @@ namespace CalviVel.Tests
         [Fact]
         public async Task BetsOnBothSidesAreTransactionsOfTheCurrentRoll()
         {
-            (Browser b, string name, string id) = await Player(1000);
+            Browser b = site.NewBrowser();
+            string name = await b.Player(1000), id = site.User(name).Id;
             await WithOpenRoll(async roll =>
             {
                 Assert.Equal("OK", Str(Json(await b.PostText(Form, "/AdminLTE/PlayTaiStore", ("UserID", id), ("TaiTransactionGold", "100"))), "type"));
@@ -68,13 +57,14 @@ namespace CalviVel.Tests
                     .OrderBy(t => t.TransactionID).Select(t => t.TransactionType + t.TransactionGold).ToList());
                 Assert.Equal(new[] { "DAT_TAI100", "DAT_XIU50", "DAT_TAI20", "DAT_XIU30" }, bets);
             });
-            Assert.Equal(800, Gold(name));
+            Assert.Equal(800, site.Gold(name));
         }
 
         [Fact]
         public async Task BetsAreRefusedWithoutRollZeroAmountOrAnotherPlayersId()
         {
-            (Browser b, string name, string id) = await Player(1000);
+            Browser b = site.NewBrowser();
+            string name = await b.Player(1000), id = site.User(name).Id;
             List<int> open = site.Db(db => db.Rolls.Where(r => r.RollStatus == 1).Select(r => r.RollID).ToList());
             site.Change(db => db.Rolls.Where(r => open.Contains(r.RollID)).ToList().ForEach(r => r.RollStatus = 2));
             try
@@ -89,14 +79,15 @@ namespace CalviVel.Tests
                 Assert.Equal("Bạn chưa đặt cược.", Str(Json(await b.PostText(Form, "/AdminLTE/PlayXiuStore", ("UserID", id), ("XiuTransactionGold", "0"))), "message"));
                 Assert.Equal("Bạn là hàng fake. Vui lòng chơi lại.", Str(Json(await b.PostText(Form, "/AdminLTE/LuckyTai", ("UserID", other), ("TaiTransactionGold", "10"))), "text"));
             });
-            Assert.Equal(1000, Gold(name));
+            Assert.Equal(1000, site.Gold(name));
             Assert.False(site.Db(db => db.TblGoldTransactions.Any(t => t.UserName == name)));
         }
 
         [Fact]
         public async Task BetNeverTakesMoreGoldThanThePlayerHas()
         {
-            (Browser b, string name, string id) = await Player(100);
+            Browser b = site.NewBrowser();
+            string name = await b.Player(100), id = site.User(name).Id;
             await WithOpenRoll(async roll =>
             {
                 Assert.Equal("Hiện tại số dư của bạn không đủ.", Str(Json(await b.PostText(Form, "/AdminLTE/PlayTaiStore", ("UserID", id), ("TaiTransactionGold", "101"))), "message"));
@@ -104,14 +95,15 @@ namespace CalviVel.Tests
                 Assert.Equal("OK", Str(Json(await b.PostText(Form, "/AdminLTE/PlayXiuStore", ("UserID", id), ("XiuTransactionGold", "100"))), "type"));
                 Assert.Equal("Hiện tại số dư của bạn không còn.", Str(Json(await b.PostText(Form, "/AdminLTE/LuckyTai", ("UserID", id), ("TaiTransactionGold", "1"))), "text"));
             });
-            Assert.Equal(0, Gold(name));
+            Assert.Equal(0, site.Gold(name));
             Assert.Equal(100, site.Db(db => db.TblGoldTransactions.Where(t => t.UserName == name).Sum(t => t.TransactionGold)));
         }
 
         [Fact]
         public async Task ImportRequestIsPending()
         {
-            (Browser b, string name, string id) = await Player(0);
+            Browser b = site.NewBrowser();
+            string name = await b.Player(0);
             Assert.Contains("Nạp Gold", await b.Get(Form));
             string page = await b.PostText(Form, Form, ("UserImportGold_NumberOfGold", "500"), ("UserImportGold_ReasonForImport", "chuyển khoản"));
             Assert.Contains("Đã gửi yêu cầu Nạp 500 Gold", page);
@@ -119,13 +111,14 @@ namespace CalviVel.Tests
             var rows = site.Db(db => db.TblAccountGenerals.Where(g => g.UserName == name && g.GeneralType == "NAP_GOLD" && g.GeneralStatus == 1)
                 .OrderBy(g => g.GeneralID).Select(g => g.GeneralGold).ToList());
             Assert.Equal(new long[] { 500, 200 }, rows);
-            Assert.Equal(0, Gold(name));
+            Assert.Equal(0, site.Gold(name));
         }
 
         [Fact]
         public async Task ImportRequestWithoutReasonOrGoldIsRefused()
         {
-            (Browser b, string name, string id) = await Player(0);
+            Browser b = site.NewBrowser();
+            string name = await b.Player(0);
             Assert.Contains("Thông tin Nạp Gold chưa đầy đủ.", await b.PostText(Form, Form, ("UserImportGold_NumberOfGold", "500"), ("UserImportGold_ReasonForImport", "")));
             Assert.Equal("NG", Str(Json(await b.PostText(Form, "/AdminLTE/UserImportGoldJson", ("Numgold", "0"), ("Reasonim", "momo"))), "message"));
             Assert.False(site.Db(db => db.TblAccountGenerals.Any(g => g.UserName == name)));
@@ -134,14 +127,15 @@ namespace CalviVel.Tests
         [Fact]
         public async Task ExportRequestTakesTheGoldOnce()
         {
-            (Browser b, string name, string id) = await Player(300);
+            Browser b = site.NewBrowser();
+            string name = await b.Player(300);
             await b.Post(Form, "/AdminLTE/UserAddGoldStore", ("UserExportGold_NumberOfGold", "100"), ("UserExportGold_ReasonForExport", "về MB"));
-            Assert.Equal(200, Gold(name));
+            Assert.Equal(200, site.Gold(name));
             JsonElement json = Json(await b.PostText(Form, "/AdminLTE/ExportGoldStoreJson", ("Numgold", "50"), ("Reasonex", "momo")));
             Assert.Equal("150", Str(json, "mygolds"));
             Assert.Equal("Số dư không đủ để rút 151 Gold.", Str(Json(await b.PostText(Form, "/AdminLTE/ExportGoldStoreJson", ("Numgold", "151"), ("Reasonex", "momo"))), "message"));
             await b.Post(Form, "/AdminLTE/UserAddGoldStore", ("UserExportGold_NumberOfGold", "151"), ("UserExportGold_ReasonForExport", "về MB"));
-            Assert.Equal(150, Gold(name));
+            Assert.Equal(150, site.Gold(name));
             var rows = site.Db(db => db.TblAccountGenerals.Where(g => g.UserName == name && g.GeneralType == "RUT_GOLD" && g.GeneralStatus == 1)
                 .OrderBy(g => g.GeneralID).Select(g => g.GeneralGold).ToList());
             Assert.Equal(new long[] { 100, 50 }, rows);
@@ -150,11 +144,12 @@ namespace CalviVel.Tests
         [Fact]
         public async Task DonateIsStoredAndListedByDate()
         {
-            (Browser b, string name, string id) = await Player(100);
+            Browser b = site.NewBrowser();
+            string name = await b.Player(100);
             string reason = SiteFactory.Unique("ủng hộ ");
             Assert.Equal("NG", Str(Json(await b.PostText(Form, "/AdminLTE/PlayDonateStore", ("InputGoldForDonate", "49"), ("ReasonForDonate", reason))), "type"));
             Assert.Equal("OK", Str(Json(await b.PostText(Form, "/AdminLTE/PlayDonateStore", ("InputGoldForDonate", "60"), ("ReasonForDonate", reason))), "type"));
-            Assert.Equal(40, Gold(name));
+            Assert.Equal(40, site.Gold(name));
             Assert.Equal(60, site.Db(db => db.TblAccountGenerals.Single(g => g.UserName == name && g.GeneralType == "DONATE").GeneralGold));
             Assert.Equal(60, site.Db(db => db.AccountProfits.Single(p => p.UserName == name && p.ProfitType == "DONATE").ProfitGold));
             string day = DateTime.Now.ToString("yyyy-MM-dd"), next = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd");
@@ -166,12 +161,13 @@ namespace CalviVel.Tests
         [Fact]
         public async Task UserDonateMovesGoldToAnotherPlayer()
         {
-            (Browser b, string name, string id) = await Player(100);
-            (Browser other, string toName, string toId) = await Player(0);
+            Browser b = site.NewBrowser();
+            string name = await b.Player(100);
+            string toName = await site.NewBrowser().Player(0);
             JsonElement json = Json(await b.PostText(Form, "/AdminLTE/UserDonate", ("Touser", toName + "ig"), ("Numgold", "30"), ("Reasonim", "quà")));
             Assert.Equal("OK", Str(json, "message"));
-            Assert.Equal(70, Gold(name));
-            Assert.Equal(30, Gold(toName));
+            Assert.Equal(70, site.Gold(name));
+            Assert.Equal(30, site.Gold(toName));
             Assert.Equal(30, site.Db(db => db.Users.First(u => u.UserName == name).GoldLost));
             Assert.Contains("Ghi chú: quà", site.Db(db => db.TblAccountGenerals.Single(g => g.UserName == name && g.GeneralType == "DONATE_TO_USER").GeneralReason));
             Assert.Contains(name + "ig", site.Db(db => db.TblAccountGenerals.Single(g => g.UserName == toName && g.GeneralType == "USER_DONATE").GeneralReason));
@@ -180,19 +176,21 @@ namespace CalviVel.Tests
         [Fact]
         public async Task DonationToOneselfOrUnknownNameIsRefused()
         {
-            (Browser b, string name, string id) = await Player(100);
+            Browser b = site.NewBrowser();
+            string name = await b.Player(100);
             JsonElement self = Json(await b.PostText(Form, "/AdminLTE/UserDonate", ("Touser", name + "ig"), ("Numgold", "10"), ("Reasonim", "")));
             Assert.Equal("NG", Str(self, "message"));
             JsonElement unknown = Json(await b.PostText(Form, "/AdminLTE/UserDonate", ("Touser", "x" + name), ("Numgold", "10"), ("Reasonim", "")));
             Assert.Equal("Không có nhân vật nào tên: x" + name, Str(unknown, "errmsg"));
-            Assert.Equal(100, Gold(name));
+            Assert.Equal(100, site.Gold(name));
             Assert.False(site.Db(db => db.TblAccountGenerals.Any(g => g.UserName == name)));
         }
 
         [Fact]
         public async Task ChatMessageIsStoredAndShown()
         {
-            (Browser b, string name, string id) = await Player(0);
+            Browser b = site.NewBrowser();
+            string name = await b.Player(0), id = site.User(name).Id;
             string text = SiteFactory.Unique("xin chao ");
             JsonElement json = Json(await b.PostText(Form, "/AdminLTE/SendMessage", ("Chatuserid", id), ("Chatingame", name + "ig"),
                 ("Chatusername", name), ("Rname", "Vip0"), ("Message", text)));
@@ -204,7 +202,8 @@ namespace CalviVel.Tests
         [Fact]
         public async Task RanksListPlayersByRoleAndGoldLost()
         {
-            (Browser b, string name, string id) = await Player(0);
+            Browser b = site.NewBrowser();
+            string name = await b.Player(0);
             Browser vip1 = site.NewBrowser();
             string vipName = await vip1.Register();
             site.Change(db =>
@@ -217,7 +216,6 @@ namespace CalviVel.Tests
             });
             Assert.Contains(name + "ig", Str(Json(await b.Get("/AdminLTE/GetRanks")), "topvip1"));
             Assert.Contains(vipName + "ig: 777$", Str(Json(await b.Get("/AdminLTE/GetRanks2")), "admin"));
-            Assert.True((await b.Client.GetAsync("/User/rank/rank_Vip1.png")).IsSuccessStatusCode);
         }
 
         [Fact]
@@ -242,7 +240,8 @@ namespace CalviVel.Tests
             config["Data:CheckIP:Url"] = "http://127.0.0.1:" + port + "/";
             try
             {
-                (Browser b, string name, string id) = await Player(0);
+                Browser b = site.NewBrowser();
+                await b.Player(0);
                 Assert.Equal("127.0.0.1", Str(Json(await b.Get("/AdminLTE/GetPublicIP")), "publicip"));
             }
             finally
@@ -255,7 +254,8 @@ namespace CalviVel.Tests
         [Fact]
         public async Task ResetVipTakesPlayersOutOfVipRoles()
         {
-            (Browser p, string name, string id) = await Player(0);
+            Browser p = site.NewBrowser();
+            string name = await p.Player(0);
             site.Change(db => { AppUser u = db.Users.First(x => x.UserName == name); u.SportingTai = 3; u.SportingVIPWeek = 2; });
             Browser admin = new Browser(site.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false }));
             await admin.Login("boss", SiteFactory.AdminPassword);

@@ -16,13 +16,6 @@ namespace CalviVel.Tests
         private SiteFactory site = SiteFactory.Shared;
         private const string Control = "/AdminLTE/RollingControl";
 
-        private async Task<string> Player()
-        {
-            string name = await site.NewBrowser().Register();
-            site.Change(db => db.Users.First(u => u.UserName == name).MyGolds = 1000);
-            return name;
-        }
-
         private int NewRoll(int status = 1)
         {
             var roll = new TblRoll { RollStatus = status, TAI_XIU = "", Started_Time = DateTime.Now.AddMinutes(-1),
@@ -32,28 +25,15 @@ namespace CalviVel.Tests
             return roll.RollID;
         }
 
-        private void Bet(string user, int roll, string type, int gold, int secondsAgo)
-        {
-            site.Change(db =>
-            {
-                AppUser u = db.Users.First(x => x.UserName == user);
-                db.TblGoldTransactions.Add(new TblGoldTransaction { UserID = u.Id, UserName = u.UserName, UserInGame = u.InGame,
-                    RollID = roll, TransactionType = type, TransactionName = type, TransactionGold = gold, TransactionStatus = 1,
-                    CreatedDate = DateTime.Now.AddSeconds(-secondsAgo), ApprovedDate = DateTime.Now, UpdatedDate = DateTime.Now });
-            });
-        }
-
         // A roll whose betting is closed: a bets Tài 100, b bets Xỉu 100.
         private int ClosedRoll(string a, string b)
         {
             int roll = NewRoll(2);
-            Bet(a, roll, "DAT_TAI", 100, 30);
-            Bet(b, roll, "DAT_XIU", 100, 20);
+            site.Bet(a, roll, "DAT_TAI", 100, 30);
+            site.Bet(b, roll, "DAT_XIU", 100, 20);
             return roll;
         }
 
-        private TblRoll Roll(int id) => site.Db(db => db.Rolls.First(r => r.RollID == id));
-        private AppUser User(string name) => site.Db(db => db.Users.First(u => u.UserName == name));
         private int[] Bets(int roll, string type) => site.Db(db => db.TblGoldTransactions.Where(t => t.RollID == roll && t.TransactionType == type)
             .OrderBy(t => t.CreatedDate).Select(t => t.TransactionGold).ToArray());
         private string Logs(int roll) => site.Db(db => string.Join(",", db.LogTransactions.Where(l => l.RollID == roll)
@@ -64,119 +44,113 @@ namespace CalviVel.Tests
             JsonDocument.Parse(await res.Content.ReadAsStringAsync()).RootElement;
 
         private void SetClockReplay(bool on) => site.Change(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC").HAVE_REPLAY = on);
-        private void SetReplaySetting(string v) => site.Change(db => db.Settings.First(s => s.SettingCode == "REPLAY").SettingContent = v);
-        // Leaves no roll of these tests taking bets or closed, so no other test takes it for the current roll.
-        private void Retire(params int[] ids) => site.Change(db =>
-        {
-            foreach (TblRoll r in db.Rolls.Where(r => ids.Contains(r.RollID) && (r.RollStatus == 1 || r.RollStatus == 2))) r.RollStatus = 7;
-        });
 
         [Fact]
         public async Task ChotKeoClosesBettingAndRefundsTheLargerSide()
         {
-            string a = await Player(), b = await Player();
+            string a = await site.NewBrowser().Player(), b = await site.NewBrowser().Player();
             int roll = NewRoll();
-            Bet(a, roll, "DAT_TAI", 100, 50);
-            Bet(b, roll, "DAT_TAI", 200, 40);
-            Bet(b, roll, "DAT_XIU", 150, 30);
+            site.Bet(a, roll, "DAT_TAI", 100, 50);
+            site.Bet(b, roll, "DAT_TAI", 200, 40);
+            site.Bet(b, roll, "DAT_XIU", 150, 30);
             Browser admin = await Browser.Admin();
             Assert.Contains("/AdminLTE/ChotKeo", await admin.Get(Control));
             JsonElement res = await Json(await admin.Post(Control, "/AdminLTE/ChotKeo", ("Rollid", roll.ToString())));
             Assert.Equal("OK", res.GetProperty("error").GetString());
             Assert.Equal(b, res.GetProperty("ckok")[0].GetProperty("usernameclient").GetString());
-            TblRoll closed = Roll(roll);
+            TblRoll closed = site.Roll(roll);
             Assert.Equal((2, 150L, 150L, 2, 1), (closed.RollStatus, closed.Total_TAI, closed.Total_XIU, closed.Total_Nguoi_Dat_TAI, closed.Total_Nguoi_Dat_XIU));
             Assert.Equal(new[] { 100, 50 }, Bets(roll, "DAT_TAI"));
-            Assert.Equal(1150, User(b).MyGolds);
+            Assert.Equal(1150, site.User(b).MyGolds);
             Assert.Equal(b + ":Trả lại:150", Logs(roll));
-            Retire(roll);
+            site.CancelOpenRolls();
         }
 
         [Fact]
         public async Task RefundGoesToTheLastBetsInTimeOrder()
         {
-            string a = await Player(), b = await Player();
+            string a = await site.NewBrowser().Player(), b = await site.NewBrowser().Player();
             int roll = NewRoll();
-            Bet(a, roll, "DAT_XIU", 100, 50);
-            Bet(b, roll, "DAT_XIU", 100, 40);
-            Bet(a, roll, "DAT_XIU", 100, 30);
-            Bet(b, roll, "DAT_TAI", 150, 20);
+            site.Bet(a, roll, "DAT_XIU", 100, 50);
+            site.Bet(b, roll, "DAT_XIU", 100, 40);
+            site.Bet(a, roll, "DAT_XIU", 100, 30);
+            site.Bet(b, roll, "DAT_TAI", 150, 20);
             Browser admin = await Browser.Admin();
             string page = await admin.PostText(Control, "/AdminLTE/CloseRoll", ("id", roll.ToString()));
             Assert.Contains("Đã chốt kèo thành công.", page);
             Assert.Equal(new[] { 100, 50, 0 }, Bets(roll, "DAT_XIU"));
-            Assert.Equal((1100L, 1050L), (User(a).MyGolds, User(b).MyGolds));
-            Assert.Equal(2, Roll(roll).RollStatus);
-            Retire(roll);
+            Assert.Equal((1100L, 1050L), (site.User(a).MyGolds, site.User(b).MyGolds));
+            Assert.Equal(2, site.Roll(roll).RollStatus);
+            site.CancelOpenRolls();
         }
 
         // The round from the screens: boss's gold through ImportGoldByAdmin, equal bets from the dashboard, ChotKeo, ChangeStatus.
         [Fact]
         public async Task RoundFromTheScreensWithEqualSides()
         {
-            Retire(site.Db(db => db.Rolls.Select(r => r.RollID).ToArray()));
+            site.CancelOpenRolls();
             Browser admin = await Browser.Admin(), pa = site.NewBrowser(), pb = site.NewBrowser();
             await admin.Post(Control, "/AdminLTE/CreateRoll");
             int roll = site.Db(db => db.Rolls.Max(r => r.RollID));
             string a = await pa.Register(), b = await pb.Register();
             foreach (string n in new[] { a, b })
                 await admin.Post("/AdminLTE/ImportGoldManagement", "/AdminLTE/ImportGoldByAdmin", ("AdminImport_Username", n), ("AdminImport_NumberOfGold", "500"));
-            await pa.Post("/AdminLTE/Index", "/AdminLTE/PlayTaiStore", ("UserID", User(a).Id), ("TaiTransactionGold", "100"));
-            await pb.Post("/AdminLTE/Index", "/AdminLTE/PlayXiuStore", ("UserID", User(b).Id), ("XiuTransactionGold", "100"));
+            await pa.Post("/AdminLTE/Index", "/AdminLTE/PlayTaiStore", ("UserID", site.User(a).Id), ("TaiTransactionGold", "100"));
+            await pb.Post("/AdminLTE/Index", "/AdminLTE/PlayXiuStore", ("UserID", site.User(b).Id), ("XiuTransactionGold", "100"));
             JsonElement ck = await Json(await admin.Post(Control, "/AdminLTE/ChotKeo", ("Rollid", roll.ToString())));
             Assert.Equal((100, 100), (ck.GetProperty("goldTotalTai").GetInt64(), ck.GetProperty("goldTotalXiu").GetInt64()));
-            Assert.Equal((100L, 100L), (Roll(roll).Total_TAI, Roll(roll).Total_XIU));
+            Assert.Equal((100L, 100L), (site.Roll(roll).Total_TAI, site.Roll(roll).Total_XIU));
             Assert.Contains("Đã kết thúc vòng roll.", await admin.PostText(Control, "/AdminLTE/ChangeStatus", ("id", roll.ToString())));
-            Assert.Equal((595L, 400L, 100L), (User(a).MyGolds, User(b).MyGolds, User(b).GoldLost));
+            Assert.Equal((595L, 400L, 100L), (site.User(a).MyGolds, site.User(b).MyGolds, site.User(b).GoldLost));
             Assert.Equal(a + ":Thắng:195," + b + ":Thua:0", Logs(roll));
-            Assert.Equal((3, "TAI", 5L), (Roll(roll).RollStatus, Roll(roll).TAI_XIU, Profit(roll)));
+            Assert.Equal((3, "TAI", 5L), (site.Roll(roll).RollStatus, site.Roll(roll).TAI_XIU, Profit(roll)));
         }
 
         [Fact]
         public async Task FinishKhiPaysTaiWinnersByPercentReturn()
         {
-            string a = await Player(), b = await Player();
+            string a = await site.NewBrowser().Player(), b = await site.NewBrowser().Player();
             int roll = ClosedRoll(a, b);
             Browser admin = await Browser.Admin();
             var json = new StringContent("{\"Rollid\":" + roll + "}", Encoding.UTF8, "application/json");
             JsonElement res = await Json(await admin.Client.PostAsync("/AdminLTE/FinishKhi", json));
             Assert.Equal("OK", res.GetProperty("ecode").GetString());
-            Assert.Equal(1195, User(a).MyGolds);
-            Assert.Equal((1000L, 100L), (User(b).MyGolds, User(b).GoldLost));
+            Assert.Equal(1195, site.User(a).MyGolds);
+            Assert.Equal((1000L, 100L), (site.User(b).MyGolds, site.User(b).GoldLost));
             Assert.Equal(a + ":Thắng:195," + b + ":Thua:0", Logs(roll));
             Assert.Equal(5, Profit(roll));
-            Assert.Equal("TAI", Roll(roll).TAI_XIU);
+            Assert.Equal("TAI", site.Roll(roll).TAI_XIU);
             Assert.False(site.Db(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC").IS_RUNNING));
         }
 
         [Fact]
         public async Task FinishLamNgocPaysXiuWinners()
         {
-            string a = await Player(), b = await Player();
+            string a = await site.NewBrowser().Player(), b = await site.NewBrowser().Player();
             int roll = ClosedRoll(a, b);
             Browser admin = await Browser.Admin();
             JsonElement res = await Json(await admin.Post(Control, "/AdminLTE/FinishLamNgoc", ("Rollid", roll.ToString())));
             Assert.Equal("OK", res.GetProperty("key").GetString());
-            Assert.Equal((1000L, 100L), (User(a).MyGolds, User(a).GoldLost));
-            Assert.Equal(1195, User(b).MyGolds);
+            Assert.Equal((1000L, 100L), (site.User(a).MyGolds, site.User(a).GoldLost));
+            Assert.Equal(1195, site.User(b).MyGolds);
             Assert.Equal(b + ":Thắng:195," + a + ":Thua:0", Logs(roll));
             Assert.Equal(5, Profit(roll));
-            TblRoll done = Roll(roll);
+            TblRoll done = site.Roll(roll);
             Assert.Equal((3, "XIU", @"\User\linhvat\linhvat_no1.png"), (done.RollStatus, done.TAI_XIU, done.RS_IMG));
         }
 
         [Fact]
         public async Task RollNotInTheRightStatusIsRefused()
         {
-            string a = await Player(), b = await Player();
+            string a = await site.NewBrowser().Player(), b = await site.NewBrowser().Player();
             int open = NewRoll();
-            Bet(a, open, "DAT_TAI", 100, 30);
-            Bet(b, open, "DAT_XIU", 100, 20);
+            site.Bet(a, open, "DAT_TAI", 100, 30);
+            site.Bet(b, open, "DAT_XIU", 100, 20);
             int closed = NewRoll(2);
             Browser admin = await Browser.Admin();
             try
             {
-                JsonElement khi = await Json(await admin.Post(Control, "/AdminLTE/FinishKhi", ("Rollid", open.ToString())));
+                JsonElement khi = await Json(await admin.Client.PostAsync("/AdminLTE/FinishKhi", new StringContent("{\"Rollid\":" + open + "}", Encoding.UTF8, "application/json")));
                 Assert.Equal("Không có vòng roll nào đã chốt kèo.", khi.GetProperty("message").GetString());
                 Assert.Contains("Đang rolling nên không thực hiện được.", await admin.PostText(Control, "/AdminLTE/ChangeStatus", ("id", open.ToString())));
                 JsonElement ck = await Json(await admin.Post(Control, "/AdminLTE/ChotKeo", ("Rollid", closed.ToString())));
@@ -184,18 +158,18 @@ namespace CalviVel.Tests
                 Assert.Contains("Vòng roll này đã được chốt kèo.", await admin.PostText(Control, "/AdminLTE/CloseRoll", ("id", closed.ToString())));
                 JsonElement none = await Json(await admin.Post(Control, "/AdminLTE/OpenRoll", ("Rollid", "0")));
                 Assert.Equal("Vòng roll không tồn tại.", none.GetProperty("message").GetString());
-                Assert.Equal((1, 2), (Roll(open).RollStatus, Roll(closed).RollStatus));
-                Assert.Equal((1000L, 1000L), (User(a).MyGolds, User(b).MyGolds));
+                Assert.Equal((1, 2), (site.Roll(open).RollStatus, site.Roll(closed).RollStatus));
+                Assert.Equal((1000L, 1000L), (site.User(a).MyGolds, site.User(b).MyGolds));
                 Assert.Equal("", Logs(open));
             }
-            finally { Retire(open, closed); }
+            finally { site.CancelOpenRolls(); }
         }
 
         [Fact]
         public async Task ReplayOpensANewRoll()
         {
-            string a = await Player(), b = await Player();
-            int byClock = ClosedRoll(a, b), bySetting = ClosedRoll(a, b);
+            string a = await site.NewBrowser().Player(), b = await site.NewBrowser().Player();
+            int byClock = ClosedRoll(a, b);
             Browser admin = await Browser.Admin();
             int newByClock = 0, newBySetting = 0;
             SetClockReplay(true);
@@ -205,21 +179,23 @@ namespace CalviVel.Tests
                 Assert.Equal("yes", res.GetProperty("havereplay").GetString());
                 newByClock = res.GetProperty("newroll").GetInt32();
                 Assert.True(newByClock > byClock);
-                Assert.Equal((1, 3), (Roll(newByClock).RollStatus, Roll(byClock).RollStatus));
+                Assert.Equal((1, 3), (site.Roll(newByClock).RollStatus, site.Roll(byClock).RollStatus));
                 TblClock clock = site.Db(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC"));
                 Assert.Equal((newByClock, true), (clock.CURRENT_ROLL_ID, clock.IS_RUNNING));
             }
-            finally { SetClockReplay(false); Retire(newByClock); }
-            SetReplaySetting("yes");
+            finally { SetClockReplay(false); site.CancelOpenRolls(); }
+            // Made only now: the cancelling above takes the closed rolls too.
+            int bySetting = ClosedRoll(a, b);
+            site.SetSetting("REPLAY", "yes");
             try
             {
                 await admin.Post(Control, "/AdminLTE/FinishDalneVioData", ("id", bySetting.ToString()));
                 newBySetting = site.Db(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC").CURRENT_ROLL_ID);
                 Assert.True(newBySetting > bySetting);
-                Assert.Equal(1, Roll(newBySetting).RollStatus);
-                Assert.Equal((3, "XIU"), (Roll(bySetting).RollStatus, Roll(bySetting).TAI_XIU));
+                Assert.Equal(1, site.Roll(newBySetting).RollStatus);
+                Assert.Equal((3, "XIU"), (site.Roll(bySetting).RollStatus, site.Roll(bySetting).TAI_XIU));
             }
-            finally { SetReplaySetting("no"); Retire(newBySetting); }
+            finally { site.SetSetting("REPLAY", "no"); site.CancelOpenRolls(); }
         }
 
         [Fact]
@@ -236,7 +212,7 @@ namespace CalviVel.Tests
                 ("Email", plain + "@x.vn"), ("Password", "secret1"), ("InGame", plain + "ig"), ("GameServerID", server.ToString()), ("RoleID", ""));
             string Role(string name) => site.Db(db => db.UserRoles.Where(r => r.User.UserName == name).Select(r => r.Role.Name).Single());
             Assert.Equal(("Vip2", "Vip0"), (Role(chosen), Role(plain)));
-            AppUser made = User(chosen);
+            AppUser made = site.User(chosen);
             Assert.Equal(("[Tên hiển thị]", chosen + "ig", 0L), (made.FullName, made.InGame, made.MyGolds));
             string again = await admin.PostText("/AdminLTE/CreateAccount", "/AdminLTE/CreateAccount", ("Name", chosen),
                 ("Email", chosen + "@x.vn"), ("Password", "secret1"), ("GameServerID", server.ToString()));

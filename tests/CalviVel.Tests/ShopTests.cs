@@ -80,14 +80,12 @@ namespace CalviVel.Tests
             string cart = await (await AddToCart(visitor, c)).Content.ReadAsStringAsync();
             Assert.Contains(name + "a", cart);
             Assert.Contains(name + "c", cart);
-            cart = await visitor.PostText("/Cart", "/Cart/RemoveFromCart", ("productID", a.ToString()), ("returnUrl", "/"));
-            Assert.DoesNotContain(name + "a", cart);
-            Assert.Contains("Giỏ hàng: 1 sản phẩm", await visitor.Get("/"));
+            Assert.Contains("Giỏ hàng: 2 sản phẩm", await visitor.Get("/"));
             string refused = await visitor.PostText("/Order/Checkout", "/Order/Checkout",
                 Address.Select(f => f.Item1 == "City" ? ("City", "") : f).ToArray());
             Assert.Contains("The City field is required", refused);
             int order = await Checkout(visitor);
-            Assert.Equal(new[] { c }, site.Db(db => db.Orders.Where(o => o.OrderID == order).SelectMany(o => o.Lines).Select(l => l.ProductID.Value).ToArray()));
+            Assert.Equal(new[] { a, c }, site.Db(db => db.Orders.Where(o => o.OrderID == order).SelectMany(o => o.Lines).Select(l => l.ProductID.Value).OrderBy(id => id).ToArray()));
             Assert.Contains("Giỏ hàng: 0 sản phẩm", await visitor.Get("/"));
         }
 

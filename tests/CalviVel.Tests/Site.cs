@@ -65,6 +65,32 @@ namespace CalviVel.Tests
 
         public Browser NewBrowser() => new Browser(CreateClient());
 
+        public AppUser User(string name) => Db(db => db.Users.First(u => u.UserName == name));
+        public TblRoll Roll(int id) => Db(db => db.Rolls.First(r => r.RollID == id));
+        public long Gold(string name) => Db(db => db.Users.First(u => u.UserName == name).MyGolds);
+
+        public void SetSetting(string code, string content) =>
+            Change(db => db.Settings.First(s => s.SettingCode == code).SettingContent = content);
+
+        // A bet of the named player written straight into the database; answers its TransactionID.
+        public int Bet(string name, int roll, string type, int gold, int secondsAgo = 0, bool win = false)
+        {
+            TblGoldTransaction bet = null;
+            Change(db =>
+            {
+                AppUser u = db.Users.First(x => x.UserName == name);
+                db.TblGoldTransactions.Add(bet = new TblGoldTransaction { UserID = u.Id, UserName = u.UserName, UserInGame = u.InGame,
+                    UserEmail = u.Email, RollID = roll, TransactionType = type, TransactionName = type, TransactionGold = gold,
+                    IsWIN = win, TransactionStatus = 1, TransactionStatusName = "Approved", CreatedDate = DateTime.Now.AddSeconds(-secondsAgo),
+                    ApprovedDate = DateTime.Now, UpdatedDate = DateTime.Now });
+            });
+            return bet.TransactionID;
+        }
+
+        // Rolls taking bets or waiting for a result are cancelled: the betting actions and the feeds take "the" current roll.
+        public void CancelOpenRolls() =>
+            Change(db => { foreach (TblRoll r in db.Rolls.Where(r => r.RollStatus == 1 || r.RollStatus == 2)) r.RollStatus = 7; });
+
         private static int counter;
         public static string Unique(string prefix) => prefix + DateTime.Now.Ticks % 1000000 + (++counter);
     }
@@ -119,6 +145,14 @@ namespace CalviVel.Tests
             int server = SiteFactory.Shared.Db(db => db.GameServers.First().ID);
             await Post("/Account/Register", "/Account/Register", ("UserName", name), ("Password", "secret1"),
                 ("NameInGame", name + "ig"), ("GameServerID", server.ToString()));
+            return name;
+        }
+
+        // Registers a new player holding gold (see Register); answers the user name.
+        public async Task<string> Player(long gold = 1000, long goldLost = 0)
+        {
+            string name = await Register();
+            SiteFactory.Shared.Change(db => { AppUser u = db.Users.First(x => x.UserName == name); u.MyGolds = gold; u.GoldLost = goldLost; });
             return name;
         }
     }

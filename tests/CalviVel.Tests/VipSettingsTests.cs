@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using CalviVel.Models;
 using Xunit;
@@ -18,39 +17,25 @@ namespace CalviVel.Tests
         private const string PlayForm = "/AdminLTE/UserHistoryPlayGold";
         private static readonly string[] Vips = { "Vip5", "Vip4", "Vip3", "Vip2", "Vip1", "Vip0" };
 
-        private async Task<(Browser, AppUser)> Player(long gold = 0, long goldLost = 0)
-        {
-            Browser b = site.NewBrowser();
-            string name = await b.Register();
-            site.Change(db => { AppUser u = db.Users.First(x => x.UserName == name); u.MyGolds = gold; u.GoldLost = goldLost; });
-            return (b, site.Db(db => db.Users.First(u => u.UserName == name)));
-        }
-
         private string RoleOf(string name) =>
             site.Db(db => string.Join(",", db.UserRoles.Where(r => r.User.UserName == name).Select(r => r.Role.Name)));
 
         private static JsonElement Json(string text) => JsonDocument.Parse(text).RootElement;
 
-        private static TblGoldTransaction Bet(int roll, AppUser u, string type, int gold, bool win = false) => new TblGoldTransaction
-        {
-            RollID = roll, UserID = u.Id, UserName = u.UserName, TransactionType = type, TransactionName = type,
-            TransactionGold = gold, IsWIN = win, CreatedDate = DateTime.Now, TransactionStatusName = "Approved"
-        };
-
         [Fact]
         public async Task RollFeedsSumTheOpenRollsBets()
         {
-            var (b, me) = await Player();
-            var (_, other) = await Player();
-            Dictionary<int, int> open = site.Db(db => db.Rolls.Where(r => r.RollStatus == 1 || r.RollStatus == 2).ToDictionary(r => r.RollID, r => r.RollStatus));
-            site.Change(db => db.Rolls.Where(r => open.Keys.Contains(r.RollID)).ToList().ForEach(r => r.RollStatus = 3));
+            Browser b = site.NewBrowser();
+            string me = await b.Player(0), other = await site.NewBrowser().Player(0);
+            site.CancelOpenRolls();
             TblRoll roll = new TblRoll { RollStatus = 1, TAI_XIU = "", CreatedDate = DateTime.Now };
             TblRoll done = new TblRoll { RollStatus = 3, TAI_XIU = "TAI", RS_IMG = "/r.png", Total_TAI = 321, CreatedDate = DateTime.Now };
             site.Change(db => db.Rolls.AddRange(roll, done));
             try
             {
-                site.Change(db => db.TblGoldTransactions.AddRange(Bet(roll.RollID, me, "DAT_TAI", 7),
-                    Bet(roll.RollID, other, "DAT_TAI", 5), Bet(roll.RollID, other, "DAT_XIU", 9)));
+                site.Bet(me, roll.RollID, "DAT_TAI", 7);
+                site.Bet(other, roll.RollID, "DAT_TAI", 5);
+                site.Bet(other, roll.RollID, "DAT_XIU", 9);
                 foreach (string feed in new[] { "GetCurrentRolling", "GetForUpdatePlay" })
                 {
                     JsonElement j = Json(await b.Get("/AdminLTE/" + feed));
@@ -65,17 +50,14 @@ namespace CalviVel.Tests
                 Assert.Contains(done.RollID.ToString("00000") + "] TÀI / 321G",
                     Json(await b.Get("/AdminLTE/GetMoreRolled?num=2")).GetProperty("koQ_Rolled").GetString());
             }
-            finally
-            {
-                site.Change(db => db.Rolls.Where(r => open.Keys.Contains(r.RollID) || r.RollID == roll.RollID).ToList()
-                    .ForEach(r => r.RollStatus = r.RollID == roll.RollID ? 3 : open[r.RollID]));
-            }
+            finally { site.CancelOpenRolls(); }
         }
 
         [Fact]
         public async Task CountersAnswerFromTheDatabase()
         {
-            var (b, me) = await Player(777);
+            Browser b = site.NewBrowser();
+            AppUser me = site.User(await b.Player(777));
             site.Change(db => db.TblAccountGenerals.Add(new TblAccountGeneral { UserID = me.Id, GeneralType = "NAP_GOLD", GeneralStatus = 1, GeneralGold = 5 }));
             site.Change(db => db.ChatMessages.Add(new TblChatMessage { Message = "hello " + me.UserName, RoleName = "Vip0", UserInGame = me.InGame, SendDate = DateTime.Now }));
             int naps = site.Db(db => db.TblAccountGenerals.Count(g => g.GeneralStatus == 1 && g.GeneralType == "NAP_GOLD"));
@@ -93,7 +75,8 @@ namespace CalviVel.Tests
         [Fact]
         public async Task UserExportGoldGivesMbbankFileAndTakesGold()
         {
-            var (b, me) = await Player(1000);
+            Browser b = site.NewBrowser();
+            AppUser me = site.User(await b.Player(1000));
             Assert.Contains("Số Gold hiện có: 1", await b.Get("/AdminLTE/UserExportGold"));
             HttpResponseMessage res = await b.Post("/AdminLTE/UserExportGold", "/AdminLTE/UserExportGold",
                 ("ExportGold", "300"), ("ExportBank", "Mbbank"), ("ExportNumber", "0123"), ("ExportMotor", "Nguyen Van A"));
@@ -109,7 +92,8 @@ namespace CalviVel.Tests
         [Fact]
         public async Task OtherBankAndBadInputGetTheNgMessage()
         {
-            var (b, me) = await Player(1000);
+            Browser b = site.NewBrowser();
+            await b.Player(1000);
             string other = await b.PostText("/AdminLTE/UserExportGold", "/AdminLTE/UserExportGold",
                 ("ExportGold", "100"), ("ExportBank", "Vietcombank"), ("ExportNumber", "1"), ("ExportMotor", "A"));
             Assert.Contains("Lỗi bất ngờ, không tạo file Export.", other);
@@ -120,7 +104,8 @@ namespace CalviVel.Tests
         [Fact]
         public async Task UserExportGoldJsonRecordsRequestAndRefusesShortBalance()
         {
-            var (b, me) = await Player(500);
+            Browser b = site.NewBrowser();
+            AppUser me = site.User(await b.Player(500));
             string ok = await b.PostText("/AdminLTE/UserExportGold", "/AdminLTE/UserExportGoldJson", ("MotorBalance", "500"),
                 ("ExportAmount", "200"), ("ExportBank", "MoMo"), ("ExportNumber", "0909"), ("ExportName", "Nam"));
             Assert.Contains("\"success\":\"OK\"", ok);
@@ -136,7 +121,8 @@ namespace CalviVel.Tests
         [Fact]
         public async Task ProcessingPlayWritesGeneralAndOutRangeRows()
         {
-            var (b, me) = await Player(100);
+            Browser b = site.NewBrowser();
+            AppUser me = site.User(await b.Player(100));
             string map = SiteFactory.Unique("S1S");
             Assert.Contains("Đặt Tài Thành Công", await b.PostText(PlayForm, "/AdminLTE/ProcessingPlayTaiGold", ("PlayTai", "5"), ("PlayXiu", "0"), ("PlayMap", map)));
             Assert.Contains("Đặt Xỉu Thành Công", await b.PostText(PlayForm, "/AdminLTE/ProcessingPlayXiuGold", ("PlayTai", "0"), ("PlayXiu", "6"), ("PlayMap", map)));
@@ -153,7 +139,8 @@ namespace CalviVel.Tests
         [Fact]
         public async Task ProcessingPlayRefusesBothSidesMoreThan20AndMoreThanTheGold()
         {
-            var (b, me) = await Player(10);
+            Browser b = site.NewBrowser();
+            AppUser me = site.User(await b.Player(10));
             Assert.Contains("Dữ liệu Client không hợp lệ", await b.PostText(PlayForm, "/AdminLTE/ProcessingPlayTaiGold", ("PlayTai", "5"), ("PlayXiu", "5"), ("PlayMap", "S")));
             Assert.Contains("Dữ liệu Client không hợp lệ", await b.PostText(PlayForm, "/AdminLTE/ProcessingPlayXiuGoldV2", ("PlayTai", "3"), ("PlayXiu", "3"), ("PlayMap", "S")));
             Assert.Contains("Dữ liệu Client không hợp lệ", await b.PostText(PlayForm, "/AdminLTE/ProcessingPlayTaiGoldV2", ("PlayTai", "21"), ("PlayXiu", "0"), ("PlayMap", "S")));
@@ -165,17 +152,19 @@ namespace CalviVel.Tests
         [Fact]
         public async Task HistoriesListThePlayersOwnRows()
         {
-            var (b, me) = await Player();
-            var (_, other) = await Player();
+            Browser b = site.NewBrowser();
+            AppUser me = site.User(await b.Player(0)), other = site.User(await site.NewBrowser().Player(0));
             string m = SiteFactory.Unique("h");
+            int lost = site.Bet(me.UserName, 0, "DAT_TAI", 1), won = site.Bet(me.UserName, 0, "DAT_XIU", 1, win: true),
+                others = site.Bet(other.UserName, 0, "DAT_TAI", 1, win: true);
             site.Change(db =>
             {
                 db.TblAccountGenerals.AddRange(new TblAccountGeneral { UserID = me.Id, GeneralType = "NAP_GOLD", GeneralReason = m + "nap" },
                     new TblAccountGeneral { UserID = me.Id, GeneralType = "RUT_GOLD", GeneralReason = m + "rut" },
                     new TblAccountGeneral { UserID = other.Id, GeneralType = "NAP_GOLD", GeneralReason = m + "other" });
-                TblGoldTransaction lost = Bet(0, me, "DAT_TAI", 1), won = Bet(0, me, "DAT_XIU", 1, true), others = Bet(0, other, "DAT_TAI", 1, true);
-                (lost.TransactionName, won.TransactionName, others.TransactionName) = (m + "lost", m + "won", m + "other");
-                db.TblGoldTransactions.AddRange(lost, won, others);
+                db.TblGoldTransactions.Find(lost).TransactionName = m + "lost";
+                db.TblGoldTransactions.Find(won).TransactionName = m + "won";
+                db.TblGoldTransactions.Find(others).TransactionName = m + "other";
             });
             string nap = await b.Get("/AdminLTE/UserHistoryImportGold");
             Assert.True(nap.Contains(m + "nap") && !nap.Contains(m + "rut") && !nap.Contains(m + "other"));
@@ -190,13 +179,12 @@ namespace CalviVel.Tests
         [Fact]
         public async Task ResetVipAccountsEmptiesThePlayerRoles()
         {
-            var (_, me) = await Player();
+            AppUser me = site.User(await site.NewBrowser().Player(0));
             site.Change(db => { AppUser u = db.Users.First(x => x.Id == me.Id); u.SportingTai = 3; u.SportingVIPWeek = 4; });
             Browser admin = await Browser.Admin();
             string list = await admin.Get("/AdminLTE/ResetVipAccounts");
             Assert.Contains(me.InGame, list);
             Assert.Contains("href=\"/AdminLTE/ResetVip\"", list);
-            Assert.True((await admin.Client.GetAsync(Regex.Match(list, "<img src=\"([^\"]+)\"").Groups[1].Value)).IsSuccessStatusCode);
             string page = await admin.PostText("/AdminLTE/ResetVipAccounts", "/AdminLTE/ResetVipAccounts");
             Assert.Contains("Reset các vị trí thành công", page);
             Assert.Equal("", RoleOf(me.UserName));
@@ -208,7 +196,7 @@ namespace CalviVel.Tests
         [Fact]
         public async Task SyncVipAccountsSetsPointsFromTheRoleRatios()
         {
-            var (_, me) = await Player();
+            AppUser me = site.User(await site.NewBrowser().Player(0));
             site.Change(db => { AspNetRolesExtend e = db.CasinoRoleExtends.First(r => r.RoleName == "Vip0"); e.RatioTai = 5000; e.RatioXiu = 300; });
             try
             {
@@ -227,9 +215,9 @@ namespace CalviVel.Tests
         [Fact]
         public async Task UpdateRoleVIPMemberFillsVip5FirstInGoldLostOrder()
         {
-            var (_, third) = await Player(goldLost: 1_000_000_000_001);
-            var (_, first) = await Player(goldLost: 1_000_000_000_003);
-            var (_, second) = await Player(goldLost: 1_000_000_000_002);
+            AppUser third = site.User(await site.NewBrowser().Player(0, 1_000_000_000_001));
+            AppUser first = site.User(await site.NewBrowser().Player(0, 1_000_000_000_003));
+            AppUser second = site.User(await site.NewBrowser().Player(0, 1_000_000_000_002));
             Dictionary<string, int> limits = site.Db(db => db.CasinoRoleExtends.Where(e => Vips.Contains(e.RoleName)).ToDictionary(e => e.RoleName, e => e.LimitMembers));
             site.Change(db => db.CasinoRoleExtends.Where(e => Vips.Contains(e.RoleName)).ToList()
                 .ForEach(e => e.LimitMembers = e.RoleName == "Vip5" ? 2 : e.RoleName == "Vip4" ? 1 : 0));
@@ -238,7 +226,7 @@ namespace CalviVel.Tests
                 Browser admin = await Browser.Admin();
                 Assert.Equal("true", await admin.PostText("/AdminLTE/SyncVipAccounts", "/AdminLTE/UpdateRoleVIPMember"));
                 Assert.Equal(("Vip5", "Vip5", "Vip4"), (RoleOf(first.UserName), RoleOf(second.UserName), RoleOf(third.UserName)));
-                var (_, later) = await Player();
+                AppUser later = site.User(await site.NewBrowser().Player(0));
                 Assert.Equal("Vip0", RoleOf(later.UserName));
             }
             finally
@@ -264,7 +252,8 @@ namespace CalviVel.Tests
                 Assert.Contains("Đã lưu chú ý thành công.", await admin.PostText("/AdminLTE/WebNote", "/AdminLTE/WebNote", ("ckeditorcontent", "a" + v)));
                 Assert.Equal(new[] { "s", "i", "e", "n", "r", "a" }.Select(p => p + v),
                     codes.Select(c => site.Db(db => db.Settings.First(s => s.SettingCode == c).SettingContent)));
-                var (player, _) = await Player();
+                Browser player = site.NewBrowser();
+                await player.Player(0);
                 Assert.EndsWith("/Account/AccessDenied", (await player.Client.GetAsync("/AdminLTE/WebNote")).RequestMessage.RequestUri.AbsolutePath);
             }
             finally

@@ -31,16 +31,5 @@ namespace CalviVel.Controllers
             }
             return RedirectToAction(nameof(Index), new { returnUrl });
         }
-
-        [HttpPost]
-        public IActionResult RemoveFromCart(int productID, string returnUrl)
-        {
-            CartLine line = cart.Lines.FirstOrDefault(l => l.Product.ProductID == productID);
-            if (line != null)
-            {
-                cart.RemoveLine(line.Product);
-            }
-            return RedirectToAction(nameof(Index), new { returnUrl });
-        }
     }
 }

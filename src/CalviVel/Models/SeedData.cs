@@ -25,11 +25,7 @@ namespace CalviVel.Models
                 IServiceProvider services = scope.ServiceProvider;
                 ApplicationDbContext db = services.GetRequiredService<ApplicationDbContext>();
                 db.Database.EnsureCreated();
-                string procedures = Path.Combine(AppContext.BaseDirectory, "Procedures.sql");
-                if (File.Exists(procedures))
-                {
-                    db.Database.ExecuteSqlRaw(File.ReadAllText(procedures));
-                }
+                db.Database.ExecuteSqlRaw(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Procedures.sql")));
 
                 string[][] settings = {
                     new[] { "NOTIFICATION", "Chào mừng đến với CalviVel." },

@@ -35,12 +35,6 @@ namespace CalviVel.Models
             Session?.SetJson("Cart", this);
         }
 
-        public void RemoveLine(TblProducts product)
-        {
-            lineCollection.RemoveAll(l => l.Product.ProductID == product.ProductID);
-            Session?.SetJson("Cart", this);
-        }
-
         public decimal ComputeTotalValue() => lineCollection.Sum(e => e.Product.Price * e.Quality);
 
         public void Clear()
