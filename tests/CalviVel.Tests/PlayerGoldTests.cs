@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -65,14 +64,9 @@ namespace CalviVel.Tests
         {
             Browser b = site.NewBrowser();
             string name = await b.Player(1000), id = site.User(name).Id;
-            List<int> open = site.Db(db => db.Rolls.Where(r => r.RollStatus == 1).Select(r => r.RollID).ToList());
-            site.Change(db => db.Rolls.Where(r => open.Contains(r.RollID)).ToList().ForEach(r => r.RollStatus = 2));
-            try
-            {
-                Assert.Equal("Hiện tại không nhận kèo.", Str(Json(await b.PostText(Form, "/AdminLTE/PlayTaiStore", ("UserID", id), ("TaiTransactionGold", "10"))), "message"));
-                Assert.Equal("Hiện tại không nhận kèo.", Str(Json(await b.PostText(Form, "/AdminLTE/LuckyXiu", ("UserID", id), ("XiuTransactionGold", "10"))), "text"));
-            }
-            finally { site.Change(db => db.Rolls.Where(r => open.Contains(r.RollID)).ToList().ForEach(r => r.RollStatus = 1)); }
+            site.CancelOpenRolls();
+            Assert.Equal("Hiện tại không nhận kèo.", Str(Json(await b.PostText(Form, "/AdminLTE/PlayTaiStore", ("UserID", id), ("TaiTransactionGold", "10"))), "message"));
+            Assert.Equal("Hiện tại không nhận kèo.", Str(Json(await b.PostText(Form, "/AdminLTE/LuckyXiu", ("UserID", id), ("XiuTransactionGold", "10"))), "text"));
             string other = site.Db(db => db.Users.First(u => u.UserName == "boss").Id);
             await WithOpenRoll(async roll =>
             {
