@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using CalviVel.Models;
 using CalviVel.Models.ViewModels;
@@ -214,13 +215,13 @@ namespace CalviVel.Controllers
                         }
                         else
                         {
-                            Console.WriteLine(result.Errors);
+                            Errors(igResult);
                         }
                     }
                 }
                 else
                 {
-                    Console.WriteLine(result.Errors);
+                    Errors(result);
                 }
             }
 
@@ -281,6 +282,7 @@ namespace CalviVel.Controllers
             }
         }
 
+        [Authorize]
         public async Task<IActionResult> UserMailBox_Inbox()
         {
             AppUser currUser = await CurrentUser;
@@ -351,7 +353,7 @@ namespace CalviVel.Controllers
             string resultMessage = String.Format("<div style='color:#00f;font-size:16px;font-weight:700;'>Roll {0}</div><br />", maxRollID);
             int countIsWin = 0;
             IQueryable<TblLogTransactions> logs = logTranRepository.TranLogs.Where(t => t.UserID == cUser.Id && t.RollID == maxRollID).OrderBy(t => t.GotTime);
-            if (logs.Count() > 0)
+            if (cUser != null && logs.Count() > 0)
             {
                 resultLog = "HAVE_LOG";
                 foreach (TblLogTransactions log in logs)
@@ -385,7 +387,7 @@ namespace CalviVel.Controllers
                 IQueryable<TblLogTransactions> logs = logTranRepository.TranLogs.Where(t => t.UserID == cUser.Id && t.RollID == roll.RollID).OrderBy(t => t.GotTime);
                 resultMessage += String.Format("<div style='color:#00f;font-size:16px;font-weight:700;'>Roll {0}</div><br />", roll.RollID);
                 resultMessage += "<div style='color:#a40000;font-size:14px;font-weight:700;'>CHỐT KÈO<br />";
-                if (logs.Count() > 0)
+                if (cUser != null && logs.Count() > 0)
                 {
                     resultLog = "HAVE_LOG";
                     foreach (TblLogTransactions log in logs)
@@ -447,6 +449,7 @@ namespace CalviVel.Controllers
         }
 
         [HttpPost]
+        [Authorize(Roles = "SuperAdmins, Admins, Moderators, Roller")]
         [AutoValidateAntiforgeryToken]
         public IActionResult UpdateClock()
         {
@@ -491,7 +494,7 @@ namespace CalviVel.Controllers
                 {
                     returnMessage += "<td style='text-align:center;'><div class='cssRealTimeXiu'>" + tran.TransactionName + "</div></td>";
                 }
-                returnMessage += "<td>" + tran.UserInGame + "</td>";
+                returnMessage += "<td>" + WebUtility.HtmlEncode(tran.UserInGame) + "</td>";
                 returnMessage += "</tr>";
             }
             return Json(new { resultMessage = returnMessage });

@@ -56,14 +56,16 @@ namespace CalviVel.Tests
             int roll = await NewRoll(admin);
             Browser player = site.NewBrowser();
             string name = await player.Register();
+            site.Change(db => db.Users.First(u => u.UserName == name).InGame = "<b>" + name + "ig</b>");
             site.Bet(name, roll, "DAT_TAI", 120);
             string index = await player.Get("/AdminLTE/Index");
             Assert.Contains("<td id=\"total-tai\">120</td>", index);
             Assert.Contains("Đang nhận", index);
             Assert.Contains("\"rollStatus\":1", await player.Get("/AdminLTE/GetRealTimeNotify"));
             Assert.Contains("Roll " + roll, await player.Get("/AdminLTE/GetStatistic"));
+            Assert.Contains("Roll " + roll, await site.NewBrowser().Get("/AdminLTE/GetStatistic"));
             Assert.Contains("\"totalTranList\":\"1\"", await player.Get("/AdminLTE/GetDisplayRollingTrans"));
-            Assert.Contains(name + "ig", await player.Get("/AdminLTE/GetFirstRollingDetail"));
+            Assert.Contains("&lt;b&gt;" + name + "ig&lt;/b&gt;", System.Text.Json.JsonDocument.Parse(await player.Get("/AdminLTE/GetFirstRollingDetail")).RootElement.GetProperty("resultMessage").GetString());
             Assert.Contains("Chốt kèo roll " + roll, await admin.Get("/AdminLTE/RollingControl"));
             Assert.Contains("Roll hiện tại: <b id=\"current-roll\">" + roll, await admin.Get("/AdminLTE/RollingDetail"));
             site.CancelOpenRolls();
@@ -76,6 +78,10 @@ namespace CalviVel.Tests
             TblClock before = site.Db(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC"));
             try
             {
+                Browser player = site.NewBrowser();
+                await player.Register();
+                await player.Post("/AdminLTE/Index", "/AdminLTE/UpdateClock");
+                Assert.Equal(before.CURRENT_TIME, site.Db(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC").CURRENT_TIME));
                 await admin.Post("/AdminLTE/RollingControl", "/AdminLTE/SetRollTime", ("timeset_input", "45"));
                 await admin.Post("/AdminLTE/RollingControl", "/AdminLTE/SetReplay", ("replay_ck", "1"));
                 Assert.Contains("isSuccess", await admin.PostText("/AdminLTE/RollingControl", "/AdminLTE/UpdateClock"));
@@ -116,6 +122,7 @@ namespace CalviVel.Tests
             Browser pb = site.NewBrowser();
             await pb.Login(b, "secret1");
             Assert.Contains("Trả lại 150 Gold", await pb.Get("/AdminLTE/GetNotifyCK"));
+            Assert.Contains("CHỐT KÈO", await site.NewBrowser().Get("/AdminLTE/GetNotifyCK"));
 
             string again = await admin.PostText("/AdminLTE/RollingControl", "/AdminLTE/RollChotKeo", ("id", roll.ToString()));
             Assert.Contains("Không thể chốt kèo", again);
@@ -237,6 +244,7 @@ namespace CalviVel.Tests
                 db.ChatMessages.Add(new TblChatMessage { ChatCate = "PRIVATE", Message = "gửi " + me, UserID = otherId, PairedUserID = meId, RoleName = "Vip0", SendDate = DateTime.Now });
                 db.ChatMessages.Add(new TblChatMessage { ChatCate = "GENERAL", Message = "chung " + me, UserID = meId, PairedUserID = "", RoleName = "Vip0", SendDate = DateTime.Now });
             });
+            Assert.Equal("/Account/Login", (await site.NewBrowser().Client.GetAsync("/AdminLTE/UserMailBox_Inbox")).RequestMessage.RequestUri.AbsolutePath);
             string inbox = await b.Get("/AdminLTE/UserMailBox_Inbox");
             Assert.Contains("<td>Bạn " + other + "</td><td>gửi " + me + "</td>", inbox);
             Assert.Contains("<td>Người Lạ</td><td>chung " + me + "</td>", inbox);

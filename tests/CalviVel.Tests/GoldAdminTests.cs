@@ -177,7 +177,9 @@ namespace CalviVel.Tests
             string name = await b.Register();
             string bad = await b.PostText("/AdminLTE/ChangePassword", "/AdminLTE/ChangePassword", ("NewPassword1", "newpass1"), ("NewPassword2", "newpass2"));
             Assert.Contains("Xác nhận mật khẩu mới không khớp", bad);
-            await b.Post("/AdminLTE/ChangePassword", "/AdminLTE/ChangePassword", ("NewPassword1", "newpass1"), ("NewPassword2", "newpass1"));
+            string wrongOld = await b.PostText("/AdminLTE/ChangePassword", "/AdminLTE/ChangePassword", ("OldPass", "secret9"), ("NewPassword1", "newpass1"), ("NewPassword2", "newpass1"));
+            Assert.Contains("Mật khẩu cũ không đúng", wrongOld);
+            await b.Post("/AdminLTE/ChangePassword", "/AdminLTE/ChangePassword", ("OldPass", "secret1"), ("NewPassword1", "newpass1"), ("NewPassword2", "newpass1"));
             Assert.DoesNotContain(name, await b.Get("/"));
             HttpResponseMessage ok = await b.Login(name, "newpass1");
             Assert.EndsWith("/AdminLTE/Index", ok.RequestMessage.RequestUri.AbsolutePath);

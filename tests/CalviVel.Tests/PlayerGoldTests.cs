@@ -186,10 +186,11 @@ namespace CalviVel.Tests
             Browser b = site.NewBrowser();
             string name = await b.Player(0), id = site.User(name).Id;
             string text = SiteFactory.Unique("xin chao ");
-            JsonElement json = Json(await b.PostText(Form, "/AdminLTE/SendMessage", ("Chatuserid", id), ("Chatingame", name + "ig"),
-                ("Chatusername", name), ("Rname", "Vip0"), ("Message", text)));
+            JsonElement json = Json(await b.PostText(Form, "/AdminLTE/SendMessage", ("Chatuserid", site.User("boss").Id), ("Chatingame", "boss"),
+                ("Chatusername", "boss"), ("Rname", "SuperAdmins"), ("Message", text)));
             Assert.Equal("OK", Str(json, "message"));
-            Assert.Equal("Vip0", site.Db(db => db.ChatMessages.Single(m => m.Message == text).RoleNameFake));
+            TblChatMessage stored = site.Db(db => db.ChatMessages.Single(m => m.Message == text));
+            Assert.Equal((id, name + "ig", name, "Vip0", "Vip0"), (stored.UserID, stored.UserInGame, stored.UserName, stored.RoleName, stored.RoleNameFake));
             Assert.Contains(text, Str(Json(await b.Get("/AdminLTE/GetPreviousMessage")), "koQ_Rolled"));
         }
 
@@ -203,13 +204,15 @@ namespace CalviVel.Tests
             site.Change(db =>
             {
                 db.Users.First(u => u.UserName == name).GoldLost = 900000000000;
+                db.Users.First(u => u.UserName == name).InGame = "<b>" + name + "ig</b>";
                 db.Users.First(u => u.UserName == vipName).GoldLost = 777;
+                db.Users.First(u => u.UserName == vipName).InGame = "<i>" + vipName + "ig</i>";
                 AppUserRoles row = db.UserRoles.First(r => r.User.UserName == vipName);
                 db.UserRoles.Remove(row);
                 db.UserRoles.Add(new AppUserRoles { UserId = row.UserId, RoleId = db.Roles.First(r => r.Name == "Vip1").Id });
             });
-            Assert.Contains(name + "ig", Str(Json(await b.Get("/AdminLTE/GetRanks")), "topvip1"));
-            Assert.Contains(vipName + "ig: 777$", Str(Json(await b.Get("/AdminLTE/GetRanks2")), "admin"));
+            Assert.Contains("&lt;b&gt;" + name + "ig&lt;/b&gt;", Str(Json(await b.Get("/AdminLTE/GetRanks")), "topvip1"));
+            Assert.Contains("&lt;i&gt;" + vipName + "ig&lt;/i&gt;: 777$", Str(Json(await b.Get("/AdminLTE/GetRanks2")), "admin"));
         }
 
         [Fact]

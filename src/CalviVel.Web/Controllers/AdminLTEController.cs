@@ -134,11 +134,17 @@ namespace CalviVel.Controllers
                 IdentityResult result = null;
                 if (!string.IsNullOrEmpty(model.NewPassword1))
                 {
+                    if (!await userManager.CheckPasswordAsync(_AppUser, model.OldPass ?? string.Empty))
+                    {
+                        TempData["type"] = "NG";
+                        TempData["message"] = "Mật khẩu cũ không đúng.";
+                        return View();
+                    }
                     result = await passwordValidator.ValidateAsync(userManager, _AppUser, model.NewPassword1);
                     if (result.Succeeded)
                     {
                         _AppUser.PasswordHash = passwordHasher.HashPassword(_AppUser, model.NewPassword1);
-                        await userManager.UpdateAsync(_AppUser);
+                        await userManager.UpdateSecurityStampAsync(_AppUser);
                         await signInManager.SignOutAsync();
                         return RedirectToAction("Index", "AdminLTE");
                     }

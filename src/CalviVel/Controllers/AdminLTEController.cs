@@ -60,8 +60,8 @@ namespace CalviVel.Controllers
             foreach (AppUserRoles r1 in result1)
             {
                 adminElement += "<div style='display:inline-block; margin:15px; font-size:16px;'>";
-                adminElement += "<img src='" + r1.User.Avatar + "' alt='" + r1.User.InGame + "' class='img-circle' style='width:60px !important;'>";
-                adminElement += "<span class='users-list-date'>" + r1.User.InGame + "</span>";
+                adminElement += "<img src='" + WebUtility.HtmlEncode(r1.User.Avatar) + "' alt='" + WebUtility.HtmlEncode(r1.User.InGame) + "' class='img-circle' style='width:60px !important;'>";
+                adminElement += "<span class='users-list-date'>" + WebUtility.HtmlEncode(r1.User.InGame) + "</span>";
                 adminElement += "<a class='users-list-name' href='javascript:void(0);'>";
                 adminElement += "<img src='" + r1.RoleExtend.RoleImg + "' width='48' />&nbsp;";
                 if (r1.RoleExtend.RoleName.Equals("Admins"))
@@ -76,38 +76,38 @@ namespace CalviVel.Controllers
             foreach (AppUserRoles r1 in result2)
             {
                 ad += "<div style='display:inline-block; margin:15px;'>";
-                ad += "<img src='" + r1.User.Avatar + "' alt='" + r1.User.InGame + "' class='img-circle' style='width:48px !important; height:48px !important;'>";
-                ad += "<span class='users-list-date'>" + r1.User.InGame + "</span></div>";
+                ad += "<img src='" + WebUtility.HtmlEncode(r1.User.Avatar) + "' alt='" + WebUtility.HtmlEncode(r1.User.InGame) + "' class='img-circle' style='width:48px !important; height:48px !important;'>";
+                ad += "<span class='users-list-date'>" + WebUtility.HtmlEncode(r1.User.InGame) + "</span></div>";
             }
             foreach (AppUserRoles r1 in result3)
             {
                 vip5 += "<div style='display:inline-block; margin:15px;'>";
-                vip5 += "<img src='" + r1.User.Avatar + "' alt='" + r1.User.InGame + "' class='img-circle' style='width:48px !important; height:48px !important;'>";
-                vip5 += "<span class='users-list-date'>" + r1.User.InGame + "</span></div>";
+                vip5 += "<img src='" + WebUtility.HtmlEncode(r1.User.Avatar) + "' alt='" + WebUtility.HtmlEncode(r1.User.InGame) + "' class='img-circle' style='width:48px !important; height:48px !important;'>";
+                vip5 += "<span class='users-list-date'>" + WebUtility.HtmlEncode(r1.User.InGame) + "</span></div>";
             }
             foreach (AppUserRoles r1 in result4)
             {
                 vip4 += "<div style='display:inline-block; margin:15px;'>";
-                vip4 += "<img src='" + r1.User.Avatar + "' alt='" + r1.User.InGame + "' class='img-circle' style='width:48px !important; height:48px !important;'>";
-                vip4 += "<span class='users-list-date'>" + r1.User.InGame + "</span></div>";
+                vip4 += "<img src='" + WebUtility.HtmlEncode(r1.User.Avatar) + "' alt='" + WebUtility.HtmlEncode(r1.User.InGame) + "' class='img-circle' style='width:48px !important; height:48px !important;'>";
+                vip4 += "<span class='users-list-date'>" + WebUtility.HtmlEncode(r1.User.InGame) + "</span></div>";
             }
             foreach (AppUserRoles r1 in result5)
             {
                 vip3 += "<div style='display:inline-block; margin:15px;'>";
-                vip3 += "<img src='" + r1.User.Avatar + "' alt='" + r1.User.InGame + "' class='img-circle' style='width:48px !important; height:48px !important;'>";
-                vip3 += "<span class='users-list-date'>" + r1.User.InGame + "</span></div>";
+                vip3 += "<img src='" + WebUtility.HtmlEncode(r1.User.Avatar) + "' alt='" + WebUtility.HtmlEncode(r1.User.InGame) + "' class='img-circle' style='width:48px !important; height:48px !important;'>";
+                vip3 += "<span class='users-list-date'>" + WebUtility.HtmlEncode(r1.User.InGame) + "</span></div>";
             }
             foreach (AppUserRoles r1 in result6)
             {
                 vip2 += "<div style='display:inline-block; margin:15px;'>";
-                vip2 += "<img src='" + r1.User.Avatar + "' alt='" + r1.User.InGame + "' class='img-circle' style='width:48px !important; height:48px !important;'>";
-                vip2 += "<span class='users-list-date'>" + r1.User.InGame + "</span></div>";
+                vip2 += "<img src='" + WebUtility.HtmlEncode(r1.User.Avatar) + "' alt='" + WebUtility.HtmlEncode(r1.User.InGame) + "' class='img-circle' style='width:48px !important; height:48px !important;'>";
+                vip2 += "<span class='users-list-date'>" + WebUtility.HtmlEncode(r1.User.InGame) + "</span></div>";
             }
             foreach (AppUserRoles r1 in result7)
             {
                 vip1 += "<div style='display:inline-block; margin:15px;'>";
-                vip1 += "<img src='" + r1.User.Avatar + "' alt='" + r1.User.InGame + "' class='img-circle' style='width:48px !important; height:48px !important;'>";
-                vip1 += "<span class='users-list-date'>" + r1.User.InGame + "</span></div>";
+                vip1 += "<img src='" + WebUtility.HtmlEncode(r1.User.Avatar) + "' alt='" + WebUtility.HtmlEncode(r1.User.InGame) + "' class='img-circle' style='width:48px !important; height:48px !important;'>";
+                vip1 += "<span class='users-list-date'>" + WebUtility.HtmlEncode(r1.User.InGame) + "</span></div>";
             }
 
             return Json(new { admin = adminElement, topad = ad, topvip5 = vip5, topvip4 = vip4, topvip3 = vip3, topvip2 = vip2, topvip1 = vip1 });
@@ -144,37 +144,37 @@ namespace CalviVel.Controllers
             {
                 adminElement += "<li class='ranking'><a href='javascript:void(0);'>";
                 adminElement += "<img src='/User/rank/rank_Admins.png'>&nbsp;";
-                adminElement += "<span>" + r1.User.InGame + ": " + r1.User.GoldLost + "$</span></a></li>";
+                adminElement += "<span>" + WebUtility.HtmlEncode(r1.User.InGame) + ": " + r1.User.GoldLost + "$</span></a></li>";
             }
             foreach (AppUserRoles r1 in result2)
             {
                 adminElement += "<li class='ranking'><a href='javascript:void(0);'>";
                 adminElement += "<img src='/User/rank/rank_Vip5.png'>&nbsp;";
-                adminElement += "<span>" + r1.User.InGame + ": " + r1.User.GoldLost + "$</span></a></li>";
+                adminElement += "<span>" + WebUtility.HtmlEncode(r1.User.InGame) + ": " + r1.User.GoldLost + "$</span></a></li>";
             }
             foreach (AppUserRoles r1 in result3)
             {
                 adminElement += "<li class='ranking'><a href='javascript:void(0);'>";
                 adminElement += "<img src='/User/rank/rank_Vip4.png'>&nbsp;";
-                adminElement += "<span>" + r1.User.InGame + ": " + r1.User.GoldLost + "$</span></a></li>";
+                adminElement += "<span>" + WebUtility.HtmlEncode(r1.User.InGame) + ": " + r1.User.GoldLost + "$</span></a></li>";
             }
             foreach (AppUserRoles r1 in result4)
             {
                 adminElement += "<li class='ranking'><a href='javascript:void(0);'>";
                 adminElement += "<img src='/User/rank/rank_Vip3.png'>&nbsp;";
-                adminElement += "<span>" + r1.User.InGame + ": " + r1.User.GoldLost + "$</span></a></li>";
+                adminElement += "<span>" + WebUtility.HtmlEncode(r1.User.InGame) + ": " + r1.User.GoldLost + "$</span></a></li>";
             }
             foreach (AppUserRoles r1 in result5)
             {
                 adminElement += "<li class='ranking'><a href='javascript:void(0);'>";
                 adminElement += "<img src='/User/rank/rank_Vip2.png'>&nbsp;";
-                adminElement += "<span>" + r1.User.InGame + ": " + r1.User.GoldLost + "$</span></a></li>";
+                adminElement += "<span>" + WebUtility.HtmlEncode(r1.User.InGame) + ": " + r1.User.GoldLost + "$</span></a></li>";
             }
             foreach (AppUserRoles r1 in result6)
             {
                 adminElement += "<li class='ranking'><a href='javascript:void(0);'>";
                 adminElement += "<img src='/User/rank/rank_Vip1.png'>&nbsp;";
-                adminElement += "<span>" + r1.User.InGame + ": " + r1.User.GoldLost + "$</span></a></li>";
+                adminElement += "<span>" + WebUtility.HtmlEncode(r1.User.InGame) + ": " + r1.User.GoldLost + "$</span></a></li>";
             }
 
             return Json(new { admin = adminElement });
@@ -184,11 +184,15 @@ namespace CalviVel.Controllers
         [AutoValidateAntiforgeryToken]
         public IActionResult GetPublicIP([FromServices] IConfiguration config)
         {
-            string externalip = new WebClient().DownloadString(config["Data:CheckIP:Url"]);
-            externalip = (new Regex(@"\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}"))
-            .Matches(externalip)[0].ToString();
+            using (WebClient client = new WebClient())
+            {
+                string externalip = client.DownloadString(config["Data:CheckIP:Url"]);
+                MatchCollection ips = (new Regex(@"\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}"))
+                .Matches(externalip);
+                externalip = ips.Count > 0 ? ips[0].ToString() : string.Empty;
 
-            return Json(new { publicip = externalip });
+                return Json(new { publicip = externalip });
+            }
         }
 
         private int GA_UserOnlines()
@@ -198,7 +202,7 @@ namespace CalviVel.Controllers
                 string GA_ViewID = "YOUR_GA_VIEW_ID";
                 string metric = "rt:activeUsers";
                 string[] scope = { AnalyticsService.Scope.Analytics };
-                string file = Path.Combine(_hostingEnvironment.WebRootPath, "User\\files\\syvanix.p12");
+                string file = Path.Combine(_hostingEnvironment.ContentRootPath, "User", "files", "syvanix.p12");
                 string account = "YOUR_SERVICE_ACCOUNT@YOUR_PROJECT_ID.iam.gserviceaccount.com";
                 
                 //reading the certificate file
@@ -225,18 +229,20 @@ namespace CalviVel.Controllers
         [AutoValidateAntiforgeryToken]
         public IActionResult SendMessage(ChatData chatdata)
         {
+            AppUser C_USER = CurrentUserOnly();
             TblChatMessage chatmsg = new TblChatMessage();
             chatmsg.MsgID = 0;
             chatmsg.ChatCate = "GENERAL";
             chatmsg.Message = chatdata.Message;
-            chatmsg.UserID = chatdata.Chatuserid;
-            chatmsg.UserInGame = chatdata.Chatingame;
-            chatmsg.UserName = chatdata.Chatusername;
-            chatmsg.UserAvatar = chatdata.Chatavatar;
-            chatmsg.UserTitleColor = chatdata.Chattitlecolor;
-            chatmsg.RoleName = chatdata.Rname;
-            chatmsg.RoleAvatar = chatdata.Ravatar;
-            chatmsg.RoleAvatarSmall = chatdata.RavatarSmall;
+            chatmsg.UserID = C_USER.Id;
+            chatmsg.UserInGame = C_USER.InGame;
+            chatmsg.UserName = C_USER.UserName;
+            chatmsg.UserAvatar = C_USER.Avatar;
+            chatmsg.UserTitleColor = C_USER.ChatTitleColor;
+            chatmsg.RoleName = userManager.GetRolesAsync(C_USER).Result.FirstOrDefault() ?? string.Empty;
+            AspNetRolesExtend roleEx = roleExtendRepository.RoleExtends.FirstOrDefault(e => e.RoleName == chatmsg.RoleName);
+            chatmsg.RoleAvatar = roleEx?.RoleImg;
+            chatmsg.RoleAvatarSmall = roleEx?.RoleImgSmall;
             if (chatmsg.RoleName.ToLower().Equals("superadmins") || chatmsg.RoleName.ToLower().Equals("admins"))
             {
                 chatmsg.RoleNameFake = "Super Admins";

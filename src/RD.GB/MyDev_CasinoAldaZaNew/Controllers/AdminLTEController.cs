@@ -70,9 +70,9 @@ namespace CalviVel.Controllers {
             string strRoleTitle = "";
             if (user != null) {
                 var tempRName = userManager.GetRolesAsync(user).Result.ToList();
-                AspNetRolesExtend rExt = roleExtendRepository.RoleExtends.Where(e => e.RoleName == tempRName[0]).First();
-                strRoleImg = rExt.RoleImg;
-                strRoleTitle = rExt.Remark;
+                AspNetRolesExtend rExt = roleExtendRepository.RoleExtends.Where(e => e.RoleName == tempRName.FirstOrDefault()).FirstOrDefault();
+                strRoleImg = rExt?.RoleImg ?? "";
+                strRoleTitle = rExt?.Remark ?? "";
             }
 
             return Json(new {
