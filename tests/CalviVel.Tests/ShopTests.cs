@@ -96,7 +96,8 @@ namespace CalviVel.Tests
             Browser visitor = site.NewBrowser();
             await AddToCart(visitor, await NewProduct(admin, SiteFactory.Unique("ord"), 5));
             int order = await Checkout(visitor);
-            Assert.Contains("/Account/Login", (await visitor.Client.GetAsync("/Order/List")).RequestMessage.RequestUri.AbsolutePath);
+            foreach (string page in new[] { "List", "OrderView?orderID=" + order, "OrderPrint?orderID=" + order })
+                Assert.Contains("/Account/Login", (await visitor.Client.GetAsync("/Order/" + page)).RequestMessage.RequestUri.AbsolutePath);
             Browser staff = site.NewBrowser();
             await staff.Register();
             Assert.Contains("orderID=" + order + "\"", await staff.Get("/Order/List"));

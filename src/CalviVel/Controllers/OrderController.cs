@@ -87,6 +87,7 @@ namespace CalviVel.Controllers
             return View(orderID);
         }
 
+        [Authorize]
         public IActionResult OrderView(int orderID)
         {
             TblOrders order = repository.Orders.FirstOrDefault(o => o.OrderID == orderID);
@@ -96,6 +97,7 @@ namespace CalviVel.Controllers
                 return RedirectToAction(nameof(List));
         }
 
+        [Authorize]
         public IActionResult OrderPrint(int orderID)
         {
             TblOrders order = repository.Orders.FirstOrDefault(o => o.OrderID == orderID);

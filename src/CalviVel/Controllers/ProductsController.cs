@@ -38,7 +38,7 @@ namespace CalviVel.Controllers
             }
             else
             {
-                return RedirectToAction(nameof(Products_List));
+                return View(product);
             }
         }
 
@@ -87,7 +87,7 @@ namespace CalviVel.Controllers
             }
             else
             {
-                return RedirectToAction(nameof(Products_List));
+                return View(product);
             }
         }
 
