@@ -42,7 +42,7 @@ namespace CalviVel.Controllers
             {
                 string allowRes = settingRepository.Settings.FirstOrDefault(s => s.SettingCode.Equals("ALLOW_REGISTER")).SettingContent.ToLower().Trim();
                 string notRes = settingRepository.Settings.FirstOrDefault(s => s.SettingCode.Equals("NOT_REGISTER")).SettingContent.ToLower().Trim();
-                string[] notResArr = notRes.Split(',');
+                string[] notResArr = notRes.Split(',').Select(n => n.Trim()).ToArray();
                 if (allowRes.Equals("allow"))
                 {
                     if (notResArr.Contains(registerModel.NameInGame.ToLower()))
@@ -91,6 +91,10 @@ namespace CalviVel.Controllers
 
                         GlobalVar.CURRENT_APP_USER = user;
                         return RedirectToAction("Index", "AdminLTE");
+                    }
+                    foreach (IdentityError error in result.Errors)
+                    {
+                        ModelState.AddModelError("", error.Description);
                     }
                 }
                 else
@@ -151,7 +155,7 @@ namespace CalviVel.Controllers
                         if (result.Succeeded)
                         {
                             GlobalVar.CURRENT_APP_USER = user;
-                            return Redirect(loginModel?.ReturnUrl ?? "/AdminLTE/Index");
+                            return Redirect(Url.IsLocalUrl(loginModel?.ReturnUrl) ? loginModel.ReturnUrl : "/AdminLTE/Index");
                         }
                     }
                 }
@@ -181,7 +185,7 @@ namespace CalviVel.Controllers
         {
             await signInManager.SignOutAsync();
             GlobalVar.CURRENT_APP_USER = null;
-            return Redirect(returnUrl);
+            return Redirect(Url.IsLocalUrl(returnUrl) ? returnUrl : "/");
         }
 
         #endregion
@@ -205,13 +209,20 @@ namespace CalviVel.Controllers
             {
                 return RedirectToAction(nameof(Login));
             }
+            AppUser known = await userManager.FindByLoginAsync(info.LoginProvider, info.ProviderKey);
+            if (known != null && (known.IsLocked || (settingRepository.Settings.FirstOrDefault(s => s.SettingCode.Equals("TEST_MODE")).SettingContent.Trim().ToLower().Equals("allow")
+                && !(await userManager.GetRolesAsync(known)).Any(r => r == "SuperAdmins" || r == "Admins" || r == "Moderators" || r == "Test"))))
+            {
+                TempData["message"] = known.IsLocked ? "Tài khoản đã bị khóa. Liên lạc quản trị viên." : "Website hiện đang trong chế độ Test. Vui lòng quay lại sau.";
+                return RedirectToAction("Login", "Account");
+            }
             var result = await signInManager.ExternalLoginSignInAsync(info.LoginProvider, info.ProviderKey, false);
             if (result.Succeeded)
             {
                 AppUser au = await userManager.FindByNameAsync(info.Principal.FindFirst(ClaimTypes.Email).Value);
                 au.LastAccessTime = DateTime.Now;
                 await userManager.UpdateAsync(au);
-                return Redirect(returnUrl);
+                return Redirect(Url.IsLocalUrl(returnUrl) ? returnUrl : "/");
             }
             else
             {
@@ -261,7 +272,7 @@ namespace CalviVel.Controllers
                         await signInManager.SignInAsync(user, false);
 
                         GlobalVar.CURRENT_APP_USER = user;
-                        return Redirect(returnUrl);
+                        return Redirect(Url.IsLocalUrl(returnUrl) ? returnUrl : "/");
                     }
                 }
                 return AccessDenied();
@@ -286,13 +297,20 @@ namespace CalviVel.Controllers
             {
                 return RedirectToAction(nameof(Login));
             }
+            AppUser known = await userManager.FindByLoginAsync(info.LoginProvider, info.ProviderKey);
+            if (known != null && (known.IsLocked || (settingRepository.Settings.FirstOrDefault(s => s.SettingCode.Equals("TEST_MODE")).SettingContent.Trim().ToLower().Equals("allow")
+                && !(await userManager.GetRolesAsync(known)).Any(r => r == "SuperAdmins" || r == "Admins" || r == "Moderators" || r == "Test"))))
+            {
+                TempData["message"] = known.IsLocked ? "Tài khoản đã bị khóa. Liên lạc quản trị viên." : "Website hiện đang trong chế độ Test. Vui lòng quay lại sau.";
+                return RedirectToAction("Login", "Account");
+            }
             var result = await signInManager.ExternalLoginSignInAsync(info.LoginProvider, info.ProviderKey, false);
             if (result.Succeeded)
             {
                 AppUser user = await userManager.FindByNameAsync(info.Principal.FindFirst(ClaimTypes.Email).Value);
                 user.LastAccessTime = DateTime.Now;
                 await userManager.UpdateAsync(user);
-                return Redirect(returnUrl);
+                return Redirect(Url.IsLocalUrl(returnUrl) ? returnUrl : "/");
             }
             else
             {
@@ -342,7 +360,7 @@ namespace CalviVel.Controllers
                         await signInManager.SignInAsync(user, false);
 
                         GlobalVar.CURRENT_APP_USER = user;
-                        return Redirect(returnUrl);
+                        return Redirect(Url.IsLocalUrl(returnUrl) ? returnUrl : "/");
                     }
                 }
                 return AccessDenied();
@@ -367,13 +385,20 @@ namespace CalviVel.Controllers
             {
                 return RedirectToAction(nameof(Login));
             }
+            AppUser known = await userManager.FindByLoginAsync(info.LoginProvider, info.ProviderKey);
+            if (known != null && (known.IsLocked || (settingRepository.Settings.FirstOrDefault(s => s.SettingCode.Equals("TEST_MODE")).SettingContent.Trim().ToLower().Equals("allow")
+                && !(await userManager.GetRolesAsync(known)).Any(r => r == "SuperAdmins" || r == "Admins" || r == "Moderators" || r == "Test"))))
+            {
+                TempData["message"] = known.IsLocked ? "Tài khoản đã bị khóa. Liên lạc quản trị viên." : "Website hiện đang trong chế độ Test. Vui lòng quay lại sau.";
+                return RedirectToAction("Login", "Account");
+            }
             var result = await signInManager.ExternalLoginSignInAsync(info.LoginProvider, info.ProviderKey, false);
             if (result.Succeeded)
             {
                 AppUser user = await userManager.FindByNameAsync(info.Principal.FindFirst(ClaimTypes.Email).Value);
                 user.LastAccessTime = DateTime.Now;
                 await userManager.UpdateAsync(user);
-                return Redirect(returnUrl);
+                return Redirect(Url.IsLocalUrl(returnUrl) ? returnUrl : "/");
             }
             else
             {
@@ -423,7 +448,7 @@ namespace CalviVel.Controllers
                         await signInManager.SignInAsync(user, false);
 
                         GlobalVar.CURRENT_APP_USER = user;
-                        return Redirect(returnUrl);
+                        return Redirect(Url.IsLocalUrl(returnUrl) ? returnUrl : "/");
                     }
                 }
                 return AccessDenied();
@@ -448,13 +473,20 @@ namespace CalviVel.Controllers
             {
                 return RedirectToAction(nameof(Login));
             }
+            AppUser known = await userManager.FindByLoginAsync(info.LoginProvider, info.ProviderKey);
+            if (known != null && (known.IsLocked || (settingRepository.Settings.FirstOrDefault(s => s.SettingCode.Equals("TEST_MODE")).SettingContent.Trim().ToLower().Equals("allow")
+                && !(await userManager.GetRolesAsync(known)).Any(r => r == "SuperAdmins" || r == "Admins" || r == "Moderators" || r == "Test"))))
+            {
+                TempData["message"] = known.IsLocked ? "Tài khoản đã bị khóa. Liên lạc quản trị viên." : "Website hiện đang trong chế độ Test. Vui lòng quay lại sau.";
+                return RedirectToAction("Login", "Account");
+            }
             var result = await signInManager.ExternalLoginSignInAsync(info.LoginProvider, info.ProviderKey, false);
             if (result.Succeeded)
             {
                 AppUser user = await userManager.FindByNameAsync(info.Principal.FindFirst(ClaimTypes.Email).Value);
                 user.LastAccessTime = DateTime.Now;
                 await userManager.UpdateAsync(user);
-                return Redirect(returnUrl);
+                return Redirect(Url.IsLocalUrl(returnUrl) ? returnUrl : "/");
             }
             else
             {
@@ -504,7 +536,7 @@ namespace CalviVel.Controllers
                         await signInManager.SignInAsync(user, false);
 
                         GlobalVar.CURRENT_APP_USER = user;
-                        return Redirect(returnUrl);
+                        return Redirect(Url.IsLocalUrl(returnUrl) ? returnUrl : "/");
                     }
                 }
                 return AccessDenied();

@@ -60,6 +60,16 @@ namespace CalviVel.Tests
         }
 
         [Fact]
+        public async Task OutsideReturnAddressStaysOnSite()
+        {
+            Browser b = site.NewBrowser();
+            string name = await b.Register();
+            Assert.Equal("localhost", (await b.Client.GetAsync("/Account/Logout?returnUrl=http%3A%2F%2Fexample.com%2F")).RequestMessage.RequestUri.Host);
+            HttpResponseMessage login = await b.Post("/Account/Login", "/Account/Login", ("Name", name), ("Password", "secret1"), ("ReturnUrl", "http://example.com/"));
+            Assert.Equal("localhost/AdminLTE/Index", login.RequestMessage.RequestUri.Host + login.RequestMessage.RequestUri.AbsolutePath);
+        }
+
+        [Fact]
         public async Task LockedAccountAndTestModeAreRefused()
         {
             Browser b = site.NewBrowser();

@@ -56,5 +56,20 @@ namespace CalviVel.Tests
             finally { site.SetSetting("ALLOW_REGISTER", "allow"); }
             Assert.False(site.Db(db => db.Users.Any(u => u.UserName == email)));
         }
+
+        [Fact]
+        public async Task OutsideReturnAddressStaysOnSiteAndLockedOrTestModeIsRefused()
+        {
+            string email = SiteFactory.Unique("m") + "@gmail.com";
+            Assert.Equal("localhost", (await SignIn(site.NewBrowser(), "Microsoft", email, "http://example.com/")).RequestMessage.RequestUri.Host);
+            site.SetSetting("TEST_MODE", "allow");
+            Browser b = site.NewBrowser();
+            try { Assert.Contains("chế độ Test", await (await SignIn(b, "Microsoft", email, "/")).Content.ReadAsStringAsync()); }
+            finally { site.SetSetting("TEST_MODE", "no"); }
+            Assert.DoesNotContain(email, await b.Get("/"));
+            site.Change(db => db.Users.First(u => u.UserName == email).IsLocked = true);
+            Assert.Contains("Tài khoản đã bị khóa", await (await SignIn(b, "Microsoft", email, "/")).Content.ReadAsStringAsync());
+            Assert.DoesNotContain(email, await b.Get("/"));
+        }
     }
 }

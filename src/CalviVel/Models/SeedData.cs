@@ -112,6 +112,10 @@ namespace CalviVel.Models
                     {
                         userManager.AddToRoleAsync(admin, "SuperAdmins").Wait();
                     }
+                    else
+                    {
+                        throw new InvalidOperationException("The administrator " + adminName + " cannot be created: " + string.Join(" ", result.Errors.Select(e => e.Description)));
+                    }
                 }
             }
         }
