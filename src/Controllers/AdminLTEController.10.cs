@@ -220,7 +220,7 @@ namespace CalviVel.Controllers
 					var createdUser = await userManager.FindByNameAsync(model.Name);
 					createdUser.FullName = model.FullName;
 					createdUser.Avatar = @"\User\profile\noavatar.png";
-					createdUser.FullName = "[Tên hiển thị]";
+					createdUser.FullName = model.FullName ?? "[Tên hiển thị]";
 					createdUser.DateOfBirth = new DateTime(1999, 1, 1);
 					createdUser.JoinedDate = DateTime.Now;
 					createdUser.LastAccessTime = new DateTime(1900, 1, 1, 0, 0, 0);

@@ -24,7 +24,7 @@ namespace CalviVel.Controllers
             {
                 rExtend = new AspNetRolesExtend();
                 rExtend.RoleId = id;
-                rExtend.RoleName = (await roleManager.FindByIdAsync(id)).Name;
+                rExtend.RoleName = (await roleManager.FindByIdAsync(id))?.Name;
             }
 
             return View(rExtend);
@@ -135,7 +135,7 @@ namespace CalviVel.Controllers
                 }
                 // End check avatar data (Edit)
 
-                bool saveFlag = roleExtendRepository.SaveRoleExtend(rExtend);
+                bool saveFlag = ModelState.IsValid && roleExtendRepository.SaveRoleExtend(rExtend);
                 if (saveFlag)
                 {
                     TempData["type"] = "OK";

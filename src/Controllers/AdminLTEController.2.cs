@@ -112,7 +112,7 @@ namespace CalviVel.Controllers
                 }
 
                 _fb_statusDB.SettingContent = sys_first_balance.ToString();
-                _fb_statusDB.SettingRemark = sys_first_date.Trim();
+                _fb_statusDB.SettingRemark = (sys_first_date ?? "").Trim();
 
                 if (settingRepository.SaveSetting(_fb_statusDB))
                 {

@@ -315,13 +315,24 @@ namespace CalviVel.Controllers
 
             if (user != null)
             {
+                //Access Rule: every role of the edited user ranks below a role of the current user
+                IList<string> roleOfCurrent = await userManager.GetRolesAsync(await CurrentUser);
+                if (!(await userManager.GetRolesAsync(user)).All(r => roleOfCurrent.Any(c => IsRoleHightThanUser(c, r))))
+                {
+                    return Forbid();
+                }
                 user.Email = email;
                 user.InGame = inGame;
                 user.FullName = fullName;
                 user.GameServerID = gameServerID;
-                user.PasswordHash = userManager.PasswordHasher.HashPassword(user, password);
+                IdentityResult validPass = IdentityResult.Success;
+                if (!string.IsNullOrEmpty(password))
+                {
+                    validPass = await passwordValidator.ValidateAsync(userManager, user, password);
+                    user.PasswordHash = userManager.PasswordHasher.HashPassword(user, password);
+                }
                 IdentityResult validEmail
-                        = await userManager.UpdateAsync(user);
+                        = validPass.Succeeded ? await userManager.UpdateAsync(user) : validPass;
 
                 if (validEmail.Succeeded)
                 {
@@ -435,6 +446,11 @@ namespace CalviVel.Controllers
             if (role != null)
             {
                 IdentityResult result = await roleManager.DeleteAsync(role);
+                if (!result.Succeeded)
+                {
+                    TempData["type"] = "NG";
+                    TempData["message"] = "Đã có lỗi xảy ra trong quá trình thao tác. Làm lại hoặc liên hệ quản trị.";
+                }
             }
 
             return RedirectToAction("RolesManager", "AdminLTE");
@@ -530,7 +546,7 @@ namespace CalviVel.Controllers
             try
             {
                 DateTime currentUTC = DateTime.UtcNow;
-                SqlConnection conn = new SqlConnection(AppSettings.SQLAdoNetConnectionString);
+                using SqlConnection conn = new SqlConnection(AppSettings.SQLAdoNetConnectionString);
 
                 await conn.OpenAsync();
 

@@ -283,10 +283,25 @@ namespace CalviVel.Tests
                 ("password", "secret9"), ("inGame", name + "ig2"), ("fullName", "Đã sửa"), ("gameServerID", "1"));
             Assert.Equal(("Đã sửa", name + "ig2"), (site.User(name).FullName, site.User(name).InGame));
             Assert.EndsWith("/AdminLTE/Index", (await site.NewBrowser().Login(name, "secret9")).RequestMessage.RequestUri.AbsolutePath);
+            // An empty password keeps the old one; a short one is refused by the password rules.
+            await admin.Post("/AdminLTE/EditUser/" + id, "/AdminLTE/EditUser", ("id", id), ("email", name + "@y.vn"), ("password", ""),
+                ("inGame", name + "ig2"), ("fullName", "Đã sửa"), ("gameServerID", "1"));
+            Assert.Equal(name + "@y.vn", site.User(name).Email);
+            Assert.Contains("at least 6 characters", await admin.PostText("/AdminLTE/EditUser/" + id, "/AdminLTE/EditUser", ("id", id), ("password", "abc")));
+            Assert.EndsWith("/AdminLTE/Index", (await site.NewBrowser().Login(name, "secret9")).RequestMessage.RequestUri.AbsolutePath);
             Assert.Contains("User Not Found", await admin.PostText("/AdminLTE/UserManager", "/AdminLTE/EditUser", ("id", "nope"), ("password", "x")));
             await admin.Post("/AdminLTE/UserManager", "/AdminLTE/DeleteUser", ("id", id));
             Assert.False(site.Db(db => db.Users.Any(u => u.UserName == name)));
             Assert.Contains("Không xóa được người dùng", await admin.PostText("/AdminLTE/UserManager", "/AdminLTE/DeleteUser", ("id", id)));
+        }
+
+        [Fact]
+        public async Task AnAdminsMemberCannotEditTheSuperAdmin()
+        {
+            Browser member = await AdminsMember();
+            string boss = site.User("boss").Id;
+            await member.Post("/AdminLTE/UserManager", "/AdminLTE/EditUser", ("id", boss), ("email", "x@x.vn"), ("password", "secret2"), ("gameServerID", "1"));
+            Assert.NotEqual("x@x.vn", site.User("boss").Email);
         }
 
         [Fact]

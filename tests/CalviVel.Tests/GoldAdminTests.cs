@@ -78,8 +78,9 @@ namespace CalviVel.Tests
             string name = await site.NewBrowser().Register();
             int id = Pending(name, "NAP_GOLD", 400);
             Assert.Contains("/AdminLTE/ApproveImportGold/" + id, await admin.Get("/AdminLTE/ImportGoldManagement"));
-            Assert.Contains("Đã duyệt yêu cầu và cộng 400 Gold", await admin.Get("/AdminLTE/ApproveImportGold/" + id));
-            Assert.Contains("Yêu cầu đã được duyệt hoặc bị hủy", await admin.Get("/AdminLTE/ApproveImportGold/" + id));
+            await admin.Get("/AdminLTE/ApproveImportGold/" + id); // a plain link approves nothing
+            Assert.Contains("Đã duyệt yêu cầu và cộng 400 Gold", await AdminPost(admin, "ApproveImportGold/" + id));
+            Assert.Contains("Yêu cầu đã được duyệt hoặc bị hủy", await AdminPost(admin, "ApproveImportGold/" + id));
             Assert.Equal(400, site.Gold(name));
         }
 
@@ -91,8 +92,9 @@ namespace CalviVel.Tests
             SetGold(name, 1000);
             int id = Pending(name, "RUT_GOLD", 300);
             Assert.Contains("/AdminLTE/DenyExportGold/" + id, await admin.Get("/AdminLTE/ExportGoldManagement"));
-            Assert.Contains("cộng lại 300 Gold", await admin.Get("/AdminLTE/DenyExportGold/" + id));
-            Assert.Contains("Yêu cầu đã được duyệt hoặc bị hủy", await admin.Get("/AdminLTE/DenyExportGold/" + id));
+            await admin.Get("/AdminLTE/DenyExportGold/" + id);
+            Assert.Contains("cộng lại 300 Gold", await AdminPost(admin, "DenyExportGold/" + id));
+            Assert.Contains("Yêu cầu đã được duyệt hoặc bị hủy", await AdminPost(admin, "DenyExportGold/" + id));
             Assert.Equal(1000, site.Gold(name));
         }
 
@@ -104,10 +106,34 @@ namespace CalviVel.Tests
             SetGold(name, 500);
             int id = Pending(name, "DONATE", 120);
             Assert.Contains("/AdminLTE/CancelDonate/" + id, await admin.Get("/AdminLTE/DonateManagement"));
-            Assert.Contains("cộng lại 120 Gold", await admin.Get("/AdminLTE/CancelDonate/" + id));
-            Assert.Contains("Yêu cầu đã được duyệt hoặc bị hủy", await admin.Get("/AdminLTE/CancelDonate/" + id));
-            Assert.Contains("Yêu cầu không tồn tại", await admin.Get("/AdminLTE/CancelDonate/0"));
+            await admin.Get("/AdminLTE/CancelDonate/" + id);
+            Assert.Contains("cộng lại 120 Gold", await AdminPost(admin, "CancelDonate/" + id));
+            Assert.Contains("Yêu cầu đã được duyệt hoặc bị hủy", await AdminPost(admin, "CancelDonate/" + id));
+            Assert.Contains("Yêu cầu không tồn tại", await AdminPost(admin, "CancelDonate/0"));
             Assert.Equal(500, site.Gold(name));
+        }
+
+        [Fact]
+        public async Task WhenThePlayerCannotBeSavedNothingIsStoredAndAnErrorIsShown()
+        {
+            Browser admin = await Browser.Admin();
+            string name = await site.NewBrowser().Register();
+            SetGold(name, 1000);
+            int imp = Pending(name, "NAP_GOLD", 10), exp = Pending(name, "RUT_GOLD", 20), don = Pending(name, "DONATE", 30);
+            string id = site.User(name).Id;
+            // A stored user name that Identity's validator refuses: userManager.UpdateAsync fails for this player.
+            site.Change(db => db.Users.First(u => u.Id == id).UserName = name + " ");
+            foreach (string page in new[] {
+                await AdminPost(admin, "ImportGoldByAdmin", ("AdminImport_Username", name), ("AdminImport_NumberOfGold", "5")),
+                await AdminPost(admin, "ImportGoldByAdminWithoutRequest", ("AdminImport_Username", name), ("AdminImport_NumberOfGold", "5")),
+                await AdminPost(admin, "ExportGoldByAdmin", ("AdminExport_Username", name), ("AdminExport_NumberOfGold", "5")),
+                await AdminPost(admin, "ApproveImportGold/" + imp), await AdminPost(admin, "DenyExportGold/" + exp), await AdminPost(admin, "CancelDonate/" + don) })
+            {
+                Assert.Contains("Có lỗi xảy ra trong quá trình xử lý", page);
+            }
+            Assert.Equal(950, site.Db(db => db.Users.First(u => u.Id == id).MyGolds));
+            Assert.Equal("1,1,1", site.Db(db => string.Join(",", db.TblAccountGenerals.Where(g => g.UserID == id).Select(g => g.GeneralStatus))));
+            Assert.False(site.Db(db => db.ImExNotInReqs.Any(a => a.ActionUserID == id)));
         }
 
         [Fact]
@@ -118,7 +144,7 @@ namespace CalviVel.Tests
             string server = site.Db(db => db.GameServers.First(s => s.ID == db.Users.First(u => u.UserName == name).GameServerID).ServerName);
             string row = "<td>" + server + @"</td>\s*<td>(\d+)</td>\s*<td>\d+</td>\s*<td>(\d+)</td>";
             string report = await admin.Get("/AdminLTE/GeneralReport"), center = await admin.Get("/AdminLTE/CenterManagement");
-            await admin.Get("/AdminLTE/ApproveImportGold/" + Pending(name, "NAP_GOLD", 777));
+            await AdminPost(admin, "ApproveImportGold/" + Pending(name, "NAP_GOLD", 777));
             string report2 = await admin.Get("/AdminLTE/GeneralReport"), center2 = await admin.Get("/AdminLTE/CenterManagement");
             Assert.Equal(777, Number(report2, @"đã nạp</th><td>(\d+)") - Number(report, @"đã nạp</th><td>(\d+)"));
             Assert.Equal(777, Number(report2, @"đang giữ</th><td>(\d+)") - Number(report, @"đang giữ</th><td>(\d+)"));
@@ -192,7 +218,8 @@ namespace CalviVel.Tests
             {
                 foreach (int gold in new[] { 300, -120 })
                 {
-                    db.TblGoldTransactions.Add(new TblGoldTransaction { CreatedDate = from.AddMinutes(1), ApprovedDate = from, UpdatedDate = from, TransactionGold = gold, TransactionType = "DAT_TAI" });
+                    db.TblGoldTransactions.Add(new TblGoldTransaction { CreatedDate = from.AddMinutes(1), ApprovedDate = from, UpdatedDate = from, TransactionGold = gold, TransactionType = "DAT_TAI",
+                        UserName = gold > 0 ? "h" + from.Ticks : null });
                 }
                 db.TblGoldTransactions.Add(new TblGoldTransaction { CreatedDate = from.AddHours(-1), ApprovedDate = from, UpdatedDate = from, TransactionGold = 9 });
                 db.PlayDonateData.Add(new PlayDonateData { TransDateTime = from.AddMinutes(2), InputGoldForDonate = 60, ReasonForDonate = "ủng hộ" });
@@ -202,6 +229,12 @@ namespace CalviVel.Tests
             Assert.Equal(2, ex.GetProperty("totalRecord").GetInt32());
             Assert.Equal(180, ex.GetProperty("totalGold").GetInt32());
             Assert.Equal(-120, ex.GetProperty("totalTransactionGoldIn").GetInt32());
+            foreach (string filter in new[] { "&username=h" + from.Ticks, "&minGold=1", "&maxGold=-1" })
+            {
+                Assert.Equal(1, JsonDocument.Parse(await admin.Get("/AdminLTE/HistoryExchangeGold" + range + filter)).RootElement.GetProperty("totalRecord").GetInt32());
+            }
+            JsonElement page = JsonDocument.Parse(await admin.Get("/AdminLTE/HistoryExchangeGold" + range + "&pageSize=1&pageIndex=1")).RootElement;
+            Assert.Equal((2, 1), (page.GetProperty("totalRecord").GetInt32(), page.GetProperty("listTransaction").GetArrayLength()));
             JsonElement donate = JsonDocument.Parse(await admin.Get("/AdminLTE/HistoryDonateTcoin" + range)).RootElement;
             Assert.Equal("ủng hộ", donate.GetProperty("listTransaction")[0].GetProperty("reasonForDonate").GetString());
         }

@@ -209,11 +209,12 @@ namespace CalviVel.Tests
                 ("Email", chosen + "@x.vn"), ("Password", "secret1"), ("InGame", chosen + "ig"), ("GameServerID", server.ToString()), ("RoleID", vip2));
             Assert.EndsWith("/AdminLTE/UserManager", res.RequestMessage.RequestUri.AbsolutePath);
             await admin.Post("/AdminLTE/CreateAccount", "/AdminLTE/CreateAccount", ("Name", plain),
-                ("Email", plain + "@x.vn"), ("Password", "secret1"), ("InGame", plain + "ig"), ("GameServerID", server.ToString()), ("RoleID", ""));
+                ("Email", plain + "@x.vn"), ("Password", "secret1"), ("InGame", plain + "ig"), ("FullName", "Họ Tên"), ("GameServerID", server.ToString()), ("RoleID", ""));
             string Role(string name) => site.Db(db => db.UserRoles.Where(r => r.User.UserName == name).Select(r => r.Role.Name).Single());
             Assert.Equal(("Vip2", "Vip0"), (Role(chosen), Role(plain)));
             AppUser made = site.User(chosen);
             Assert.Equal(("[Tên hiển thị]", chosen + "ig", 0L), (made.FullName, made.InGame, made.MyGolds));
+            Assert.Equal("Họ Tên", site.User(plain).FullName);
             string again = await admin.PostText("/AdminLTE/CreateAccount", "/AdminLTE/CreateAccount", ("Name", chosen),
                 ("Email", chosen + "@x.vn"), ("Password", "secret1"), ("GameServerID", server.ToString()));
             Assert.Contains("is already taken", again);

@@ -160,12 +160,14 @@ namespace CalviVel.Controllers
         [Authorize(Roles = "SuperAdmins,Admins,Developers,CSKH")]
         public async Task<IActionResult> HistoryExchangeGold(DateTime createDatebyDate, DateTime toCreateDateDate, string username, int minGold, int maxGold, int pageSize = 30, int pageIndex = 0, int choose = 0)
         {
-            var _query = _db.TblGoldTransactions.Where(p => p.CreatedDate >= createDatebyDate && p.CreatedDate <= toCreateDateDate).OrderBy(p => p.CreatedDate).Reverse();
+            var _query = _db.TblGoldTransactions.Where(p => p.CreatedDate >= createDatebyDate && p.CreatedDate <= toCreateDateDate
+                && (string.IsNullOrEmpty(username) || p.UserName == username)
+                && (minGold == 0 || p.TransactionGold >= minGold) && (maxGold == 0 || p.TransactionGold <= maxGold)).OrderBy(p => p.CreatedDate).Reverse();
 
             return Json(new
             {
                 TotalRecord = _query.Count(),
-                ListTransaction = _query.ToList(),
+                ListTransaction = _query.Skip(pageIndex * pageSize).Take(pageSize).ToList(),
                 TotalGold = _query.Sum(p => p.TransactionGold),
                 TotalTransactionGoldIn = _query.Where(p => p.TransactionGold < 0).Sum(p => p.TransactionGold),
                 TotalTransactionGoldOut = _query.Where(p => p.TransactionGold >= 0).Sum(p => p.TransactionGold)

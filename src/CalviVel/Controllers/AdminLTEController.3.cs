@@ -54,10 +54,9 @@ namespace CalviVel.Controllers
 				tagGeneral.UpdatedUserInGame = currentUser.InGame;
 				tagGeneral.UpdatedUserName = currentUser.UserName;
 
-				if (accGeneralRepository.SaveGeneral(tagGeneral))
+				user.MyGolds += tagGeneral.GeneralGold;
+				if ((await userManager.UpdateAsync(user)).Succeeded && accGeneralRepository.SaveGeneral(tagGeneral))
 				{
-					user.MyGolds += tagGeneral.GeneralGold;
-					await userManager.UpdateAsync(user);
 					TempData["type"] = "OK";
 					TempData["message"] = string.Format("Đã nạp {0} Gold vào tài khoản {1}.", tagGeneral.GeneralGold, tagGeneral.UserInGame);
 					return View();
@@ -110,10 +109,9 @@ namespace CalviVel.Controllers
 				tag.CreatedByUserName = currentUser.UserName;
 				tag.CreatedByInGame = currentUser.InGame;
 
-				if (imExNotInReqRepository.SaveAction(tag))
+				user.MyGolds += tag.ActionGolds;
+				if ((await userManager.UpdateAsync(user)).Succeeded && imExNotInReqRepository.SaveAction(tag))
 				{
-					user.MyGolds += tag.ActionGolds;
-					await userManager.UpdateAsync(user);
 					TempData["type"] = "OK";
 					TempData["message"] = string.Format("Đã nạp {0} Gold vào tài khoản {1}.", tag.ActionGolds, user.InGame);
 					return View();
@@ -172,10 +170,9 @@ namespace CalviVel.Controllers
 				tag.CreatedByUserName = currentUser.UserName;
 				tag.CreatedByInGame = currentUser.InGame;
 
-				if (imExNotInReqRepository.SaveAction(tag))
+				user.MyGolds -= tag.ActionGolds;
+				if ((await userManager.UpdateAsync(user)).Succeeded && imExNotInReqRepository.SaveAction(tag))
 				{
-					user.MyGolds -= tag.ActionGolds;
-					await userManager.UpdateAsync(user);
 					TempData["type"] = "OK";
 					TempData["message"] = string.Format("Đã rút {0} Gold từ tài khoản {1}.", tag.ActionGolds, user.InGame);
 					return View();
@@ -197,7 +194,8 @@ namespace CalviVel.Controllers
 
         #region QUAN LÝ PHIẾU NẠP GOLD
 
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> ApproveImportGold(int id)
         {
 			TblAccountGeneral general = accGeneralRepository.Generals.FirstOrDefault(g => g.GeneralID == id);
@@ -225,10 +223,9 @@ namespace CalviVel.Controllers
             general.UpdatedUserInGame = currentUser.InGame;
             general.UpdatedUserName = currentUser.UserName;
 
-            if (accGeneralRepository.SaveGeneral(general))
+            userGeneral.MyGolds += general.GeneralGold;
+            if ((await userManager.UpdateAsync(userGeneral)).Succeeded && accGeneralRepository.SaveGeneral(general))
             {
-				userGeneral.MyGolds += general.GeneralGold;
-				await userManager.UpdateAsync(userGeneral);
 				TempData["type"] = "OK";
 				TempData["message"] = string.Format("Đã duyệt yêu cầu và cộng {0} Gold vào tài khoản {1}.", general.GeneralGold, general.UserInGame);
 				return RedirectToAction("ImportGoldManagement", "AdminLTE");
@@ -245,7 +242,8 @@ namespace CalviVel.Controllers
 
 		#region QUAN LÝ PHIẾU RÚT GOLD
 
-		[HttpGet]
+		[HttpPost]
+		[ValidateAntiForgeryToken]
 		public async Task<IActionResult> DenyExportGold(int id)
 		{
 			TblAccountGeneral general = accGeneralRepository.Generals.FirstOrDefault(g => g.GeneralID == id);
@@ -274,10 +272,9 @@ namespace CalviVel.Controllers
 			general.UpdatedUserInGame = currentUser.InGame;
 			general.UpdatedUserName = currentUser.UserName;
 
-			if (accGeneralRepository.SaveGeneral(general))
+			userGeneral.MyGolds += general.GeneralGold;
+			if ((await userManager.UpdateAsync(userGeneral)).Succeeded && accGeneralRepository.SaveGeneral(general))
 			{
-				userGeneral.MyGolds += general.GeneralGold;
-				await userManager.UpdateAsync(userGeneral);
 				TempData["type"] = "OK";
 				TempData["message"] = string.Format("Đã hủy yêu cầu thành công và cộng lại {0} Gold cho người chơi {1}.", general.GeneralGold, general.UserInGame);
 				return RedirectToAction("ExportGoldManagement", "AdminLTE");

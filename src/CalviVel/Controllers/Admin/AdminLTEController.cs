@@ -22,6 +22,8 @@ namespace CalviVel.Controllers
     {
         #region FRONT
         #region DONATE
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> CancelDonate(int id)
         {
             var general = accGeneralRepository.Generals.FirstOrDefault(g => g.GeneralID == id);
@@ -51,10 +53,9 @@ namespace CalviVel.Controllers
                 general.UpdatedUserID = admin.Id;
                 general.UpdatedUserInGame = admin.InGame;
                 general.UpdatedUserName = admin.UserName;
-                if (accGeneralRepository.SaveGeneral(general))
+                player.MyGolds += general.GeneralGold;
+                if ((await userManager.UpdateAsync(player)).Succeeded && accGeneralRepository.SaveGeneral(general))
                 {
-                    player.MyGolds += general.GeneralGold;
-                    await userManager.UpdateAsync(player);
                     //return ok
                     TempData["type"] = "OK";
                     TempData["message"] = string.Format("Đã hủy yêu cầu Donate và cộng lại {0} Gold cho người chơi {1}", general.GeneralGold, general.UserInGame);

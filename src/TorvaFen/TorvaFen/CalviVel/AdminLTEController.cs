@@ -574,7 +574,7 @@ namespace CalviVel.Controllers {
 
             if(originSetting != null)
             {
-                originSetting.SettingContent = setting.SettingContent.Trim();
+                originSetting.SettingContent = (setting.SettingContent ?? "").Trim();
                 settingRepository.SaveSetting(originSetting);
 
                 TempData["type"] = "OK";
