@@ -191,6 +191,22 @@ namespace CalviVel.Controllers
         #endregion
 
         #region External 
+        // The lock and TEST_MODE checks of Login, for an account that signs in through an external provider.
+        private async Task<string> ExternalLoginRefused(ExternalLoginInfo info)
+        {
+            AppUser known = await userManager.FindByLoginAsync(info.LoginProvider, info.ProviderKey);
+            if (known != null && known.IsLocked)
+            {
+                return "Tài khoản đã bị khóa. Liên lạc quản trị viên.";
+            }
+            if (known != null && settingRepository.Settings.FirstOrDefault(s => s.SettingCode.Equals("TEST_MODE")).SettingContent.Trim().ToLower().Equals("allow")
+                && !(await userManager.GetRolesAsync(known)).Any(r => r == "SuperAdmins" || r == "Admins" || r == "Moderators" || r == "Test"))
+            {
+                return "Website hiện đang trong chế độ Test. Vui lòng quay lại sau.";
+            }
+            return null;
+        }
+
         #region Google External Login
         [AllowAnonymous]
         public IActionResult GoogleLogin(string returnUrl)
@@ -209,11 +225,10 @@ namespace CalviVel.Controllers
             {
                 return RedirectToAction(nameof(Login));
             }
-            AppUser known = await userManager.FindByLoginAsync(info.LoginProvider, info.ProviderKey);
-            if (known != null && (known.IsLocked || (settingRepository.Settings.FirstOrDefault(s => s.SettingCode.Equals("TEST_MODE")).SettingContent.Trim().ToLower().Equals("allow")
-                && !(await userManager.GetRolesAsync(known)).Any(r => r == "SuperAdmins" || r == "Admins" || r == "Moderators" || r == "Test"))))
+            string refused = await ExternalLoginRefused(info);
+            if (refused != null)
             {
-                TempData["message"] = known.IsLocked ? "Tài khoản đã bị khóa. Liên lạc quản trị viên." : "Website hiện đang trong chế độ Test. Vui lòng quay lại sau.";
+                TempData["message"] = refused;
                 return RedirectToAction("Login", "Account");
             }
             var result = await signInManager.ExternalLoginSignInAsync(info.LoginProvider, info.ProviderKey, false);
@@ -297,11 +312,10 @@ namespace CalviVel.Controllers
             {
                 return RedirectToAction(nameof(Login));
             }
-            AppUser known = await userManager.FindByLoginAsync(info.LoginProvider, info.ProviderKey);
-            if (known != null && (known.IsLocked || (settingRepository.Settings.FirstOrDefault(s => s.SettingCode.Equals("TEST_MODE")).SettingContent.Trim().ToLower().Equals("allow")
-                && !(await userManager.GetRolesAsync(known)).Any(r => r == "SuperAdmins" || r == "Admins" || r == "Moderators" || r == "Test"))))
+            string refused = await ExternalLoginRefused(info);
+            if (refused != null)
             {
-                TempData["message"] = known.IsLocked ? "Tài khoản đã bị khóa. Liên lạc quản trị viên." : "Website hiện đang trong chế độ Test. Vui lòng quay lại sau.";
+                TempData["message"] = refused;
                 return RedirectToAction("Login", "Account");
             }
             var result = await signInManager.ExternalLoginSignInAsync(info.LoginProvider, info.ProviderKey, false);
@@ -385,11 +399,10 @@ namespace CalviVel.Controllers
             {
                 return RedirectToAction(nameof(Login));
             }
-            AppUser known = await userManager.FindByLoginAsync(info.LoginProvider, info.ProviderKey);
-            if (known != null && (known.IsLocked || (settingRepository.Settings.FirstOrDefault(s => s.SettingCode.Equals("TEST_MODE")).SettingContent.Trim().ToLower().Equals("allow")
-                && !(await userManager.GetRolesAsync(known)).Any(r => r == "SuperAdmins" || r == "Admins" || r == "Moderators" || r == "Test"))))
+            string refused = await ExternalLoginRefused(info);
+            if (refused != null)
             {
-                TempData["message"] = known.IsLocked ? "Tài khoản đã bị khóa. Liên lạc quản trị viên." : "Website hiện đang trong chế độ Test. Vui lòng quay lại sau.";
+                TempData["message"] = refused;
                 return RedirectToAction("Login", "Account");
             }
             var result = await signInManager.ExternalLoginSignInAsync(info.LoginProvider, info.ProviderKey, false);
@@ -473,11 +486,10 @@ namespace CalviVel.Controllers
             {
                 return RedirectToAction(nameof(Login));
             }
-            AppUser known = await userManager.FindByLoginAsync(info.LoginProvider, info.ProviderKey);
-            if (known != null && (known.IsLocked || (settingRepository.Settings.FirstOrDefault(s => s.SettingCode.Equals("TEST_MODE")).SettingContent.Trim().ToLower().Equals("allow")
-                && !(await userManager.GetRolesAsync(known)).Any(r => r == "SuperAdmins" || r == "Admins" || r == "Moderators" || r == "Test"))))
+            string refused = await ExternalLoginRefused(info);
+            if (refused != null)
             {
-                TempData["message"] = known.IsLocked ? "Tài khoản đã bị khóa. Liên lạc quản trị viên." : "Website hiện đang trong chế độ Test. Vui lòng quay lại sau.";
+                TempData["message"] = refused;
                 return RedirectToAction("Login", "Account");
             }
             var result = await signInManager.ExternalLoginSignInAsync(info.LoginProvider, info.ProviderKey, false);

@@ -47,8 +47,10 @@ namespace CalviVel.Tests
         [Fact]
         public async Task AdminImportsGoldAndRefusesUnknownAccountOrZero()
         {
-            Browser admin = await Browser.Admin();
-            string name = await site.NewBrowser().Register();
+            Browser admin = await Browser.Admin(), player = site.NewBrowser();
+            string name = await player.Register();
+            await player.Post("/AdminLTE/Index", "/AdminLTE/ImportGoldByAdmin", ("AdminImport_Username", name), ("AdminImport_NumberOfGold", "900"));
+            Assert.Equal(0, site.Gold(name));
             Assert.Contains("Đã nạp 700 Gold", await AdminPost(admin, "ImportGoldByAdmin", ("AdminImport_Username", name), ("AdminImport_NumberOfGold", "700")));
             Assert.Contains("Tài khoản người chơi không chính xác", await AdminPost(admin, "ImportGoldByAdmin", ("AdminImport_Username", name + "x"), ("AdminImport_NumberOfGold", "5")));
             Assert.Contains("phải lớn hơn 0", await AdminPost(admin, "ImportGoldByAdmin", ("AdminImport_Username", name), ("AdminImport_NumberOfGold", "0")));

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using CalviVel.Models;
@@ -16,6 +17,7 @@ namespace CalviVel.Controllers
         #region NAP - RUT GOLD
 
 		[HttpPost]
+		[Authorize(Roles = "SuperAdmins, Admins")]
 		[ValidateAntiForgeryToken]
 		public async Task<IActionResult> ImportGoldByAdmin(ImportGoldByAdminViewModel model)
 		{
@@ -75,6 +77,7 @@ namespace CalviVel.Controllers
 		}
 
 		[HttpPost]
+		[Authorize(Roles = "SuperAdmins, Admins")]
 		[ValidateAntiForgeryToken]
 		public async Task<IActionResult> ImportGoldByAdminWithoutRequest(ImportGoldByAdminViewModel model)
 		{
@@ -130,6 +133,7 @@ namespace CalviVel.Controllers
 		}
 
 		[HttpPost]
+		[Authorize(Roles = "SuperAdmins, Admins")]
 		[ValidateAntiForgeryToken]
 		public async Task<IActionResult> ExportGoldByAdmin(ExportGoldByAdminViewModel model)
 		{
@@ -195,6 +199,7 @@ namespace CalviVel.Controllers
         #region QUAN LÝ PHIẾU NẠP GOLD
 
         [HttpPost]
+        [Authorize(Roles = "SuperAdmins, Admins")]
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> ApproveImportGold(int id)
         {
@@ -243,6 +248,7 @@ namespace CalviVel.Controllers
 		#region QUAN LÝ PHIẾU RÚT GOLD
 
 		[HttpPost]
+		[Authorize(Roles = "SuperAdmins, Admins")]
 		[ValidateAntiForgeryToken]
 		public async Task<IActionResult> DenyExportGold(int id)
 		{

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using CalviVel.Models;
 using Microsoft.Extensions.Logging;
@@ -23,6 +24,7 @@ namespace CalviVel.Controllers
         #region FRONT
         #region DONATE
         [HttpPost]
+        [Authorize(Roles = "SuperAdmins, Admins")]
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> CancelDonate(int id)
         {
