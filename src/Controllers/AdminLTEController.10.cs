@@ -35,7 +35,7 @@ namespace CalviVel.Controllers
 				return Json(new { Status = "NG", Message = "Vòng roll không tồn tại." });
 			}
 
-			if (roll.RollStatus != 2)
+			if (roll.RollStatus != 2 || !ClaimRoll(roll, 3))
 			{
 				return Json(new { Status = "NG", Message = "Không có vòng roll nào đã chốt kèo." });
 			}
@@ -44,8 +44,8 @@ namespace CalviVel.Controllers
 
 			var alltransactions_of_roll = tranRepository.Transactions.Where(t => t.RollID == roll.RollID).ToList();
 
-			var tai_transactions = alltransactions_of_roll.Where(t => t.TransactionType == "DAT_TAI").OrderBy(t => t.CreatedDate);
-			var xiu_transactions = alltransactions_of_roll.Where(t => t.TransactionType == "DAT_XIU").OrderBy(t => t.CreatedDate);
+			var tai_transactions = alltransactions_of_roll.Where(t => t.TransactionType == "DAT_TAI" && !t.IsFinished).OrderBy(t => t.CreatedDate);
+			var xiu_transactions = alltransactions_of_roll.Where(t => t.TransactionType == "DAT_XIU" && !t.IsFinished).OrderBy(t => t.CreatedDate);
 
 
 			#region XIU WIN
@@ -105,7 +105,6 @@ namespace CalviVel.Controllers
 						log.Remark = string.Format("[XỈU] - Đã thắng và nhận về {0} Gold từ Roll {1}", newGetGolds, roll.RollID);
 						
 						logTranRepository.SaveLog(log);
-					}
 					
 					transaction.IsWIN = true;
 					transaction.IsFinished = true;
@@ -126,6 +125,11 @@ namespace CalviVel.Controllers
 					profit.UpdatedDate = DateTime.Now;
 
 					accProfitRepository.SaveProfit(profit);
+					}
+					else
+					{
+						user.MyGolds = oldMyGolds;
+					}
 				}
 			}
 
@@ -184,6 +188,12 @@ namespace CalviVel.Controllers
 				}
 			}
 			#endregion
+
+			if (xiu_transactions.Any())
+			{
+				ReleaseRoll(roll);
+				return Json(new { Status = "NG", Message = "Chưa cộng được Gold cho mọi người thắng. Vòng roll vẫn chốt kèo, hãy kết thúc lại." });
+			}
 
 			roll.TAI_XIU = "XIU";
 			roll.RollStatus = 3;

@@ -285,7 +285,12 @@ namespace CalviVel.Controllers
             if (rollDb != null)
             {
                 rollDb.RollStatus = 7;
-                rollRepository.SaveRoll(rollDb);
+                if (!rollRepository.SaveRoll(rollDb))
+                {
+                    TempData["type"] = "NG";
+                    TempData["message"] = "Vòng quay không tồn tại. Thực hiện lại hoặc liên hệ quản trị.";
+                    return RedirectToAction("RollManager", "AdminLTE");
+                }
                 TempData["type"] = "OK";
                 TempData["message"] = $"Đã hủy vòng quay {id} thành công.";
             }

@@ -28,6 +28,10 @@ namespace CalviVel.Controllers
         {
             TblRoll roll = await rollRepository.Rolls
                 .FirstOrDefaultAsync(r => r.RollID == ckdata.value_1);
+            if (roll == null)
+            {
+                return Json(new { status = "NG" });
+            }
             roll.CHOTKEO_1 = ckdata.value_2;
             roll.CHOTKEO_2 = ckdata.value_3;
             roll.CHOTKEO_3 = ckdata.value_4;

@@ -43,6 +43,12 @@ namespace CalviVel.Controllers
                 TempData["message"] = "Vòng roll này đã bị hủy.";
                 return RedirectToAction(nameof(RollingControl));
             }
+            if (!ClaimRoll(roll, 2))
+            {
+                TempData["type"] = "NG";
+                TempData["message"] = "Vòng roll này đã được chốt kèo.";
+                return RedirectToAction(nameof(RollingControl));
+            }
             AppUser currentAdmin = CurrentUserOnly();
             roll.Finished_Time = DateTime.Now;
             List<TblGoldTransaction> pList = tranRepository.Transactions.Where(t => t.RollID == roll.RollID).ToList();
@@ -97,12 +103,16 @@ namespace CalviVel.Controllers
                             newLog.Remark = string.Format(@"[TÀI > XỈU] - Đã nhận về {0} Gold từ Roll {1} và Số Gold đặt cược còn lại là {2} Gold",
                                 gold2Up, roll.RollID, (t.TransactionGold - gold2Up));
                             logTranRepository.SaveLog(newLog);
-                        }
                         t.IsWIN = false;
                         t.TransactionGold = t.TransactionGold - gold2Up;
                         t.UpdatedDate = DateTime.Now;
                         t.UpdatedUser = currentAdmin.Id;
                         tranRepository.SaveTransaction(t);
+                        }
+                        else
+                        {
+                            u.MyGolds = moneyUp;
+                        }
                         sendExtra = sumCur;
                     }
                 }
@@ -143,12 +153,16 @@ namespace CalviVel.Controllers
                             newLog.Remark = string.Format(@"[XỈU > TÀI] - Đã nhận về {0} Gold từ Roll {1} và Số Gold đặt cược còn lại là {2} Gold",
                                 gold2Up, roll.RollID, (t.TransactionGold - gold2Up));
                             logTranRepository.SaveLog(newLog);
-                        }
                         t.IsWIN = false;
                         t.TransactionGold = t.TransactionGold - gold2Up;
                         t.UpdatedDate = DateTime.Now;
                         t.UpdatedUser = currentAdmin.Id;
                         tranRepository.SaveTransaction(t);
+                        }
+                        else
+                        {
+                            u.MyGolds = moneyUp;
+                        }
                         sendExtra = sumCur;
                     }
                 }
@@ -241,12 +255,16 @@ namespace CalviVel.Controllers
                             newLog.Remark = string.Format(@"[TÀI > XỈU] - Đã nhận về {0} Gold từ Roll {1} và Số Gold đặt cược còn lại là {2} Gold",
                                 gold2Up, roll.RollID, (t.TransactionGold - gold2Up));
                             logTranRepository.SaveLog(newLog);
-                        }
                         t.IsWIN = false;
                         t.TransactionGold = t.TransactionGold - gold2Up;
                         t.UpdatedDate = DateTime.Now;
                         t.UpdatedUser = currentAdmin.Id;
                         tranRepository.SaveTransaction(t);
+                        }
+                        else
+                        {
+                            u.MyGolds = moneyUp;
+                        }
                         sendExtra = sumCur;
                     }
                 }
@@ -287,12 +305,16 @@ namespace CalviVel.Controllers
                             newLog.Remark = string.Format(@"[XỈU > TÀI] - Đã nhận về {0} Gold từ Roll {1} và Số Gold đặt cược còn lại là {2} Gold",
                                 gold2Up, roll.RollID, (t.TransactionGold - gold2Up));
                             logTranRepository.SaveLog(newLog);
-                        }
                         t.IsWIN = false;
                         t.TransactionGold = t.TransactionGold - gold2Up;
                         t.UpdatedDate = DateTime.Now;
                         t.UpdatedUser = currentAdmin.Id;
                         tranRepository.SaveTransaction(t);
+                        }
+                        else
+                        {
+                            u.MyGolds = moneyUp;
+                        }
                         sendExtra = sumCur;
                     }
                 }

@@ -46,6 +46,11 @@ namespace CalviVel.Controllers
 				TempData["message"]="Vòng roll này đã bị hủy.";
 				return RedirectToAction("RollingControl","AdminLTE");   
 			}
+			if (!ClaimRoll(roll,(int)OldClockStatus.Rolled)){
+				TempData["type"]="NG";
+				TempData["message"]="Vòng roll này đã hoàn thành.";
+				return RedirectToAction("RollingControl","AdminLTE");   
+			}
 			AppUser curUser=CurrentUserOnly();
 			IEnumerable<TblGoldTransaction> tranByrollId = tranRepository.Transactions.Where(t=>t.RollID==roll.RollID);
 			var lsTranForTai = tranByrollId.Where((t) => t.CreatedDate >= roll.Started_Time && t.CreatedDate <= roll.Finished_Time && t.TransactionType.Equals("DAT_TAI") && t.IsFinished == false).OrderBy(t => t.CreatedDate);
@@ -107,7 +112,6 @@ namespace CalviVel.Controllers
 						logT.Remark = string.Format("[TÀI] - Đã thắng và nhận về {0} Gold từ Roll {1}", goldGetChange, roll.RollID);
 
 						logTranRepository.SaveLog(logT);
-					}
 
                     TG.IsWIN = true;
                     TG.IsFinished = true;
@@ -130,6 +134,11 @@ namespace CalviVel.Controllers
                     profitTai.UpdatedDate = DateTime.Now;
 
                     accProfitRepository.SaveProfit(profitTai);
+					}
+					else
+					{
+						userTai.MyGolds = UserOldGold;
+					}
                 }
 			}
 			foreach (TblGoldTransaction TG in lsTranForXiu)
@@ -175,6 +184,13 @@ namespace CalviVel.Controllers
 						logTranRepository.SaveLog(logT);
 					}
 				}
+			}
+			if (lsTranForTai.Any())
+			{
+				ReleaseRoll(roll);
+				TempData["type"] = "NG";
+				TempData["message"] = "Chưa cộng được Gold cho mọi người thắng. Vòng roll vẫn chốt kèo, hãy kết thúc lại.";
+				return RedirectToAction("RollingControl","AdminLTE");
 			}
 			roll.TAI_XIU = "TAI";
 			rollRepository.SaveRoll(roll);

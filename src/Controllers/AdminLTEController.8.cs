@@ -24,7 +24,7 @@ namespace CalviVel.Controllers
             {
                 return Json(new { ErrCode = "NG", Msg = "Vòng roll không tồn tại." });
             }
-            else if (roll.RollStatus != 2)
+            else if (roll.RollStatus != 2 || !ClaimRoll(roll, 3))
             {
                 return Json(new { ErrCode = "NG", Msg = "Không có vòng roll nào đã chốt kèo." });
             }
@@ -101,7 +101,6 @@ namespace CalviVel.Controllers
                             newLogTai.GotTime = DateTime.Now;
                             newLogTai.Remark = $"[TÀI] - Đã thắng và nhận về {newGoldTai} Gold từ Roll {roll.RollID}";
                             logTranRepository.SaveLog(newLogTai);
-                        }
 
                         //Ghi nhận kết quả của ván game
                         t.IsWIN = true;
@@ -123,6 +122,11 @@ namespace CalviVel.Controllers
                         newProfitTai.CreatedDate = DateTime.Now;
                         newProfitTai.UpdatedDate = DateTime.Now;
                         accProfitRepository.SaveProfit(newProfitTai);
+                        }
+                        else
+                        {
+                            appUserTai.MyGolds = currentGoldTai;
+                        }
                     }                    
                 }
             }
@@ -177,6 +181,12 @@ namespace CalviVel.Controllers
                         logTranRepository.SaveLog(newLogXiu);
                     }
                 }
+            }
+
+            if (tai.Any())
+            {
+                ReleaseRoll(roll);
+                return Json(new { ErrCode = "NG", Msg = "Chưa cộng được Gold cho mọi người thắng. Vòng roll vẫn chốt kèo, hãy kết thúc lại." });
             }
 
             //Cập nhập kết quả TÀI cho vòng roll

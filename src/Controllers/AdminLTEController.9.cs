@@ -26,7 +26,7 @@ namespace CalviVel.Controllers
                 return Json(new { Key = "NG", Msg = "Vòng roll không tồn tại." });
             }
 
-            if (roll.RollStatus != 2)
+            if (roll.RollStatus != 2 || !ClaimRoll(roll, 3))
             {
                 return Json(new { Key = "NG", Msg = "Không có vòng roll nào đã chốt kèo." });
             }
@@ -105,7 +105,6 @@ namespace CalviVel.Controllers
                         log.GotTime = DateTime.Now;
                         log.Remark = string.Format("[XỈU] - Đã thắng và nhận về {0} Gold từ Roll {1}", moneyReturned, roll.RollID);
                         logTranRepository.SaveLog(log);
-                    }
 
                     t.IsWIN = true;
                     t.IsFinished = true;
@@ -126,6 +125,11 @@ namespace CalviVel.Controllers
                     profit.CreatedDate = DateTime.Now;
                     profit.UpdatedDate = DateTime.Now;
                     accProfitRepository.SaveProfit(profit);
+                    }
+                    else
+                    {
+                        currUserWin.MyGolds = wMyGold;
+                    }
                 }
             }
 
@@ -176,6 +180,12 @@ namespace CalviVel.Controllers
                         logTranRepository.SaveLog(log);
                     }
                 }
+            }
+
+            if (winLamList.Any())
+            {
+                ReleaseRoll(roll);
+                return Json(new { Key = "NG", Msg = "Chưa cộng được Gold cho mọi người thắng. Vòng roll vẫn chốt kèo, hãy kết thúc lại." });
             }
 
             roll.TAI_XIU = "XIU";

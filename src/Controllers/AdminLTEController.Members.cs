@@ -21,6 +21,17 @@ namespace CalviVel.Controllers
 
         private void Errors(IdentityResult result) => AddErrorsFromResult(result);
 
+        // Moves the roll on from the status it was read with in one statement, so that of two requests
+        // (a double click) only one closes or settles it; false when the other one moved it first.
+        private bool ClaimRoll(TblRoll roll, int newStatus) =>
+            rollRepository.Rolls.Where(r => r.RollID == roll.RollID && r.RollStatus == roll.RollStatus)
+                .ExecuteUpdate(s => s.SetProperty(r => r.RollStatus, newStatus)) == 1;
+
+        // Gives a claimed roll back its status: some winners are still unpaid, and finishing it again pays them.
+        private void ReleaseRoll(TblRoll roll) =>
+            rollRepository.Rolls.Where(r => r.RollID == roll.RollID)
+                .ExecuteUpdate(s => s.SetProperty(r => r.RollStatus, roll.RollStatus));
+
         // The "I'm not a robot" box of the form posts g-recaptcha-response; the reCAPTCHA stand-in checks it.
         private Task<bool> CheckRecaptcha(HttpRequest request, string connectionString)
         {

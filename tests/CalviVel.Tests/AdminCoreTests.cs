@@ -158,11 +158,12 @@ namespace CalviVel.Tests
         }
 
         [Fact]
-        public async Task UserWithoutRoleExtensionIsNotPaid()
+        public async Task UserWithoutRoleExtensionIsNotPaidAndTheRollStaysToBeFinishedAgain()
         {
             Browser admin = await Browser.Admin();
             int roll = await NewRoll(admin);
             string paid = await site.NewBrowser().Player(), unpaid = await site.NewBrowser().Player();
+            string vip0 = site.Db(db => db.UserRoles.First(r => r.User.UserName == unpaid).RoleId), unpaidId = site.User(unpaid).Id;
             site.Change(db => db.UserRoles.RemoveRange(db.UserRoles.Where(r => r.User.UserName == unpaid)));
             site.Bet(paid, roll, "DAT_XIU", 200);
             site.Bet(unpaid, roll, "DAT_XIU", 200);
@@ -173,7 +174,11 @@ namespace CalviVel.Tests
             Assert.Equal(400, site.User(paid).GoldLost);
             Assert.Equal(1000, site.User(unpaid).MyGolds);
             Assert.False(site.Db(db => db.TblGoldTransactions.First(t => t.RollID == roll && t.UserName == unpaid).IsFinished));
-            Assert.Equal(("XIU", @"\User\linhvat\linhvat_nhen1.png"), (site.Roll(roll).TAI_XIU, site.Roll(roll).RS_IMG));
+            Assert.Equal((2, ""), (site.Roll(roll).RollStatus, site.Roll(roll).TAI_XIU));
+            site.Change(db => db.UserRoles.Add(new AppUserRoles { UserId = unpaidId, RoleId = vip0 }));
+            await admin.Post("/AdminLTE/RollingControl", "/AdminLTE/RollWinXiu_Nhen", ("roll_id_xiu_nhen", roll.ToString()), ("win_xiu_nhen", "2"));
+            Assert.Equal((1000 + 390L, 1000 + 390L, 400L), (site.User(paid).MyGolds, site.User(unpaid).MyGolds, site.User(paid).GoldLost));
+            Assert.Equal((3, "XIU", @"\User\linhvat\linhvat_nhen1.png"), (site.Roll(roll).RollStatus, site.Roll(roll).TAI_XIU, site.Roll(roll).RS_IMG));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -44,6 +45,14 @@ namespace CalviVel.Tests
             JsonDocument.Parse(await res.Content.ReadAsStringAsync()).RootElement;
 
         private void SetClockReplay(bool on) => site.Change(db => db.Clocks.First(c => c.CLOCK_CODE == "CLC").HAVE_REPLAY = on);
+
+        // A stored user name that Identity's validator refuses: userManager.UpdateAsync fails for this player.
+        private void RefuseUpdates(string name, bool refuse) =>
+            site.Change(db => db.Users.First(u => u.UserName == (refuse ? name : name + " ")).UserName = refuse ? name + " " : name);
+
+        private Task<HttpResponseMessage> Settle(Browser admin, string action, int roll) => action == "FinishKhi"
+            ? admin.Client.PostAsync("/AdminLTE/FinishKhi", new StringContent("{\"Rollid\":" + roll + "}", Encoding.UTF8, "application/json"))
+            : admin.Post(Control, "/AdminLTE/" + action, (action == "ChangeStatus" || action == "FinishDalneVioData" ? "id" : "Rollid", roll.ToString()));
 
         [Fact]
         public async Task ChotKeoClosesBettingAndRefundsTheLargerSide()
@@ -137,6 +146,59 @@ namespace CalviVel.Tests
             Assert.Equal(5, Profit(roll));
             TblRoll done = site.Roll(roll);
             Assert.Equal((3, "XIU", @"\User\linhvat\linhvat_no1.png"), (done.RollStatus, done.TAI_XIU, done.RS_IMG));
+        }
+
+        [Fact]
+        public async Task AWinnerWhoseGoldCannotBeSavedStaysUnpaidUntilTheRollIsFinishedAgain()
+        {
+            Browser admin = await Browser.Admin();
+            foreach ((string action, bool taiWins) in new[] { ("ChangeStatus", true), ("FinishThuLinh", true), ("FinishKhi", true),
+                ("FinishLamNgoc", false), ("OpenRoll", false), ("FinishDalneVioData", false) })
+            {
+                string a = await site.NewBrowser().Player(), b = await site.NewBrowser().Player(), winner = taiWins ? a : b;
+                int roll = ClosedRoll(a, b);
+                RefuseUpdates(winner, true);
+                await Settle(admin, action, roll);
+                Assert.Equal((action, 1000L, false, 0L, 2), (action, site.Gold(winner + " "),
+                    site.Db(db => db.TblGoldTransactions.First(t => t.RollID == roll && t.UserID == db.Users.First(u => u.UserName == winner + " ").Id).IsFinished),
+                    Profit(roll), site.Roll(roll).RollStatus));
+                RefuseUpdates(winner, false);
+                await Settle(admin, action, roll);
+                Assert.Equal((action, 1195L, 5L, 1), (action, site.Gold(winner), Profit(roll), Logs(roll).Split(',').Count(l => l == winner + ":Thắng:195")));
+                Assert.NotEqual(2, site.Roll(roll).RollStatus);
+            }
+        }
+
+        [Fact]
+        public async Task ADoubleClickSettlesTheRollOnce()
+        {
+            Browser admin = await Browser.Admin();
+            foreach (string action in new[] { "ChangeStatus", "FinishLamNgoc" })
+            {
+                int roll = ClosedRoll(await site.NewBrowser().Player(), await site.NewBrowser().Player());
+                var form = new Dictionary<string, string> { [action == "ChangeStatus" ? "id" : "Rollid"] = roll.ToString(), ["__RequestVerificationToken"] = await admin.Token(Control) };
+                await Task.WhenAll(admin.Client.PostAsync("/AdminLTE/" + action, new FormUrlEncodedContent(form)),
+                    admin.Client.PostAsync("/AdminLTE/" + action, new FormUrlEncodedContent(form)));
+                Assert.Equal((action, 1, 5L), (action, site.Db(db => db.LogTransactions.Count(l => l.RollID == roll && l.ResultType == "Thắng")), Profit(roll)));
+            }
+        }
+
+        [Fact]
+        public async Task ARefundThatCannotBeSavedLeavesTheBetWhole()
+        {
+            Browser admin = await Browser.Admin();
+            foreach (string action in new[] { "ChotKeo", "CloseRoll", "CheckWinLose" })
+            {
+                string a = await site.NewBrowser().Player(), b = await site.NewBrowser().Player();
+                int roll = NewRoll();
+                site.Bet(a, roll, "DAT_TAI", 100, 50);
+                site.Bet(b, roll, "DAT_TAI", 200, 40);
+                site.Bet(a, roll, "DAT_XIU", 150, 30);
+                RefuseUpdates(b, true);
+                await admin.Post(Control, "/AdminLTE/" + action, (action == "ChotKeo" ? "Rollid" : "id", roll.ToString()));
+                Assert.Equal((action, "100,200", 1000L, ""), (action, string.Join(",", Bets(roll, "DAT_TAI")), site.Gold(b + " "), Logs(roll)));
+            }
+            site.CancelOpenRolls();
         }
 
         [Fact]

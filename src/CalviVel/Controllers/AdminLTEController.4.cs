@@ -21,7 +21,7 @@ namespace CalviVel.Controllers
             var roll = this.rollRepository.Rolls.FirstOrDefault(r => r.RollID == ckdata.Rollid);
             if (roll == null) return Json(new { Error = "NG", ErrorMsg = "Vòng roll không tồn tại." });
 
-            if (roll.RollStatus != 1) return Json(new { Error = "NG", ErrorMsg = "Không có vòng roll nào đang quay." });
+            if (roll.RollStatus != 1 || !ClaimRoll(roll, 2)) return Json(new { Error = "NG", ErrorMsg = "Không có vòng roll nào đang quay." });
 
             var CurUsr = this.CurrentUserOnly();
 
@@ -86,7 +86,6 @@ namespace CalviVel.Controllers
 
                             logTran.Remark = String.Format("[TÀI > XỈU] - Đã nhận về {0} Gold từ Roll {1} và Số Gold đặt cược còn lại là {2} Gold", NewGold, roll.RollID, (tran.TransactionGold - NewGold));
                             logTranRepository.SaveLog(logTran);
-                        }
 
                         tran.IsWIN = false;
                         tran.TransactionGold = tran.TransactionGold - NewGold;
@@ -94,6 +93,11 @@ namespace CalviVel.Controllers
                         tran.UpdatedUser = CurUsr.Id;
 
                         this.tranRepository.SaveTransaction(tran);
+                        }
+                        else
+                        {
+                            CurAppUser.MyGolds = OldGold;
+                        }
 
                         SubTai = TichLuyTai;
 
@@ -141,7 +145,6 @@ namespace CalviVel.Controllers
                             logTran.GotTime = System.DateTime.Now;
                             logTran.Remark = String.Format("[XỈU > TÀI] - Đã nhận về {0} Gold từ Roll {1} và Số Gold đặt cược còn lại là {2} Gold", NewGold, roll.RollID, (tran.TransactionGold - NewGold));
                             logTranRepository.SaveLog(logTran);
-                        }
 
                         tran.IsWIN = false;
                         tran.TransactionGold = tran.TransactionGold - NewGold;
@@ -149,6 +152,11 @@ namespace CalviVel.Controllers
                         tran.UpdatedUser = CurUsr.Id;
 
                         this.tranRepository.SaveTransaction(tran);
+                        }
+                        else
+                        {
+                            CurAppUser.MyGolds = OldGold;
+                        }
 
                         TichLuyXiu = SubXiu;
 

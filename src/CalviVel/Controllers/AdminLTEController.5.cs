@@ -40,6 +40,12 @@ namespace CalviVel.Controllers
                 TempData ["message"] = "Vòng roll này đã bị hủy.";
                 return RedirectToAction ("RollingControl", "AdminLTE");
             }
+            if (!ClaimRoll(roll, 3)) 
+            {
+                TempData ["type"] = "NG";
+                TempData ["message"] = "Vòng roll này đã hoàn thành.";
+                return RedirectToAction ("RollingControl", "AdminLTE");
+            }
 
             AppUser au = CurrentUserOnly();
             var all_tran_list = tranRepository.Transactions.Where(t => t.RollID == roll.RollID).ToList();
@@ -89,7 +95,6 @@ namespace CalviVel.Controllers
                         trLog.GotTime = DateTime.Now;
                         trLog.Remark = string.Format("[XỈU] - Đã thắng và nhận về {0} Gold từ Roll {1}", gold_get, roll.RollID);
                         logTranRepository.SaveLog(trLog);
-                    }
                     tran.IsWIN = true;
                     tran.IsFinished = true;
                     tran.UpdatedDate = DateTime.Now;
@@ -109,6 +114,11 @@ namespace CalviVel.Controllers
                     profit.CreatedDate = DateTime.Now;
                     profit.UpdatedDate = DateTime.Now;
                     accProfitRepository.SaveProfit(profit);
+                    }
+                    else
+                    {
+                        appUser_before.MyGolds = gold_before;
+                    }
                 }
             }
 
@@ -146,6 +156,14 @@ namespace CalviVel.Controllers
                         logTranRepository.SaveLog(trLog);
                     }
                 }
+            }
+
+            if (xiu_list.Any()) 
+            {
+                ReleaseRoll(roll);
+                TempData ["type"] = "NG";
+                TempData ["message"] = "Chưa cộng được Gold cho mọi người thắng. Vòng roll vẫn chốt kèo, hãy kết thúc lại.";
+                return RedirectToAction ("RollingControl", "AdminLTE");
             }
 
             roll.TAI_XIU = "XIU";

@@ -33,13 +33,18 @@ namespace CalviVel.Models
             }
         }
 
-        // The larger side's bets, latest first past the smaller side's sum, get their excess back; the roll stops taking bets.
+        // The roll stops taking bets first, in one statement (of two requests only one goes on); then the larger side's
+        // bets, latest first past the smaller side's sum, get their excess back, both sides summed over the same bets.
         public static void ChotKeo(TblRoll roll, int id, Tuple<long, int, long> summary, AppUser user)
         {
             using (ApplicationDbContext db = Db())
             {
+                if (db.Rolls.Where(r => r.RollID == roll.RollID && r.RollStatus == 1).ExecuteUpdate(s => s.SetProperty(r => r.RollStatus, 2)) == 0)
+                {
+                    return;
+                }
                 roll.Finished_Time = DateTime.Now;
-                long sumTai = summary.Item1, sumXiu = summary.Item3;
+                long sumTai = Bets(db, roll, "DAT_TAI").Sum(t => (long)t.TransactionGold), sumXiu = Bets(db, roll, "DAT_XIU").Sum(t => (long)t.TransactionGold);
                 if (sumTai != sumXiu)
                 {
                     long smaller = Math.Min(sumTai, sumXiu);

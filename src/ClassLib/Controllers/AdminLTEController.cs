@@ -30,7 +30,7 @@ namespace CalviVel.Controllers
             {
                 return Json(new { ecode = "NG", message = "Vòng roll không tồn tại." });
             }
-            if(roll.RollStatus != (int)ROLLSTATUS.CHOTKEO)
+            if(roll.RollStatus != (int)ROLLSTATUS.CHOTKEO || !ClaimRoll(roll, (int)ROLLSTATUS.HUY))
             {
                 return Json(new { ecode = "NG", message = "Không có vòng roll nào đã chốt kèo." });
             }
@@ -100,7 +100,6 @@ namespace CalviVel.Controllers
                         logTransactions.GotTime = DateTime.Now;
                         logTransactions.Remark = string.Format("[TÀI] - Đã thắng và nhận về {0} Gold từ Roll {1}", globarl_userGameReceivedGold, roll.RollID);
                         logTranRepository.SaveLog(logTransactions);
-                    }
 
                     transactionWin.IsWIN = true;
                     transactionWin.IsFinished = true;
@@ -120,6 +119,11 @@ namespace CalviVel.Controllers
                     accountprofit.CreatedDate = DateTime.Now;
                     accountprofit.UpdatedDate = DateTime.Now;
                     accProfitRepository.SaveProfit(accountprofit);
+                    }
+                    else
+                    {
+                        ownerOfTr.MyGolds = global_userGameRestoreGold;
+                    }
                 }
             }
 
@@ -170,6 +174,12 @@ namespace CalviVel.Controllers
                         logTranRepository.SaveLog(logTransactions);
                     }
                 }
+            }
+
+            if (transWin.Any())
+            {
+                ReleaseRoll(roll);
+                return Json(new { ecode = "NG", message = "Chưa cộng được Gold cho mọi người thắng. Vòng roll vẫn chốt kèo, hãy kết thúc lại." });
             }
 
             roll.TAI_XIU = "TAI";

@@ -47,16 +47,19 @@ namespace CalviVel.Models
         }
 
         // Settles a roll whose betting is closed as the Finish* actions do: a winner with a role extension gets
-        // bet * (2 - PercentReturn / 100) and the rest is profit; a loser's GoldLost grows; every bet is logged.
+        // bet * (2 - PercentReturn / 100) and the rest is profit; a loser's GoldLost grows; every settled bet is logged,
+        // with its player, in one save. The roll is claimed in one statement first (of two requests only one settles it);
+        // while a winner has no role extension the roll goes back to its closed status unsettled, to be finished again.
         private async Task SettleRoll(TblRoll roll, string taiXiu, string rsImg)
         {
-            if (roll.RollStatus != 2)
+            if (roll.RollStatus != 2 || await context.Rolls.Where(r => r.RollID == roll.RollID && r.RollStatus == 2)
+                    .ExecuteUpdateAsync(s => s.SetProperty(r => r.RollStatus, 3)) == 0)
             {
                 return;
             }
             string winType = taiXiu == "TAI" ? "DAT_TAI" : "DAT_XIU";
             string side = taiXiu == "TAI" ? "[TÀI]" : "[XỈU]";
-            List<TblGoldTransaction> bets = await context.Transactions.Where(t => t.RollID == roll.RollID
+            List<TblGoldTransaction> bets = await appContext.TblGoldTransactions.Where(t => t.RollID == roll.RollID
                     && t.CreatedDate >= roll.Started_Time && t.CreatedDate <= roll.Finished_Time && !t.IsFinished
                     && (t.TransactionType == "DAT_TAI" || t.TransactionType == "DAT_XIU"))
                 .OrderBy(t => t.CreatedDate).ToListAsync();
@@ -86,7 +89,7 @@ namespace CalviVel.Models
                     log.ResultType = "Thắng";
                     log.GoldGet = goldGet;
                     log.Remark = string.Format("{0} - Đã thắng và nhận về {1} Gold từ Roll {2}", side, goldGet, roll.RollID);
-                    context.AccountProfits.Add(new TblAccountProfit
+                    appContext.AccountProfits.Add(new TblAccountProfit
                     {
                         ProfitGold = 2 * t.TransactionGold - goldGet, ProfitType = t.TransactionType,
                         UserID = t.UserID, UserName = t.UserName, UserInGame = t.UserInGame, UserEmail = t.UserEmail,
@@ -100,13 +103,18 @@ namespace CalviVel.Models
                     log.Remark = string.Format("{0} - Đã thua {1} Gold từ Roll {2}", side, t.TransactionGold, roll.RollID);
                 }
                 user.ConcurrencyStamp = Guid.NewGuid().ToString();
-                await appContext.SaveChangesAsync();
                 log.GoldAfterGet = user.MyGolds;
-                context.LogTransactions.Add(log);
+                appContext.LogTransactions.Add(log);
                 t.IsWIN = t.TransactionType == winType;
                 t.IsFinished = true;
                 t.UpdatedDate = DateTime.Now;
                 t.UpdatedUser = roll.UpdatedUser;
+                await appContext.SaveChangesAsync();
+            }
+            if (bets.Any(t => !t.IsFinished))
+            {
+                await context.Rolls.Where(r => r.RollID == roll.RollID).ExecuteUpdateAsync(s => s.SetProperty(r => r.RollStatus, 2));
+                return;
             }
 
             roll.TAI_XIU = taiXiu;
