@@ -93,6 +93,28 @@ namespace CalviVel.Tests
             Assert.Equal(100, site.Db(db => db.TblGoldTransactions.Where(t => t.UserName == name).Sum(t => t.TransactionGold)));
         }
 
+        // The same request posted n times at once, each with its own antiforgery token.
+        private static Task<string[]> AtOnce(Browser b, int n, string url, params (string, string)[] fields) =>
+            Task.WhenAll(Enumerable.Range(0, n).Select(_ => b.PostText(Form, url, fields)));
+
+        [Fact]
+        public async Task ConcurrentBetsNeverSpendMoreThanTheGold()
+        {
+            foreach (var (url, field) in new[] { ("PlayTaiStore", "TaiTransactionGold"), ("PlayXiuStore", "XiuTransactionGold"),
+                ("LuckyTai", "TaiTransactionGold"), ("LuckyXiu", "XiuTransactionGold") })
+            {
+                Browser b = site.NewBrowser();
+                string name = await b.Player(1000), id = site.User(name).Id;
+                await WithOpenRoll(async roll =>
+                {
+                    await AtOnce(b, 6, "/AdminLTE/" + url, ("UserID", id), (field, "300"));
+                    int bets = site.Db(db => db.TblGoldTransactions.Where(t => t.UserName == name && t.RollID == roll).Sum(t => t.TransactionGold));
+                    Assert.Equal(1000 - bets, site.Gold(name));
+                    Assert.True(bets <= 900, url);
+                });
+            }
+        }
+
         [Fact]
         public async Task ImportRequestIsPending()
         {
@@ -133,6 +155,13 @@ namespace CalviVel.Tests
             var rows = site.Db(db => db.TblAccountGenerals.Where(g => g.UserName == name && g.GeneralType == "RUT_GOLD" && g.GeneralStatus == 1)
                 .OrderBy(g => g.GeneralID).Select(g => g.GeneralGold).ToList());
             Assert.Equal(new long[] { 100, 50 }, rows);
+            Assert.Equal("NG", Str(Json(await b.PostText(Form, "/AdminLTE/ExportGoldStoreJson", ("Numgold", "-50"), ("Reasonex", "momo"))), "type"));
+            await b.Post(Form, "/AdminLTE/UserAddGoldStore", ("UserExportGold_NumberOfGold", "-50"), ("UserExportGold_ReasonForExport", "về MB"));
+            Assert.Equal(150, site.Gold(name));
+            site.Change(db => db.Users.First(u => u.UserName == name).MyGolds = 100);
+            await AtOnce(b, 8, "/AdminLTE/ExportGoldStoreJson", ("Numgold", "60"), ("Reasonex", "momo"));
+            Assert.Equal(210, site.Db(db => db.TblAccountGenerals.Where(g => g.UserName == name && g.GeneralType == "RUT_GOLD").Sum(g => g.GeneralGold)));
+            Assert.Equal(40, site.Gold(name));
         }
 
         [Fact]
@@ -168,6 +197,21 @@ namespace CalviVel.Tests
         }
 
         [Fact]
+        public async Task ConcurrentDonationsSpendTheGoldOnce()
+        {
+            Browser b = site.NewBrowser();
+            string name = await b.Player(100);
+            string toName = await site.NewBrowser().Player(0);
+            await AtOnce(b, 5, "/AdminLTE/UserDonate", ("Touser", toName + "ig"), ("Numgold", "60"), ("Reasonim", "quà"));
+            int sent = site.Db(db => db.TblAccountGenerals.Count(g => g.UserName == name && g.GeneralType == "DONATE_TO_USER"));
+            Assert.Equal((1, 40L, 60L), (sent, site.Gold(name), site.Gold(toName)));
+            site.Change(db => db.Users.First(u => u.UserName == name).MyGolds = 100);
+            await AtOnce(b, 5, "/AdminLTE/PlayDonateStore", ("InputGoldForDonate", "60"), ("ReasonForDonate", "ủng hộ"));
+            long donated = site.Db(db => db.TblAccountGenerals.Where(g => g.UserName == name && g.GeneralType == "DONATE").Sum(g => g.GeneralGold));
+            Assert.Equal((60L, 40L), (donated, site.Gold(name)));
+        }
+
+        [Fact]
         public async Task DonationToOneselfOrUnknownNameIsRefused()
         {
             Browser b = site.NewBrowser();
@@ -176,6 +220,9 @@ namespace CalviVel.Tests
             Assert.Equal("NG", Str(self, "message"));
             JsonElement unknown = Json(await b.PostText(Form, "/AdminLTE/UserDonate", ("Touser", "x" + name), ("Numgold", "10"), ("Reasonim", "")));
             Assert.Equal("Không có nhân vật nào tên: x" + name, Str(unknown, "errmsg"));
+            string toName = await site.NewBrowser().Player(0);
+            Assert.Equal("NG", Str(Json(await b.PostText(Form, "/AdminLTE/UserDonate", ("Touser", toName + "ig"), ("Numgold", "-10"), ("Reasonim", ""))), "message"));
+            Assert.Equal(0, site.Gold(toName));
             Assert.Equal(100, site.Gold(name));
             Assert.False(site.Db(db => db.TblAccountGenerals.Any(g => g.UserName == name)));
         }

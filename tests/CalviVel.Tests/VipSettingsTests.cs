@@ -81,7 +81,7 @@ namespace CalviVel.Tests
             HttpResponseMessage res = await b.Post("/AdminLTE/UserExportGold", "/AdminLTE/UserExportGold",
                 ("ExportGold", "300"), ("ExportBank", "Mbbank"), ("ExportNumber", "0123"), ("ExportMotor", "Nguyen Van A"));
             Assert.Equal("text/plain", res.Content.Headers.ContentType.MediaType);
-            string file = Encoding.Unicode.GetString(await res.Content.ReadAsByteArrayAsync());
+            string file = Encoding.UTF8.GetString(await res.Content.ReadAsByteArrayAsync());
             Assert.Contains("THONG TIN RUT MBBANK", file);
             Assert.Contains("So tai khoan: 0123", file);
             Assert.Equal(700, site.Db(db => db.Users.First(u => u.Id == me.Id).MyGolds));
@@ -97,6 +97,9 @@ namespace CalviVel.Tests
             string other = await b.PostText("/AdminLTE/UserExportGold", "/AdminLTE/UserExportGold",
                 ("ExportGold", "100"), ("ExportBank", "Vietcombank"), ("ExportNumber", "1"), ("ExportMotor", "A"));
             Assert.Contains("Lỗi bất ngờ, không tạo file Export.", other);
+            Assert.Contains("Lỗi bất ngờ, không tạo file Export.", await b.PostText("/AdminLTE/UserExportGold", "/AdminLTE/UserExportGold", ("ExportGold", "100"), ("ExportBank", ""), ("ExportNumber", "1"), ("ExportMotor", "A")));
+            Assert.Contains("Số lượng Gold không đủ.", await b.PostText("/AdminLTE/UserExportGold", "/AdminLTE/UserExportGold",
+                ("ExportGold", "5000"), ("ExportBank", "Mbbank"), ("ExportNumber", "1"), ("ExportMotor", "A")));
             string bad = await b.PostText("/AdminLTE/UserExportGold", "/AdminLTE/UserExportGold", ("ExportGold", "abc"), ("ExportBank", "Mbbank"));
             Assert.Contains("Lỗi dữ liệu nhập.", bad);
         }
@@ -115,6 +118,9 @@ namespace CalviVel.Tests
             string refused = await b.PostText("/AdminLTE/UserExportGold", "/AdminLTE/UserExportGoldJson", ("MotorBalance", "300"),
                 ("ExportAmount", "301"), ("ExportBank", "MoMo"), ("ExportNumber", "0909"), ("ExportName", "Nam"));
             Assert.Contains("Số lượng Gold không đủ.", refused);
+            foreach (string amount in new[] { "301", "-5" })
+                Assert.Contains("Số lượng Gold không đủ.", await b.PostText("/AdminLTE/UserExportGold", "/AdminLTE/UserExportGoldJson", ("MotorBalance", "9999"),
+                    ("ExportAmount", amount), ("ExportBank", "MoMo"), ("ExportNumber", "0909"), ("ExportName", "Nam")));
             Assert.Equal(300, site.Db(db => db.Users.First(u => u.Id == me.Id).MyGolds));
         }
 

@@ -51,13 +51,12 @@ namespace CalviVel.Controllers
             general.CreatedDate = DateTime.Now;
             general.UpdatedDate = DateTime.Now;
 
-            if (!accGeneralRepository.SaveGeneral(general))
+            user.MyGolds -= general.GeneralGold;
+            var updateResult = await userManager.UpdateAsync(user);
+            if (!updateResult.Succeeded || !accGeneralRepository.SaveGeneral(general))
             {
                 return Json(new { type = "NG", message = "Đã xảy ra lỗi trong quá trình Xử lý. Liên lạc quản trị viên." });
             }
-
-            user.MyGolds -= general.GeneralGold;
-            var updateResult = await userManager.UpdateAsync(user);
 
             TblAccountProfit profit = new TblAccountProfit();
             profit.ProfitGold = general.GeneralGold;
@@ -93,7 +92,7 @@ namespace CalviVel.Controllers
             {
                 AppUser user = CurrentUserOnly();
 
-                if (model.UserExportGold_NumberOfGold == 0 || model.UserExportGold_ReasonForExport.Equals(""))
+                if (model.UserExportGold_NumberOfGold <= 0 || model.UserExportGold_ReasonForExport.Equals(""))
                 {
                     TempData["type"] = "NG";
                     TempData["message"] = "Thông tin Rút Gold chưa đầy đủ.";
@@ -122,15 +121,14 @@ namespace CalviVel.Controllers
                 general.CreatedDate = DateTime.Now;
                 general.UpdatedDate = DateTime.Now;
 
-                if (!accGeneralRepository.SaveGeneral(general))
+                user.MyGolds -= model.UserExportGold_NumberOfGold;
+                var updateResult = await userManager.UpdateAsync(user);
+                if (!updateResult.Succeeded || !accGeneralRepository.SaveGeneral(general))
                 {
                     TempData["type"] = "NG";
                     TempData["message"] = "Đã xảy ra lỗi trong quá trình Xử lý. Liên lạc quản trị viên.";
                     return RedirectToAction("UserExportGold", "AdminLTE");
                 }
-
-                user.MyGolds -= model.UserExportGold_NumberOfGold;
-                var updateResult = await userManager.UpdateAsync(user);
 
                 TempData["type"] = "OK";
                 TempData["message"] = $"Đã gửi yêu cầu Rút {model.UserExportGold_NumberOfGold} Gold với Ghi chú: {model.UserExportGold_ReasonForExport}";
@@ -146,7 +144,7 @@ namespace CalviVel.Controllers
             {
                 AppUser user = CurrentUserOnly();
 
-                if (edata.Numgold == 0 || edata.Reasonex.Equals(""))
+                if (edata.Numgold <= 0 || edata.Reasonex.Equals(""))
                 {
                     return Json(new { type = "NG", message = "Thông tin Rút Gold chưa đầy đủ." });
                 }
@@ -171,13 +169,12 @@ namespace CalviVel.Controllers
                 general.CreatedDate = DateTime.Now;
                 general.UpdatedDate = DateTime.Now;
 
-                if (!accGeneralRepository.SaveGeneral(general))
+                user.MyGolds -= edata.Numgold;
+                var updateResult = await userManager.UpdateAsync(user);
+                if (!updateResult.Succeeded || !accGeneralRepository.SaveGeneral(general))
                 {
                     return Json(new { type = "NG", message = "Đã xảy ra lỗi trong quá trình Xử lý. Liên lạc quản trị viên." });
                 }
-
-                user.MyGolds -= edata.Numgold;
-                var updateResult = await userManager.UpdateAsync(user);
 
                 var totalPending = accGeneralRepository.Generals.Where(a => a.GeneralStatus == 1 && a.GeneralType.Equals("RUT_GOLD")).Count();
 
@@ -249,10 +246,14 @@ namespace CalviVel.Controllers
                     Remark = string.Empty
                 };
 
-                tranRepository.SaveTransaction(transaction);
-
                 user.MyGolds = user.MyGolds - ptaidata.TaiTransactionGold;
                 var updateResult = await userManager.UpdateAsync(user);
+                if (!updateResult.Succeeded)
+                {
+                    return Json(new { type = "NG", message = "Có lỗi xảy ra. Vui lòng chơi lại." });
+                }
+
+                tranRepository.SaveTransaction(transaction);
             }
 
             return Json(new { type = "OK", message = $"Bạn đã đặt {ptaidata.TaiTransactionGold} Gold cho cửa TÀI." });
@@ -314,10 +315,14 @@ namespace CalviVel.Controllers
                     Remark = string.Empty
                 };
 
-                tranRepository.SaveTransaction(transaction);
-
                 user.MyGolds = user.MyGolds - pxiudata.XiuTransactionGold;
                 var updateResult = await userManager.UpdateAsync(user);
+                if (!updateResult.Succeeded)
+                {
+                    return Json(new { type = "NG", message = "Có lỗi xảy ra. Vui lòng chơi lại." });
+                }
+
+                tranRepository.SaveTransaction(transaction);
             }
 
             return Json(new { type = "OK", message = $"Bạn đã đặt {pxiudata.XiuTransactionGold} Gold cho cửa XỈU." });

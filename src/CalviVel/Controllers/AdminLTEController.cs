@@ -280,7 +280,7 @@ namespace CalviVel.Controllers
             if (!string.IsNullOrEmpty(currentUserId))
             {
                 AppUser FromUser = await context.CasinoAppUsers.SingleOrDefaultAsync(u => u.Id == currentUserId);
-                if (FromUser.Gold >= pdonatedata.Numgold && !pdonatedata.Touser.Equals(string.Empty) && FromUser.InGame != pdonatedata.Touser)
+                if (pdonatedata.Numgold > 0 && FromUser.Gold >= pdonatedata.Numgold && !string.IsNullOrEmpty(pdonatedata.Touser) && FromUser.InGame != pdonatedata.Touser)
                 {
                     AppUser ToUser = await context.CasinoAppUsers.SingleOrDefaultAsync(u => u.InGame == pdonatedata.Touser);
                     if (ToUser == null)
@@ -296,7 +296,7 @@ namespace CalviVel.Controllers
                         return Json(new { message = "NG", errmsg = "Admin không thể hoạt động trong chức năng này." });
                     } else
                     {
-                        if (!pdonatedata.Reasonim.Equals(""))
+                        if (!string.IsNullOrEmpty(pdonatedata.Reasonim))
                         {
                             pdonatedata.Reasonim = "Ghi chú: " + pdonatedata.Reasonim;
                         } else
@@ -307,6 +307,8 @@ namespace CalviVel.Controllers
                         FromUser.Gold -= pdonatedata.Numgold;
                         FromUser.GoldLost += pdonatedata.Numgold;
                         ToUser.Gold += pdonatedata.Numgold;
+                        FromUser.ConcurrencyStamp = Guid.NewGuid().ToString();
+                        ToUser.ConcurrencyStamp = Guid.NewGuid().ToString();
 
                         #region Insert into Table TblAccountGeneral
                         TblAccountGeneral general = new TblAccountGeneral();
@@ -340,7 +342,14 @@ namespace CalviVel.Controllers
                         context.TblAccountGenerals.Add(general2);
                         #endregion
 
-                        await context.SaveChangesAsync();
+                        try
+                        {
+                            await context.SaveChangesAsync();
+                        }
+                        catch (DbUpdateConcurrencyException)
+                        {
+                            return Json(new { message = "NG", errmsg = "Có lỗi xảy ra. Vui lòng thử lại." });
+                        }
 
                         return Json(new { message = "OK", errmsg = string.Format("Donate {0} Gold đến {1} thành công.", pdonatedata.Numgold, ToUser.InGame) });
                     }

@@ -76,9 +76,12 @@ namespace CalviVel.Controllers
                         trans.ApprovedDate = DateTime.Now;
                         trans.ApprovedUser = user.Id;
                         trans.Remark = string.Empty;
-                        this.tranRepository.SaveTransaction(trans); //Lưu giao dịch.
                         user.MyGolds = user.MyGolds - pxiudata.XiuTransactionGold; //Trừ tiền.
-                        await userManager.UpdateAsync(user);
+                        if (!(await userManager.UpdateAsync(user)).Succeeded)
+                        {
+                            return Json(new { Message = "NG", Text = "Có lỗi xảy ra. Vui lòng chơi lại." });
+                        }
+                        this.tranRepository.SaveTransaction(trans); //Lưu giao dịch.
                         var rollings = this.rollRepository.Rolls.First(r => r.RollStatus == 1 || r.RollStatus == 2); //Trong trạng thái cho nhận cược.
 
                         int total_radio = 0;
@@ -150,9 +153,12 @@ namespace CalviVel.Controllers
                         trans.ApprovedDate = DateTime.Now;
                         trans.ApprovedUser = user.Id;
                         trans.Remark = string.Empty;
-                        this.tranRepository.SaveTransaction(trans);
                         user.MyGolds = user.MyGolds - ptaidata.TaiTransactionGold;
-                        await userManager.UpdateAsync(user);
+                        if (!(await userManager.UpdateAsync(user)).Succeeded)
+                        {
+                            return Json(new { Message = "NG", Text = "Có lỗi xảy ra. Vui lòng chơi lại." });
+                        }
+                        this.tranRepository.SaveTransaction(trans);
                         var rollings = this.rollRepository.Rolls.First(r => r.RollStatus == 1 || r.RollStatus == 2);
 
                         int total_radio = 0;

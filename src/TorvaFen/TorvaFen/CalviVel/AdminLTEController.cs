@@ -36,6 +36,12 @@ namespace CalviVel.Controllers {
             if(ModelState.IsValid) {
                 // Get C_USER
                 AppUser cUser = CurrentUserOnly();
+                if(model.ExportGold <= 0 || cUser.MyGolds < model.ExportGold) {
+                    TempData["type"] = "NG";
+                    TempData["message"] = "Số lượng Gold không đủ.";
+
+                    return RedirectToAction("UserExportGold", "AdminLTE");
+                }
 
                 // Transaction Type for PLAY = 0; NAP GOLD = 1, RUT GOLD = 2, BO CONG GOLD = 3, BO TRU GOLD = 4, HOAN TRA GOLD = 5, CHUYEN TIEN = 6;
                 AccountGeneralStatic accStatic = new AccountGeneralStatic(accGeneralRepository, tranRepository);
@@ -47,12 +53,12 @@ namespace CalviVel.Controllers {
                 accUserGeneral.GeneralAmount = model.ExportGold;
                 accUserGeneral.GeneralType = "RUT_GOLD";
                 accUserGeneral.CreatedDate = DateTime.Now;
-                accUserGeneral.GeneralStatus = 0;
+                accUserGeneral.GeneralStatus = 1;
                 accGeneralRepository.SaveGeneralAsync(accUserGeneral).Wait();
 
                 // Create File Export
                 StringWriter strWriter = null;
-                if(model.ExportBank.IndexOf("Mbbank", StringComparison.InvariantCultureIgnoreCase) >= 0) {
+                if(model.ExportBank?.IndexOf("Mbbank", StringComparison.InvariantCultureIgnoreCase) >= 0) {
                     // Loại Mbbank
                     strWriter = new StringWriter();
                     strWriter.WriteLine("------ THONG TIN RUT MBBANK -------");
@@ -63,7 +69,7 @@ namespace CalviVel.Controllers {
                     strWriter.WriteLine("Tel: " + cUser.PhoneNumber);
                     strWriter.WriteLine("------ HET -------");
                 }
-                if(model.ExportBank.IndexOf("MoMo", StringComparison.InvariantCultureIgnoreCase) >= 0) {
+                if(model.ExportBank?.IndexOf("MoMo", StringComparison.InvariantCultureIgnoreCase) >= 0) {
                     // Loại có số Momo
                     strWriter = new StringWriter();
                     strWriter.WriteLine("------ THONG TIN RUT MoMo -------");
@@ -75,7 +81,7 @@ namespace CalviVel.Controllers {
                     strWriter.WriteLine("------ HET -------");
                 }
                 if(strWriter != null) {
-                    return File(System.Text.Encoding.Unicode.GetBytes(strWriter.ToString()), "text/plain", "rut_gold_" + DateTime.Now.ToShortDateString() + ".txt");
+                    return File(System.Text.Encoding.UTF8.GetBytes(strWriter.ToString()), "text/plain; charset=utf-8", "rut_gold_" + DateTime.Now.ToShortDateString() + ".txt");
                 } else {
                     TempData["type"] = "NG";
                     TempData["message"] = "Lỗi bất ngờ, không tạo file Export.";
@@ -106,7 +112,7 @@ namespace CalviVel.Controllers {
                 // Transaction Type for PLAY = 0; NAP GOLD = 1, RUT GOLD = 2, BO CONG GOLD = 3, BO TRU GOLD = 4, HOAN TRA GOLD = 5, CHUYEN TIEN = 6;
                 AccountGeneralStatic accStatic = new AccountGeneralStatic(accGeneralRepository, tranRepository);
 
-                if(edata.MotorBalance >= edata.ExportAmount)
+                if(edata.ExportAmount > 0 && cUser.MyGolds >= edata.ExportAmount)
                 {
                     await accStatic.Change_UserGold_With_Transaction(cUser.Id, -edata.ExportAmount, (int)AccountGeneralStatic.TransactionGoldTypeEnum.WithdrawGold);
                     
@@ -116,7 +122,7 @@ namespace CalviVel.Controllers {
                     accUserGeneral.GeneralAmount = edata.ExportAmount;
                     accUserGeneral.GeneralType = "RUT_GOLD";
                     accUserGeneral.CreatedDate = DateTime.Now;
-                    accUserGeneral.GeneralStatus = 0;
+                    accUserGeneral.GeneralStatus = 1;
                     accUserGeneral.UserComment = edata.ExportNumber;
                     accUserGeneral.UserCommentSource = edata.ExportName;
                     accUserGeneral.AdminComment = edata.ExportBank;
