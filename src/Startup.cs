@@ -25,8 +25,8 @@ namespace CalviVel
         public void ConfigureServices(IServiceCollection services)
         {
             string connection = Configuration["Data:TorvaFenIdentity:ConnectionString"];
-            services.AddDbContext<CalsaVioDbContext>(options => options.UseNpgsql(connection));
-            services.AddDbContext<RenvoLioIdentityDbContext>(options => options.UseNpgsql(connection));
+            services.AddDbContext<CalviVelDbContext>(options => options.UseNpgsql(connection));
+            services.AddDbContext<CalviVelIdentityDbContext>(options => options.UseNpgsql(connection));
             services.AddDbContext<ApplicationDbContext>(options => options.UseNpgsql(connection));
 
             services.AddIdentity<AppUser, IdentityRole>(opts =>
@@ -37,7 +37,7 @@ namespace CalviVel
                 opts.Password.RequireUppercase = false;
                 opts.Password.RequireDigit = false;
             })
-                .AddEntityFrameworkStores<RenvoLioIdentityDbContext>()
+                .AddEntityFrameworkStores<CalviVelIdentityDbContext>()
                 .AddDefaultTokenProviders();
             services.ConfigureApplicationCookie(opts =>
             {

@@ -7,7 +7,7 @@ using CalviVel.Models;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalsaVioDbContext))]
+    [DbContext(typeof(CalviVelDbContext))]
     [Migration("20180121040357_UpdateRollProperties21012018")]
     public class UpdateRollProperties21012018 : Migration
     {

@@ -7,7 +7,7 @@ using System;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalsaVioDbContext))]
+    [DbContext(typeof(CalviVelDbContext))]
     [Migration("20180121143701_LogAndUpdateAccount21012018")]
     public class LogAndUpdateAccount21012018 : Migration
     {

@@ -7,7 +7,7 @@ using System;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalsaVioDbContext))]
+    [DbContext(typeof(CalviVelDbContext))]
     [Migration("20180121154632_UpdateLogTransaction21012018_02")]
     public class UpdateLogTransaction21012018_02 : Migration
     {

@@ -7,7 +7,7 @@ using System;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalsaVioDbContext))]
+    [DbContext(typeof(CalviVelDbContext))]
     [Migration("20180129210350_UpdateGeneralAccount20180130")]
     public class UpdateGeneralAccount20180130 : Migration
     {

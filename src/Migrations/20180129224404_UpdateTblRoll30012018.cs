@@ -7,7 +7,7 @@ using CalviVel.Models;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalsaVioDbContext))]
+    [DbContext(typeof(CalviVelDbContext))]
     [Migration("20180129224404_UpdateTblRoll30012018")]
     public class UpdateTblRoll30012018 : Migration
     {

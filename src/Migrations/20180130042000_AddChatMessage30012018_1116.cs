@@ -7,7 +7,7 @@ using CalviVel.Models;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalsaVioDbContext))]
+    [DbContext(typeof(CalviVelDbContext))]
     [Migration("20180130042000_AddChatMessage30012018_1116")]
     public class AddChatMessage30012018_1116 : Migration
     {

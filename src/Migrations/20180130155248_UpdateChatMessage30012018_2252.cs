@@ -7,7 +7,7 @@ using CalviVel.Models;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalsaVioDbContext))]
+    [DbContext(typeof(CalviVelDbContext))]
     [Migration("20180130155248_UpdateChatMessage30012018_2252")]
     public class UpdateChatMessage30012018_2252 : Migration
     {

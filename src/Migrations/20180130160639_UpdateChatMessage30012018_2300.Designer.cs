@@ -7,7 +7,7 @@ using System;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalsaVioDbContext))]
+    [DbContext(typeof(CalviVelDbContext))]
     [Migration("20180130160639_UpdateChatMessage30012018_2300")]
     partial class UpdateChatMessage30012018_2300
     {

@@ -7,7 +7,7 @@ using CalviVel.Models;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalsaVioDbContext))]
+    [DbContext(typeof(CalviVelDbContext))]
     [Migration("20180202105048_UpdateChatMessage02022018")]
     public class UpdateChatMessage02022018 : Migration
     {

@@ -7,7 +7,7 @@ using CalviVel.Models;
 
 namespace CalviVel.Migrations
 {
-    [DbContext (typeof(CalsaVioDbContext))]
+    [DbContext (typeof(CalviVelDbContext))]
     [Migration ("20180204184528_UpdateTransactions05022018")]
     public class UpdateTransactions05022018 : Migration
     {

@@ -8,7 +8,7 @@ using CalviVel.Models;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalsaVioDbContext))]
+    [DbContext(typeof(CalviVelDbContext))]
     [Migration("20180204192755_UpdateRoll05022018")]
     public class UpdateRoll05022018 : Migration
     {

@@ -7,7 +7,7 @@ using System;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalsaVioDbContext))]
+    [DbContext(typeof(CalviVelDbContext))]
     [Migration("20180204202500_ImExNotInRequirement05022018")]
     partial class ImExNotInRequirement05022018
     {

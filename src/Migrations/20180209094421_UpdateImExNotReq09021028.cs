@@ -7,7 +7,7 @@ using CalviVel.Models;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalsaVioDbContext))]
+    [DbContext(typeof(CalviVelDbContext))]
     [Migration("20180209094421_UpdateImExNotReq09021028")]
     public class UpdateImExNotReq09021028 : Migration
     {

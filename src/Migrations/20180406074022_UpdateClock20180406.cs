@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalviVel.Models.CalsaVioDbContext))]
+    [DbContext(typeof(CalviVel.Models.CalviVelDbContext))]
     [Migration("20180406074022_UpdateClock20180406")]
     public class UpdateClock20180406 : Migration
     {

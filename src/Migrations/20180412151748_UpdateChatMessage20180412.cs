@@ -7,7 +7,7 @@ using System;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalsaVioDbContext))]
+    [DbContext(typeof(CalviVelDbContext))]
     [Migration("20180412151748_UpdateChatMessage20180412")]
     public class UpdateChatMessage20180412 : Migration
     {

@@ -7,9 +7,9 @@ namespace CalviVel.Models
 {
     public class EFAccountGeneral : IAccountGeneral
     {
-        private CalsaVioDbContext context;
+        private CalviVelDbContext context;
         private ApplicationDbContext appContext;
-        public EFAccountGeneral(CalsaVioDbContext ctx, ApplicationDbContext appCtx)
+        public EFAccountGeneral(CalviVelDbContext ctx, ApplicationDbContext appCtx)
         {
             context = ctx;
             appContext = appCtx;

@@ -7,9 +7,9 @@ namespace CalviVel.Models
 {
     public class EFAccountProfit : IAccountProfit
     {
-        private CalsaVioDbContext context;
+        private CalviVelDbContext context;
         private ApplicationDbContext appContext;
-        public EFAccountProfit(CalsaVioDbContext ctx, ApplicationDbContext appCtx)
+        public EFAccountProfit(CalviVelDbContext ctx, ApplicationDbContext appCtx)
         {
             context = ctx;
             appContext = appCtx;

@@ -4,8 +4,8 @@ namespace CalviVel.Models
 {
     public class EFAspNetRolesExtend : IAspNetRolesExtend
     {
-        private RenvoLioIdentityDbContext context;
-        public EFAspNetRolesExtend(RenvoLioIdentityDbContext ctx)
+        private CalviVelIdentityDbContext context;
+        public EFAspNetRolesExtend(CalviVelIdentityDbContext ctx)
         {
             context = ctx;
         }

@@ -5,8 +5,8 @@ namespace CalviVel.Models
 {
     public class EFChatMessage : IChatMessage
     {
-        private CalsaVioDbContext context;
-        public EFChatMessage(CalsaVioDbContext ctx)
+        private CalviVelDbContext context;
+        public EFChatMessage(CalviVelDbContext ctx)
         {
             context = ctx;
         }

@@ -5,8 +5,8 @@ namespace CalviVel.Models
 {
     public class EFClock : IClock
     {
-        private CalsaVioDbContext context;
-        public EFClock(CalsaVioDbContext ctx)
+        private CalviVelDbContext context;
+        public EFClock(CalviVelDbContext ctx)
         {
             context = ctx;
         }

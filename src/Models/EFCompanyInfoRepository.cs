@@ -6,8 +6,8 @@ namespace CalviVel.Models
 {
     public class EFCompanyInfoRepository : ICompanyInfoRepository
     {
-        private CalsaVioDbContext context;
-        public EFCompanyInfoRepository(CalsaVioDbContext ctx)
+        private CalviVelDbContext context;
+        public EFCompanyInfoRepository(CalviVelDbContext ctx)
         {
             context = ctx;
         }

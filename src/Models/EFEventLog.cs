@@ -5,8 +5,8 @@ namespace CalviVel.Models
 {
     public class EFEventLog : IEventLog
     {
-        private CalsaVioDbContext context;
-        public EFEventLog(CalsaVioDbContext ctx)
+        private CalviVelDbContext context;
+        public EFEventLog(CalviVelDbContext ctx)
         {
             context = ctx;
         }

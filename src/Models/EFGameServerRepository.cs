@@ -6,8 +6,8 @@ namespace CalviVel.Models
 {
     public class EFGameServerRepository : IGameServerRepository
     {
-        private CalsaVioDbContext context;
-        public EFGameServerRepository(CalsaVioDbContext ctx)
+        private CalviVelDbContext context;
+        public EFGameServerRepository(CalviVelDbContext ctx)
         {
             context = ctx;
         }

@@ -5,8 +5,8 @@ namespace CalviVel.Models
 {
     public class EFGoldTransactionRepository : IGoldTransactionRepository
     {
-        private CalsaVioDbContext context;
-        public EFGoldTransactionRepository(CalsaVioDbContext ctx)
+        private CalviVelDbContext context;
+        public EFGoldTransactionRepository(CalviVelDbContext ctx)
         {
             context = ctx;
         }

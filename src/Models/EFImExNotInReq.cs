@@ -5,8 +5,8 @@ namespace CalviVel.Models
 {
     public class EFImExNotInReq : IImExNotInReq
     {
-        private CalsaVioDbContext context;
-        public EFImExNotInReq(CalsaVioDbContext ctx)
+        private CalviVelDbContext context;
+        public EFImExNotInReq(CalviVelDbContext ctx)
         {
             context = ctx;
         }

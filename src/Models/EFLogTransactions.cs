@@ -8,14 +8,14 @@ namespace CalviVel.Models
 {
     public class EFLogTransactions : ILogTransactions
     {
-        private CalsaVioDbContext context;
-        public EFLogTransactions(CalsaVioDbContext ctx)
+        private CalviVelDbContext context;
+        public EFLogTransactions(CalviVelDbContext ctx)
         {
             context = ctx;
         }
 
         private ApplicationDbContext appContext;
-        public EFLogTransactions(CalsaVioDbContext ctx, ApplicationDbContext appCtx) : this(ctx)
+        public EFLogTransactions(CalviVelDbContext ctx, ApplicationDbContext appCtx) : this(ctx)
         {
             appContext = appCtx;
         }

@@ -6,8 +6,8 @@ namespace CalviVel.Models
 {
     public class EFNewsCagoryRepository : INewsCategoryRepository
     {
-        private CalsaVioDbContext context;
-        public EFNewsCagoryRepository(CalsaVioDbContext ctx)
+        private CalviVelDbContext context;
+        public EFNewsCagoryRepository(CalviVelDbContext ctx)
         {
             context = ctx;
         }

@@ -6,8 +6,8 @@ namespace CalviVel.Models
 {
     public class EFNewsRepository : INewsRepository
     {
-        private CalsaVioDbContext context;
-        public EFNewsRepository(CalsaVioDbContext ctx)
+        private CalviVelDbContext context;
+        public EFNewsRepository(CalviVelDbContext ctx)
         {
             context = ctx;
         }

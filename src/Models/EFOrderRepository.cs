@@ -5,8 +5,8 @@ namespace CalviVel.Models
 {
     public class EFOrderRepository : IOrderRepository
     {
-        private CalsaVioDbContext context;
-        public EFOrderRepository(CalsaVioDbContext _ctx)
+        private CalviVelDbContext context;
+        public EFOrderRepository(CalviVelDbContext _ctx)
         {
             context = _ctx;
         }

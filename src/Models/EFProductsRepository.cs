@@ -6,8 +6,8 @@ namespace CalviVel.Models
 {
     public class EFProductsRepository : IProductsRepository
     {
-        private CalsaVioDbContext context;
-        public EFProductsRepository(CalsaVioDbContext ctx)
+        private CalviVelDbContext context;
+        public EFProductsRepository(CalviVelDbContext ctx)
         {
             context = ctx;
         }

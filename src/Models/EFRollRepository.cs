@@ -6,8 +6,8 @@ namespace CalviVel.Models
 {
     public class EFRollRepository : IRollRepository
     {
-        private CalsaVioDbContext context;
-        public EFRollRepository(CalsaVioDbContext ctx)
+        private CalviVelDbContext context;
+        public EFRollRepository(CalviVelDbContext ctx)
         {
             context = ctx;
         }

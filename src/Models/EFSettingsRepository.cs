@@ -5,8 +5,8 @@ namespace CalviVel.Models
 {
     public class EFSettingsRepository : ISettingsRepository
     {
-        private CalsaVioDbContext context;
-        public EFSettingsRepository(CalsaVioDbContext ctx)
+        private CalviVelDbContext context;
+        public EFSettingsRepository(CalviVelDbContext ctx)
         {
             context = ctx;
         }

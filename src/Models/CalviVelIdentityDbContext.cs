@@ -3,9 +3,9 @@ using Microsoft.EntityFrameworkCore;
 
 namespace CalviVel.Models
 {
-    public class RenvoLioIdentityDbContext : IdentityDbContext<AppUser>
+    public class CalviVelIdentityDbContext : IdentityDbContext<AppUser>
     {
-        public RenvoLioIdentityDbContext(DbContextOptions<RenvoLioIdentityDbContext> options) : base(options) { }
+        public CalviVelIdentityDbContext(DbContextOptions<CalviVelIdentityDbContext> options) : base(options) { }
         public DbSet<AspNetRolesExtend> RoleExtends { get; set; }
     }
 }

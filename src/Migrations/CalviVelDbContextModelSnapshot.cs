@@ -7,8 +7,8 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace CalviVel.Migrations
 {
-    [DbContext(typeof(CalsaVioDbContext))]
-    class CalsaVioDbContextModelSnapshot : ModelSnapshot
+    [DbContext(typeof(CalviVelDbContext))]
+    class CalviVelDbContextModelSnapshot : ModelSnapshot
     {
         protected override void BuildModel(ModelBuilder modelBuilder)
         {

@@ -2,9 +2,9 @@ using Microsoft.EntityFrameworkCore;
 
 namespace CalviVel.Models
 {
-    public class CalsaVioDbContext : DbContext
+    public class CalviVelDbContext : DbContext
     {
-        public CalsaVioDbContext(DbContextOptions<CalsaVioDbContext> options) : base(options) { }
+        public CalviVelDbContext(DbContextOptions<CalviVelDbContext> options) : base(options) { }
         public DbSet<TblAccountGeneral> AccountGenerals { get; set; }
         public DbSet<TblAccountProfit> AccountProfits { get; set; }
         public DbSet<TblChatMessage> ChatMessages { get; set; }
