@@ -193,7 +193,7 @@ namespace CalviVel.Tests
             Assert.DoesNotContain($"id=\"roll-{roll}\"", await admins.Get("/AdminLTE/RollManager"));
             Assert.Contains($"id=\"roll-{roll}\"", await boss.Get("/AdminLTE/RollManager"));
             Assert.Contains($"Đã xóa vòng quay {roll}", await boss.PostText("/AdminLTE/RollManager", "/AdminLTE/DeleteRoll", ("id", roll.ToString())));
-            Assert.Contains("Vòng quay không tồn tại", await boss.PostText("/AdminLTE/RollManager", "/AdminLTE/DeleteRoll", ("id", roll.ToString())));
+            Assert.Contains("Vòng quay không tồn tại", await boss.PostText("/AdminLTE/RollingControl", "/AdminLTE/DeleteRoll", ("id", roll.ToString())));
         }
 
         [Fact]
