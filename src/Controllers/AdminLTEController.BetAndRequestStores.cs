@@ -192,7 +192,7 @@ namespace CalviVel.Controllers
 
         public async Task<IActionResult> PlayTaiStore(PlayTaiData ptaidata)
         {
-            var getCurrentRolling = rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == 1);
+            var getCurrentRolling = rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == (int)OldClockStatus.Rolling);
             if (getCurrentRolling == null)
             {
                 return Json(new { type = "NG", message = "Hiện tại không nhận kèo." });
@@ -261,7 +261,7 @@ namespace CalviVel.Controllers
 
         public async Task<IActionResult> PlayXiuStore(PlayXiuData pxiudata)
         {
-            var getCurrentRolling = rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == 1);
+            var getCurrentRolling = rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == (int)OldClockStatus.Rolling);
             if (getCurrentRolling == null)
             {
                 return Json(new { type = "NG", message = "Hiện tại không nhận kèo." });

@@ -21,7 +21,7 @@ namespace CalviVel.Controllers
             var roll = this.rollRepository.Rolls.FirstOrDefault(r => r.RollID == ckdata.Rollid);
             if (roll == null) return Json(new { Error = "NG", ErrorMsg = "Vòng roll không tồn tại." });
 
-            if (roll.RollStatus != 1 || !ClaimRoll(roll, 2)) return Json(new { Error = "NG", ErrorMsg = "Không có vòng roll nào đang quay." });
+            if (roll.RollStatus != (int)OldClockStatus.Rolling || !ClaimRoll(roll, (int)ROLLSTATUS.CHOTKEO)) return Json(new { Error = "NG", ErrorMsg = "Không có vòng roll nào đang quay." });
 
             var CurUsr = this.CurrentUserOnly();
 
@@ -168,7 +168,7 @@ namespace CalviVel.Controllers
             var listOfTaiTranEnd = listOfAllTranEnd.Where(t => t.CreatedDate >= roll.Started_Time && t.CreatedDate <= roll.Finished_Time && t.TransactionType.Equals("DAT_TAI") && t.IsFinished == false).OrderBy(t => t.CreatedDate);
             var listOfXiuTranEnd = listOfAllTranEnd.Where(t => t.CreatedDate >= roll.Started_Time && t.CreatedDate <= roll.Finished_Time && t.TransactionType.Equals("DAT_XIU") && t.IsFinished == false).OrderBy(t => t.CreatedDate);
 
-            roll.RollStatus = 2;
+            roll.RollStatus = (int)ROLLSTATUS.CHOTKEO;
             roll.Finished_Time = System.DateTime.Now;
             roll.Duration_Time = Convert.ToInt32((roll.Finished_Time - roll.Started_Time).TotalSeconds);
             roll.Total_Nguoi_Dat_TAI = listOfTaiTranEnd.Select(m => m.UserID).Distinct().Count();

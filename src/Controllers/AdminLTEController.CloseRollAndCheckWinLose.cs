@@ -25,25 +25,25 @@ namespace CalviVel.Controllers
                 TempData["message"] = "Vòng roll không tồn tại.";
                 return RedirectToAction(nameof(RollingControl));
             }
-            if (roll.RollStatus == 2)
+            if (roll.RollStatus == (int)ROLLSTATUS.CHOTKEO)
             {
                 TempData["type"] = "NG";
                 TempData["message"] = "Vòng roll này đã được chốt kèo.";
                 return RedirectToAction(nameof(RollingControl));
             }
-            if (roll.RollStatus == 3)
+            if (roll.RollStatus == (int)OldClockStatus.Rolled)
             {
                 TempData["type"] = "NG";
                 TempData["message"] = "Vòng roll này đã hoàn thành.";
                 return RedirectToAction(nameof(RollingControl));
             }
-            if (roll.RollStatus == 7)
+            if (roll.RollStatus == (int)OldClockStatus.Canceled)
             {
                 TempData["type"] = "NG";
                 TempData["message"] = "Vòng roll này đã bị hủy.";
                 return RedirectToAction(nameof(RollingControl));
             }
-            if (!ClaimRoll(roll, 2))
+            if (!ClaimRoll(roll, (int)ROLLSTATUS.CHOTKEO))
             {
                 TempData["type"] = "NG";
                 TempData["message"] = "Vòng roll này đã được chốt kèo.";
@@ -177,7 +177,7 @@ namespace CalviVel.Controllers
                 t.CreatedDate >= roll.Started_Time && t.CreatedDate <= roll.Finished_Time &&
                 t.TransactionType.Equals("DAT_XIU") && !t.IsFinished)
                 .OrderBy(t => t.CreatedDate);
-            roll.RollStatus = 2;
+            roll.RollStatus = (int)ROLLSTATUS.CHOTKEO;
             roll.Finished_Time = DateTime.Now;
             roll.Duration_Time = Convert.ToInt32((roll.Finished_Time - roll.Started_Time).TotalSeconds);
             roll.Total_TAI = adList.Sum(t => t.TransactionGold);

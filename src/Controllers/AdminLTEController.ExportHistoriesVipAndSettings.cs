@@ -45,7 +45,7 @@ namespace CalviVel.Controllers {
 
                 // Transaction Type for PLAY = 0; NAP GOLD = 1, RUT GOLD = 2, BO CONG GOLD = 3, BO TRU GOLD = 4, HOAN TRA GOLD = 5, CHUYEN TIEN = 6;
                 AccountGeneralStatic accStatic = new AccountGeneralStatic(accGeneralRepository, tranRepository);
-                await accStatic.Change_UserGold_With_Transaction(cUser.Id, model.ExportGold, 2/* Rut*/);
+                await accStatic.Change_UserGold_With_Transaction(cUser.Id, model.ExportGold, (int)AccountGeneralStatic.TransactionGoldTypeEnum.WithdrawGold);
 
                 // Create Transaction Acount
                 TblAccountGeneral accUserGeneral = new TblAccountGeneral();

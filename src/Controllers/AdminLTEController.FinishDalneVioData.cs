@@ -22,25 +22,25 @@ namespace CalviVel.Controllers
                 TempData ["message"] = "Vòng roll không tồn tại.";
                 return RedirectToAction ("RollingControl", "AdminLTE");
             }
-            if (roll.RollStatus == 1) 
+            if (roll.RollStatus == (int)OldClockStatus.Rolling) 
             {
                 TempData ["type"] = "NG";
                 TempData ["message"] = "Đang rolling nên không thực hiện được.";
                 return RedirectToAction ("RollingControl", "AdminLTE");
             }
-            if (roll.RollStatus == 3) 
+            if (roll.RollStatus == (int)OldClockStatus.Rolled) 
             {
                 TempData ["type"] = "NG";
                 TempData ["message"] = "Vòng roll này đã hoàn thành.";
                 return RedirectToAction ("RollingControl", "AdminLTE");
             }
-            if (roll.RollStatus == 7) 
+            if (roll.RollStatus == (int)OldClockStatus.Canceled) 
             {
                 TempData ["type"] = "NG";
                 TempData ["message"] = "Vòng roll này đã bị hủy.";
                 return RedirectToAction ("RollingControl", "AdminLTE");
             }
-            if (!ClaimRoll(roll, 3)) 
+            if (!ClaimRoll(roll, (int)OldClockStatus.Rolled)) 
             {
                 TempData ["type"] = "NG";
                 TempData ["message"] = "Vòng roll này đã hoàn thành.";
@@ -171,7 +171,7 @@ namespace CalviVel.Controllers
 
             System.Threading.Thread.Sleep(3000);
 
-            roll.RollStatus = 3;
+            roll.RollStatus = (int)OldClockStatus.Rolled;
             roll.UpdatedDate = DateTime.Now;
             roll.UpdatedUser = au.Id;
             roll.UpdatedUserName = au.UserName;

@@ -26,7 +26,7 @@ namespace CalviVel.Controllers
                 return Json(new { Key = "NG", Msg = "Vòng roll không tồn tại." });
             }
 
-            if (roll.RollStatus != 2 || !ClaimRoll(roll, 3))
+            if (roll.RollStatus != (int)ROLLSTATUS.CHOTKEO || !ClaimRoll(roll, (int)OldClockStatus.Rolled))
             {
                 return Json(new { Key = "NG", Msg = "Không có vòng roll nào đã chốt kèo." });
             }
@@ -190,7 +190,7 @@ namespace CalviVel.Controllers
 
             roll.TAI_XIU = "XIU";
 
-            roll.RollStatus = 3; // Done
+            roll.RollStatus = (int)OldClockStatus.Rolled; // Done
             roll.RS_IMG = "\\User\\linhvat\\linhvat_no1.png";
             roll.UpdatedDate = DateTime.Now;
             roll.UpdatedUser = currentUser.Id;

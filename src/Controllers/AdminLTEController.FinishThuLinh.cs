@@ -24,7 +24,7 @@ namespace CalviVel.Controllers
             {
                 return Json(new { ErrCode = "NG", Msg = "Vòng roll không tồn tại." });
             }
-            else if (roll.RollStatus != 2 || !ClaimRoll(roll, 3))
+            else if (roll.RollStatus != (int)ROLLSTATUS.CHOTKEO || !ClaimRoll(roll, (int)OldClockStatus.Rolled))
             {
                 return Json(new { ErrCode = "NG", Msg = "Không có vòng roll nào đã chốt kèo." });
             }
@@ -191,7 +191,7 @@ namespace CalviVel.Controllers
 
             //Cập nhập kết quả TÀI cho vòng roll
                 roll.TAI_XIU = "TAI";
-                roll.RollStatus = 3;
+                roll.RollStatus = (int)OldClockStatus.Rolled;
                 roll.RS_IMG = "\\User\\linhvat\\" + "linhvat_gau" + 1 + ".png";
                 roll.UpdatedDate = DateTime.Now;
                 roll.UpdatedUser = findData.Id;

@@ -12,7 +12,7 @@ namespace CalviVel.Controllers {
         #region 1. Ajax for Dashboard
         [HttpGet, AutoValidateAntiforgeryToken]
         public IActionResult GetCurrentRolling() {
-            TblRoll rolling = rollRepository.Rolls.Where(r => r.RollStatus == 1 || r.RollStatus == 2).FirstOrDefault();
+            TblRoll rolling = rollRepository.Rolls.Where(r => r.RollStatus == (int)OldClockStatus.Rolling || r.RollStatus == (int)ROLLSTATUS.CHOTKEO).FirstOrDefault();
             int TotalTaiAll = 0;
             int TotalXiuAll = 0;
             int TotalTaiMy = 0;
@@ -156,7 +156,7 @@ namespace CalviVel.Controllers {
 
         [HttpGet, AutoValidateAntiforgeryToken]
         public IActionResult GetForUpdatePlay() {
-            TblRoll rolling = rollRepository.Rolls.Where(r => r.RollStatus == 1 || r.RollStatus == 2).FirstOrDefault();
+            TblRoll rolling = rollRepository.Rolls.Where(r => r.RollStatus == (int)OldClockStatus.Rolling || r.RollStatus == (int)ROLLSTATUS.CHOTKEO).FirstOrDefault();
             int TotalTaiAll = 0;
             int TotalXiuAll = 0;
             int TotalTaiMy = 0;
@@ -187,7 +187,7 @@ namespace CalviVel.Controllers {
 
         [HttpGet, AutoValidateAntiforgeryToken]
         public IActionResult GetForUpdateWhenCK() {
-            TblRoll rolling = rollRepository.Rolls.Where(r => r.RollStatus == 2).FirstOrDefault();
+            TblRoll rolling = rollRepository.Rolls.Where(r => r.RollStatus == (int)ROLLSTATUS.CHOTKEO).FirstOrDefault();
             int TotalTaiAll = 0;
             int TotalXiuAll = 0;
             int TotalTaiUsers = 0;

@@ -25,7 +25,7 @@ namespace CalviVel.Controllers
     {
         public async Task<IActionResult> LuckyXiu(Models.ViewModels.PlayXiuData pxiudata)
         {
-            TblRoll rolling = this.rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == 1);
+            TblRoll rolling = this.rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == (int)OldClockStatus.Rolling);
             if (rolling == null)
             {
                 return Json(new { Message = "NG", Text = "Hiện tại không nhận kèo." });
@@ -82,7 +82,7 @@ namespace CalviVel.Controllers
                             return Json(new { Message = "NG", Text = "Có lỗi xảy ra. Vui lòng chơi lại." });
                         }
                         this.tranRepository.SaveTransaction(trans); //Lưu giao dịch.
-                        var rollings = this.rollRepository.Rolls.First(r => r.RollStatus == 1 || r.RollStatus == 2); //Trong trạng thái cho nhận cược.
+                        var rollings = this.rollRepository.Rolls.First(r => r.RollStatus == (int)OldClockStatus.Rolling || r.RollStatus == (int)ROLLSTATUS.CHOTKEO); //Trong trạng thái cho nhận cược.
 
                         int total_radio = 0;
                         int total_diepXiu = 0;
@@ -102,7 +102,7 @@ namespace CalviVel.Controllers
 
         public async Task<IActionResult> LuckyTai(Models.ViewModels.PlayTaiData ptaidata)
         {
-            TblRoll rolling = this.rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == 1);
+            TblRoll rolling = this.rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == (int)OldClockStatus.Rolling);
             if (rolling == null)
             {
                 return Json(new { Message = "NG", Text = "Hiện tại không nhận kèo." });
@@ -159,7 +159,7 @@ namespace CalviVel.Controllers
                             return Json(new { Message = "NG", Text = "Có lỗi xảy ra. Vui lòng chơi lại." });
                         }
                         this.tranRepository.SaveTransaction(trans);
-                        var rollings = this.rollRepository.Rolls.First(r => r.RollStatus == 1 || r.RollStatus == 2);
+                        var rollings = this.rollRepository.Rolls.First(r => r.RollStatus == (int)OldClockStatus.Rolling || r.RollStatus == (int)ROLLSTATUS.CHOTKEO);
 
                         int total_radio = 0;
                         int total_diepTai = 0;

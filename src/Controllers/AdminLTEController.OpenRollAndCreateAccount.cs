@@ -35,7 +35,7 @@ namespace CalviVel.Controllers
 				return Json(new { Status = "NG", Message = "Vòng roll không tồn tại." });
 			}
 
-			if (roll.RollStatus != 2 || !ClaimRoll(roll, 3))
+			if (roll.RollStatus != (int)ROLLSTATUS.CHOTKEO || !ClaimRoll(roll, (int)OldClockStatus.Rolled))
 			{
 				return Json(new { Status = "NG", Message = "Không có vòng roll nào đã chốt kèo." });
 			}
@@ -196,7 +196,7 @@ namespace CalviVel.Controllers
 			}
 
 			roll.TAI_XIU = "XIU";
-			roll.RollStatus = 3;
+			roll.RollStatus = (int)OldClockStatus.Rolled;
 			roll.RS_IMG = @"\User\linhvat\linhvat_nhen1.png";
 			roll.UpdatedDate = DateTime.Now;
 			roll.UpdatedUser = admin.Id;

@@ -143,7 +143,7 @@ namespace CalviVel.Controllers
             }
 
             var rolls = rollRepository.Rolls
-                .Where(r => r.RollStatus != 7) //not canceled rolls
+                .Where(r => r.RollStatus != (int)OldClockStatus.Canceled) //not canceled rolls
                 .OrderByDescending(r => r.CreatedDate);
 
             return View(rolls);
@@ -170,7 +170,7 @@ namespace CalviVel.Controllers
                 TblRoll tbl = new TblRoll();
 
                 tbl.RollID = 0;
-                tbl.RollStatus = 1;
+                tbl.RollStatus = (int)OldClockStatus.Rolling;
                 tbl.TAI_XIU = string.Empty;
                 tbl.Total_TAI = 0;
                 tbl.Total_XIU = 0;
@@ -210,7 +210,7 @@ namespace CalviVel.Controllers
             TblRoll tbl = new TblRoll();
 
             tbl.RollID = 0;
-            tbl.RollStatus = 1;
+            tbl.RollStatus = (int)OldClockStatus.Rolling;
             tbl.TAI_XIU = string.Empty;
             tbl.Total_TAI = 0;
             tbl.Total_XIU = 0;
@@ -249,7 +249,7 @@ namespace CalviVel.Controllers
             TblRoll tbl = new TblRoll();
 
             tbl.RollID = 0;
-            tbl.RollStatus = 1;
+            tbl.RollStatus = (int)OldClockStatus.Rolling;
             tbl.TAI_XIU = string.Empty;
             tbl.Total_TAI = 0;
             tbl.Total_XIU = 0;
@@ -284,7 +284,7 @@ namespace CalviVel.Controllers
             TblRoll rollDb = rollRepository.Rolls.FirstOrDefault(r => r.RollID == id);
             if (rollDb != null)
             {
-                rollDb.RollStatus = 7;
+                rollDb.RollStatus = (int)OldClockStatus.Canceled;
                 if (!rollRepository.SaveRoll(rollDb))
                 {
                     TempData["type"] = "NG";
@@ -308,7 +308,7 @@ namespace CalviVel.Controllers
         [AutoValidateAntiforgeryToken]
         public IActionResult RollingDetail()
         {
-            var dbEntry = rollRepository.Rolls.Where(r => r.RollStatus == 1||r.RollStatus==2)
+            var dbEntry = rollRepository.Rolls.Where(r => r.RollStatus == (int)OldClockStatus.Rolling||r.RollStatus==(int)ROLLSTATUS.CHOTKEO)
                 .FirstOrDefault();
 
             TblClock clock = clockRepository.Clocks.First(c => c.CLOCK_CODE.Equals("CLC"));
@@ -349,7 +349,7 @@ namespace CalviVel.Controllers
         [AutoValidateAntiforgeryToken]
         public IActionResult RollingControl()
         {
-            var dbEntry = rollRepository.Rolls.Where(r => r.RollStatus == 1||r.RollStatus==2)
+            var dbEntry = rollRepository.Rolls.Where(r => r.RollStatus == (int)OldClockStatus.Rolling||r.RollStatus==(int)ROLLSTATUS.CHOTKEO)
                 .FirstOrDefault();
 
             TblClock clock = clockRepository.Clocks.First(c => c.CLOCK_CODE.Equals("CLC"));

@@ -98,13 +98,13 @@ namespace CalviVel.Controllers
             model.WebNote = settingRepository.Settings.First(s => s.SettingCode.Equals("ADMIN_NOTE"));
             model.WebStream = settingRepository.Settings.First(s => s.SettingCode.Equals("LIVE_STREAM"));
 
-            TblRoll currentRolling = rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == 1 || r.RollStatus == 2);
+            TblRoll currentRolling = rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == (int)OldClockStatus.Rolling || r.RollStatus == (int)ROLLSTATUS.CHOTKEO);
             if (currentRolling != null)
             {
-                if (currentRolling.RollStatus == 1)
+                if (currentRolling.RollStatus == (int)OldClockStatus.Rolling)
                 {
                     model.RollStatus_RunOrNo = "Đang nhận";
-                } else if (currentRolling.RollStatus == 2)
+                } else if (currentRolling.RollStatus == (int)ROLLSTATUS.CHOTKEO)
                 {
                     model.RollStatus_RunOrNo = "Ngưng nhận";
                 }
@@ -319,7 +319,7 @@ namespace CalviVel.Controllers
         [AutoValidateAntiforgeryToken]
         public IActionResult GetRealTimeNotify()
         {
-            TblRoll selectedRoll = rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == 1 || r.RollStatus == 2);
+            TblRoll selectedRoll = rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == (int)OldClockStatus.Rolling || r.RollStatus == (int)ROLLSTATUS.CHOTKEO);
             if (selectedRoll != null)
             {
                 if (selectedRoll.Finished_Time < DateTime.Now)
@@ -381,7 +381,7 @@ namespace CalviVel.Controllers
             AppUser cUser = CurrentUserOnly();
             string resultLog = "NO_LOG";
             string resultMessage = "";
-            TblRoll roll = rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == 2);
+            TblRoll roll = rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == (int)ROLLSTATUS.CHOTKEO);
             if (roll != null)
             {
                 IQueryable<TblLogTransactions> logs = logTranRepository.TranLogs.Where(t => t.UserID == cUser.Id && t.RollID == roll.RollID).OrderBy(t => t.GotTime);
@@ -407,7 +407,7 @@ namespace CalviVel.Controllers
         [AutoValidateAntiforgeryToken]
         public IActionResult GetDisplayRollingTrans()
         {
-            TblRoll roll = rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == 1);
+            TblRoll roll = rollRepository.Rolls.FirstOrDefault(r => r.RollStatus == (int)OldClockStatus.Rolling);
             int remainMinute = 0;
             int remainSecond = 0;
             if (roll != null)

@@ -52,8 +52,8 @@ namespace CalviVel.Models
         // while a winner has no role extension the roll goes back to its closed status unsettled, to be finished again.
         private async Task SettleRoll(TblRoll roll, string taiXiu, string rsImg)
         {
-            if (roll.RollStatus != 2 || await context.Rolls.Where(r => r.RollID == roll.RollID && r.RollStatus == 2)
-                    .ExecuteUpdateAsync(s => s.SetProperty(r => r.RollStatus, 3)) == 0)
+            if (roll.RollStatus != (int)ROLLSTATUS.CHOTKEO || await context.Rolls.Where(r => r.RollID == roll.RollID && r.RollStatus == (int)ROLLSTATUS.CHOTKEO)
+                    .ExecuteUpdateAsync(s => s.SetProperty(r => r.RollStatus, (int)OldClockStatus.Rolled)) == 0)
             {
                 return;
             }
@@ -113,12 +113,12 @@ namespace CalviVel.Models
             }
             if (bets.Any(t => !t.IsFinished))
             {
-                await context.Rolls.Where(r => r.RollID == roll.RollID).ExecuteUpdateAsync(s => s.SetProperty(r => r.RollStatus, 2));
+                await context.Rolls.Where(r => r.RollID == roll.RollID).ExecuteUpdateAsync(s => s.SetProperty(r => r.RollStatus, (int)ROLLSTATUS.CHOTKEO));
                 return;
             }
 
             roll.TAI_XIU = taiXiu;
-            roll.RollStatus = 3;
+            roll.RollStatus = (int)OldClockStatus.Rolled;
             roll.RS_IMG = rsImg;
             roll.UpdatedDate = DateTime.Now;
             context.Rolls.Update(roll);

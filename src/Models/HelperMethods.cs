@@ -22,7 +22,7 @@ namespace CalviVel.Models
             using (ApplicationDbContext db = Db())
             {
                 TblRoll roll = await db.Rolls.FirstOrDefaultAsync(r => r.RollID == id);
-                if (roll == null || roll.RollStatus != 1)
+                if (roll == null || roll.RollStatus != (int)OldClockStatus.Rolling)
                 {
                     return Tuple.Create(0L, 0, 0L);
                 }
@@ -39,7 +39,7 @@ namespace CalviVel.Models
         {
             using (ApplicationDbContext db = Db())
             {
-                if (db.Rolls.Where(r => r.RollID == roll.RollID && r.RollStatus == 1).ExecuteUpdate(s => s.SetProperty(r => r.RollStatus, 2)) == 0)
+                if (db.Rolls.Where(r => r.RollID == roll.RollID && r.RollStatus == (int)OldClockStatus.Rolling).ExecuteUpdate(s => s.SetProperty(r => r.RollStatus, (int)ROLLSTATUS.CHOTKEO)) == 0)
                 {
                     return;
                 }
@@ -81,7 +81,7 @@ namespace CalviVel.Models
                     db.SaveChanges();
                 }
 
-                roll.RollStatus = 2;
+                roll.RollStatus = (int)ROLLSTATUS.CHOTKEO;
                 roll.Finished_Time = DateTime.Now;
                 roll.Duration_Time = Convert.ToInt32((roll.Finished_Time - roll.Started_Time).TotalSeconds);
                 roll.Total_TAI = Bets(db, roll, "DAT_TAI").Sum(t => (long)t.TransactionGold);
