@@ -75,7 +75,6 @@ namespace CalviVel.Controllers
             _db.PlayDonateData.Add(pdonatedata);
             await _db.SaveChangesAsync();
 
-            general = null;
             return Json(new
             {
                 type = "OK",

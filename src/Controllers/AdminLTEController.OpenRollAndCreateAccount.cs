@@ -70,7 +70,7 @@ namespace CalviVel.Controllers
 
 					user = await userManager.FindByIdAsync(transaction.UserID);
 					oldMyGolds = user.MyGolds;
-					newGetGolds = (int)(Math.Truncate(transaction.TransactionGold * (2.0 - ((double)percentReturn / 100.0))));
+					newGetGolds = (int)(Math.Truncate(transaction.TransactionGold * (2.0 - (percentReturn / 100.0))));
 					user.MyGolds += newGetGolds;
 
 					sresult = await userManager.UpdateAsync(user);

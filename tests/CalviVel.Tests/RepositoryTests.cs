@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CalviVel.Tests
 {
-    // Job 32: every repository is registered in DI and works against the database, those no screen calls included.
+    // Every repository is registered in DI and works against the database, those no screen calls included.
     public class RepositoryTests
     {
         private SiteFactory site = SiteFactory.Shared;

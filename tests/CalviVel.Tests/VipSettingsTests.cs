@@ -10,7 +10,7 @@ using Xunit;
 
 namespace CalviVel.Tests
 {
-    // VIP ranks, site settings, player histories and dashboard feeds (issue 7).
+    // VIP ranks, site settings, player histories and dashboard feeds.
     public class VipSettingsTests
     {
         private SiteFactory site = SiteFactory.Shared;

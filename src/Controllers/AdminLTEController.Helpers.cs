@@ -12,7 +12,7 @@ using PaulMiami.AspNetCore.Mvc.Recaptcha;
 
 namespace CalviVel.Controllers
 {
-    // Members that the other parts of AdminLTEController use and that no part held.
+    // Helpers that the actions of AdminLTEController share.
     public partial class AdminLTEController : Controller
     {
         private ApplicationDbContext _db => accGeneralRepository.AccountGeneralDbContext;
